@@ -1,0 +1,115 @@
+using System;
+using Galrinia.Caches;
+using Galrinia.Controls;
+using Galrinia.Utilities;
+using Galrinia.Utilities.UIHelper;
+using Galrinia.WebInterface;
+using Galrinia.Report.StatData;
+
+namespace Galrinia.Contents
+{
+    /// <summary>
+    /// Pages search results from the server and reports search statistics after each successful
+    /// page.
+    /// </summary>
+    public class SearchContentSource : WebContentSource<GalriniaClient>
+    {
+        private MediaSearchArgs _requestArgs;
+
+        public SearchContentSource(MediaSearchArgs args)
+        {
+            _requestArgs = args;
+
+            _client = new GalriniaClient();
+            _client.SearchCompleted += OnSearchCompleted;
+        }
+
+        public override void PrepareRequest(ContentRequestArgs args, PrepareContentRequestResult result)
+        {
+            base.PrepareRequest(args, result);
+
+            if (result.CanBeAccomplished)
+            {
+                // The page and size are set on a clone, so preparing a request leaves the shared
+                // arguments unchanged until RequestContent runs.
+                var ra = (MediaSearchArgs)_requestArgs.Clone();
+                ra.Page = args.Page;
+                ra.PageSize = args.PageSize;
+                args.Request = ra;
+            }
+        }
+
+        public override void RequestContent(ContentRequestArgs args)
+        {
+            // When the total is known (Length of zero or more) and the position is past it, the
+            // request fails with out of range and no network call is made.
+            if (Length >= 0 && args.Position > Length)
+            {
+                ContentRequestCompletedArgs result = new ContentRequestCompletedArgs();
+                result.Message = "已经到最后一条记录了";
+
+                result.ErrorLevel = Utilities.ErrorLevel.Failed;
+                result.ErrorCategory = Utilities.ErrorCategory.RequestOutOfRange;
+
+                result.Request = null;
+                result.Result = null;
+
+                NotifyContentRequestCompleted(result);
+                return;
+            }
+
+            _requestArgs.Page = args.Page;
+            _requestArgs.PageSize = args.PageSize;
+            _client.FetchMediaSearchResult(_requestArgs);
+        }
+
+        // Event Handler
+        private void OnSearchCompleted(GalriniaClient client, MediaSearchResult result)
+        {
+            ContentRequestCompletedArgs args = new ContentRequestCompletedArgs();
+            args.Request = _requestArgs;
+            if (RequestResult.IsBadRequestResult(result))
+            {
+                // A cancelled request fails; other failures only warn. A null result means the
+                // network failed, while a non-null bad result means the server did.
+                args.ErrorLevel = client.IoCancelled ? ErrorLevel.Failed : ErrorLevel.Warn;
+                args.ErrorCategory = result == null ? Utilities.ErrorCategory.BadNetwork : Utilities.ErrorCategory.BadServerResponse;
+
+                args.Message = result == null ? "网络连接错误! 请检查您的网络设置." : "很抱歉, 服务器正忙, 请稍候再试";
+                client.HandleFetchFailure(result);
+                NotifyContentRequestCompleted(args);
+                return;
+            }
+
+            if (Length < 0)
+            {
+                // The total is taken from the first good response; an unparsable count keeps it at
+                // -1, or unknown.
+                Length = StringHelper.IntParse(result.data.num, -1);
+            }
+
+            // An unparsable page count defaults to int.MaxValue, so the end-of-records message is
+            // not shown.
+            if (_requestArgs.Page >= StringHelper.IntParse(result.data.pagenum, int.MaxValue))
+            {
+                args.Message = "已经到最后一条记录了";
+            }
+
+            args.ErrorLevel = Utilities.ErrorLevel.Succeeded;
+            args.Result = result.data.lists;
+            NotifyContentRequestCompleted(args);
+
+            // Searches with results report the current page; a search with none is reported as
+            // page 1 with a zero flag.
+            if(Convert.ToInt32(result.data.num) > 0)
+            {
+                StatData.AppStat.ReportSearch(this._requestArgs.Keywords, this._requestArgs.Page, 1);
+            }
+            else
+            {
+                StatData.AppStat.ReportSearch(this._requestArgs.Keywords, 1, 0);
+            }
+    
+        }
+    }
+}

@@ -1,0 +1,74 @@
+namespace Galrinia.Controls
+{
+    using System.ComponentModel;
+
+    /// <summary>
+    /// One grid row: up to two items (Left filled first), or a prompt-only row when Prompts is set.
+    /// </summary>
+    public class MediaListViewLineModel : INotifyPropertyChanged
+    {
+        private string _prompts;
+        private MediaListViewItemModel _left;
+        private MediaListViewItemModel _right;
+        
+        public string Prompts 
+        {
+            get
+            {
+                return _prompts;
+            }
+            set
+            {
+                // Notifications fire only on real changes, so rebinding the same item does not
+                // refresh the row.
+                if (_prompts != value)
+                {
+                    _prompts = value;
+                    this.OnProperChanged("Prompts");
+                }
+            }
+        }
+
+        public MediaListViewItemModel Left
+        {
+            get
+            {
+                return _left;
+            }
+            set
+            {
+                if (_left != value)
+                {
+                    _left = value;
+                    this.OnProperChanged("Left");
+                }
+            }
+        }
+
+        public MediaListViewItemModel Right
+        {
+            get
+            {
+                return _right;
+            }
+            set
+            {
+                if (_right != value)
+                {
+                    _right = value;
+                    this.OnProperChanged("Right");
+                }
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void OnProperChanged(string properName)
+        {
+            if (this.PropertyChanged != null)
+            {
+                this.PropertyChanged(this, new PropertyChangedEventArgs(properName));
+            }
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using System.Windows.Data;
+
+namespace Galrinia.Utilities
+{
+    /// <summary>
+    /// Picks one entry from a ';'-separated parameter by index; a bool selects 0 or 1.
+    /// </summary>
+    public class StringSelector : IValueConverter
+    {
+        public static string Select(object value, object parameter)
+        {
+            // Values other than bool or int select index 0.
+            int v = 0;
+
+            if (value is bool)
+            {
+                v = ((bool)value) ? 1 : 0;
+            }
+            else if (value is int)
+            {
+                v = (int)value;
+            }
+
+            string[] selection = ((string)parameter).Split(';');
+
+            // An index past the end yields an empty string; a negative int throws.
+            if (v >= selection.Length)
+            {
+                return string.Empty;
+            }
+            else
+            {
+                return selection[v];
+            }
+        }
+
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return Select(value, parameter);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return value.ToString();
+        }
+    }
+}
