@@ -11,9 +11,6 @@ namespace Galrinia.WebInterface {
     using System.Text.RegularExpressions;
     using System.Threading;
     using System.Windows;
-    using System.Windows.Controls;
-    using System.Windows.Ink;
-    using System.Windows.Media.Animation;
     using global::Newtonsoft.Json;
     using Galrinia.WebInterface.Interfaces;
 

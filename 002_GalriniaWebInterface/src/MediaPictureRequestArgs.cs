@@ -6,7 +6,6 @@ namespace Galrinia.WebInterface
     /// The member names are sent as-is through ToString, so renaming one changes the pictype value
     /// in the query.
     /// </summary>
-    public enum PicType{mediaall,poster,still};
     [DataContract()]
     public class MediaPictureRequestArgs : RequestArgs
     {

@@ -3,10 +3,6 @@ using Galrinia.WebInterface.Helpers;
 namespace Galrinia.WebInterface
 {
     /// <summary>
-    /// 枚举排行榜类型
-    /// </summary>
-    public enum RankType { TotalRank, DailyRank, WeeklyRank };
-    /// <summary>
     /// Ranking request. The rank period is stored as the wire string that RequestUrl sends.
     /// </summary>
     [DataContract()]

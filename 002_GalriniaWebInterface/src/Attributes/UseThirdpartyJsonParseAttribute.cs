@@ -5,7 +5,7 @@ namespace Galrinia.WebInterface.Attributes
     /// <summary>
     /// Operational contract which follows specified behavior in parse.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Struct)]
+    [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class)]
     public class UseThirdpartyJsonParseAttribute : Attribute
     {
         /// <summary>
