@@ -331,13 +331,14 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
             Mp4Stream inputStream = new Mp4Stream(stream);
             ulong currentLegnth = 0;
             UInt32 boxType = 0;
+            int readLength = 0;
             try
             {
 
 
                 while (true)
                 {
-                    int readLength = 0;
+                    readLength = 0;
                     currentLegnth = inputStream.ReadUInt32();
                     readLength += 4;
 
@@ -367,7 +368,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
 
             if (boxType == Mp4BoxType.MOOV)
             {
-                length = (long)currentLegnth;
+                length = inputStream.Position - readLength + (long)currentLegnth;
             }
             return true;
         }
@@ -1088,9 +1089,9 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                     {
                         break;
                     }
-                    else if ((sampleOffset + 1) < stss.Entries[i])
+                    else if (i == stss.Entries.Count - 1 || (sampleOffset + 1) < stss.Entries[i + 1])
                     {
-                        sampleOffset = stss.Entries[i - 1] - 1;
+                        sampleOffset = stss.Entries[i] - 1;
                         break;
                     }
                 }
