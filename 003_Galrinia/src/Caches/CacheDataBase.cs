@@ -5,12 +5,8 @@ using System.Data.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Galrinia.WebInterface;
-using Galrinia.WebInterface.Requests;
-using Galrinia.WebInterface.Responses;
-using Galrinia.WebInterface.Parameters;
 using Galrinia.WebInterface.Interfaces;
 using Galrinia.Utilities;
-using System.ServiceModel.Web;
 
 namespace Galrinia.Caches
 {

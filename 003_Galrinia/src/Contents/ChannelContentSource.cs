@@ -136,10 +136,10 @@ namespace Galrinia.Contents
             // 对非常识性异常情况的处理流程
             if (RequestResult.IsBadRequestResult(result))
             {
-                // A cancelled IO is reported as a warning rather than a failure; a null result
+                // A cancelled IO is reported as cancelled rather than a failure; a null result
                 // means a network error, a non-null bad result means the server returned an error.
-                eventArgs.ErrorLevel = client.IoCancelled ? ErrorLevel.Warning : ErrorLevel.Failed;
-                eventArgs.ErrorCategory = result == null ? ErrorCategory.NetError : ErrorCategory.ReturnValueError;
+                eventArgs.ErrorLevel = client.IoCancelled ? ErrorLevel.Canceled : ErrorLevel.Failed;
+                eventArgs.ErrorCategory = result == null ? ErrorCategory.Network : ErrorCategory.DataValidation;
                 eventArgs.Message = result == null ? "网络连接错误! 请检查您的网络设置." : "很抱歉, 服务器正忙, 请稍候再试";
                 NotifyContentRequestCompleted(eventArgs);
                 return;

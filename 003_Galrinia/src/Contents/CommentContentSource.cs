@@ -85,9 +85,9 @@ namespace Galrinia.Contents
             ea.Request = _requestArgs;
             if (RequestResult.IsBadRequestResult(result))
             {
-                // A cancelled fetch reports Interrupted rather than Failed. A null result means
+                // A cancelled fetch reports Canceled rather than Failed. A null result means
                 // the network failed, while a non-null bad result means the server was busy.
-                ea.ErrorLevel = client.IoCancelled ? ErrorLevel.Interrupted : ErrorLevel.Failed;
+                ea.ErrorLevel = client.IoCancelled ? ErrorLevel.Canceled : ErrorLevel.Failed;
                 ea.Message = result != null ? "很抱歉, 服务器正忙, 请稍候再试" : "网络连接错误! 请检查您的网络设置.";
                 UIHelper.HandleFetchFailure(client, result);
                 NotifyContentRequestCompleted(ea);

@@ -2,9 +2,8 @@ using System;
 using Galrinia.Caches;
 using Galrinia.Controls;
 using Galrinia.Utilities;
-using Galrinia.Utilities.UIHelper;
 using Galrinia.WebInterface;
-using Galrinia.Report.StatData;
+using Galrinia.Report;
 
 namespace Galrinia.Contents
 {
@@ -70,10 +69,10 @@ namespace Galrinia.Contents
             args.Request = _requestArgs;
             if (RequestResult.IsBadRequestResult(result))
             {
-                // A cancelled request fails; other failures only warn. A null result means the
-                // network failed, while a non-null bad result means the server did.
-                args.ErrorLevel = client.IoCancelled ? ErrorLevel.Failed : ErrorLevel.Warn;
-                args.ErrorCategory = result == null ? Utilities.ErrorCategory.BadNetwork : Utilities.ErrorCategory.BadServerResponse;
+                // A cancelled request is reported as cancelled, other failures as failed. A null
+                // result means the network failed, while a non-null bad result means the server did.
+                args.ErrorLevel = client.IoCancelled ? ErrorLevel.Canceled : ErrorLevel.Failed;
+                args.ErrorCategory = result == null ? Utilities.ErrorCategory.Network : Utilities.ErrorCategory.DataValidation;
 
                 args.Message = result == null ? "网络连接错误! 请检查您的网络设置." : "很抱歉, 服务器正忙, 请稍候再试";
                 client.HandleFetchFailure(result);
@@ -101,7 +100,7 @@ namespace Galrinia.Contents
 
             // Searches with results report the current page; a search with none is reported as
             // page 1 with a zero flag.
-            if(Convert.ToInt32(result.data.num) > 0)
+            if(System.Convert.ToInt32(result.data.num) > 0)
             {
                 StatData.AppStat.ReportSearch(this._requestArgs.Keywords, this._requestArgs.Page, 1);
             }

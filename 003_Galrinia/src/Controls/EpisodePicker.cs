@@ -4,12 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using Galrinia.AccessLib;
 using Galrinia.Download;
 using Microsoft.Phone.Controls;
 using Galrinia.Report;
-using Galrinia.Extnensions;
-using Galrinia.Media;
 using Galrinia.Utilities;
 
 namespace Galrinia.Controls

@@ -5,7 +5,6 @@ using Galrinia.Report;
 using Galrinia.WebInterface.Interfaces;
 using System.Windows.Controls;
 using Galrinia.Utilities;
-using Galrinia.Report.StatData;
 using Galrinia.Controls;
 
 namespace Galrinia.Controls
@@ -210,9 +209,9 @@ namespace Galrinia.Contents
 
             if (RequestResult.IsBadRequestResult(result))
             {
-                // A cancelled request is reported as Info rather than Failed, so callers can tell
+                // A cancelled request is reported as Canceled rather than Failed, so callers can tell
                 // it apart from a real error.
-                cArgs.ErrorLevel = client.IoCancelled ? ErrorLevel.Info : ErrorLevel.Failed;
+                cArgs.ErrorLevel = client.IoCancelled ? ErrorLevel.Canceled : ErrorLevel.Failed;
                 cArgs.Message = result == null ? "网络连接错误! 请检查您的网络设置." : "很抱歉, 服务器正忙, 请稍候再试";
                 UIHelper.HandleFetchFailure(client, result);
                 NotifyContentRequestCompleted(cArgs);

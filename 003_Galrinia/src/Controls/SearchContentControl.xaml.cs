@@ -208,13 +208,13 @@ namespace Galrinia.Controls
             }
         }
 
-        private void OnSearchResultItemTap(object sender, GestureEventArgs e)
+        private void OnSearchResultItemTap(object sender, System.Windows.Input.GestureEventArgs e)
         {
             MediaSearchResultItem item = (MediaSearchResultItem)((FrameworkElement)sender).DataContext;
             MediaDetailPage.Navigate(_parentPage, item.mid);
         }
 
-        private void OnSuggestionTap(object sender, GestureEventArgs e)
+        private void OnSuggestionTap(object sender, System.Windows.Input.GestureEventArgs e)
         {
             FrameworkElement element = (FrameworkElement)sender;
             SearchTipData tip = (SearchTipData)element.DataContext;

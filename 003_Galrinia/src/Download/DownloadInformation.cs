@@ -1,5 +1,5 @@
 using Galrinia.Utilities;
-using Galrinia.Utilities.UIHelper;
+using static Galrinia.Utilities.UIHelper;
 
 namespace Galrinia.Download
 {

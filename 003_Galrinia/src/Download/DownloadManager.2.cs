@@ -1,9 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Windows;
-using Galrinia.AccessLib;
-using Galrinia.Extnensions;
-using Galrinia.Log;
-using Galrinia.Storage;
 using Galrinia.UI;
 
 namespace Galrinia.Download

@@ -8,12 +8,9 @@ using System.Windows.Markup;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.BackgroundTransfer;
 using Galrinia.WebInterface;
-using Galrinia.WebInterface.Requests;
-using Galrinia.WebInterface.Responses;
-using Galrinia.WebInterface.Parameters;
 using Galrinia.WebInterface.Interfaces;
 using Galrinia.Utilities;
-using Galrinia.Report.StatData;
+using static Galrinia.Report.StatData;
 using Galrinia.Report;
 
 namespace Galrinia.Download

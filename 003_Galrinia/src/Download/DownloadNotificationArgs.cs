@@ -1,6 +1,5 @@
 using System;
 using Galrinia.Utilities;
-using Galrinia.Utilities.UIHelper;
 
 namespace Galrinia.Download
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using Galrinia.Utilities.AppDiagnostic;
 using System.IO;
 using System.ComponentModel;
 using System.Windows;

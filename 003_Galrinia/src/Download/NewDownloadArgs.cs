@@ -1,6 +1,5 @@
  
 using Coding4Fun.Phone.Controls;
-using Galrinia.Utilities.Localization;
 using Galrinia.Utilities;
 using System.Windows;
 using Galrinia.WebInterface;

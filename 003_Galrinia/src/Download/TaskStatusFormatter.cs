@@ -6,7 +6,6 @@ namespace Galrinia.Download
     using System.Windows.Data;
     using Galrinia.Utilities;
     using Microsoft.Phone.BackgroundTransfer;
-    using Galrinia.Utilities.IO;
     using Galrinia.Contents;
 
     /// <summary>

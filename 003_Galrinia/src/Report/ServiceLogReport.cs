@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.IO.IsolatedStorage;
-using System.Net;
 using Galrinia.Utilities;
 
 namespace Galrinia.Report
@@ -71,7 +70,7 @@ namespace Galrinia.Report
 
             // Behaviour logs keep the same sequence for the whole day, so every entry of a day
             // appends to one file, for example UB_winphone_<ver>_<id>_20121225_0.log.
-            if (logType == Galrinia.Report.LogType.UB)
+            if (logType == Galrinia.Report.LogType.ub)
             {
                 if (settings.Contains("ubSequence"))
                 {
@@ -237,7 +236,7 @@ namespace Galrinia.Report
                     zipReportFile.Read(buf, 0, buf.Length);
                     Parameters = new Dictionary<string, object>();
                     Parameters.Add(zipFileName, buf);
-                    var httpPostHelper = new HttpPostHelper();
+                    var httpPostHelper = new HttpMultipartPostHelper();
                     httpPostHelper.PostData(ReportUrl, Parameters);
                     // On a response containing "1" both the log and its zip are removed; on any
                     // other answer or error only the zip is removed, so the log is retried on the

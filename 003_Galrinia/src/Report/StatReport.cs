@@ -28,6 +28,15 @@ namespace Galrinia.Report
     }
 
     /// <summary>
+    /// Button ids for ReportButtonClick; the pages pass 12, 13, 16 and 17 to 23 as plain numbers.
+    /// </summary>
+    public enum UserBehaviorButton
+    {
+        RecommendPage = 1, Tag2 = 2, Tag3 = 3, Tag4 = 4, Tag5 = 5, Tag6 = 6, Tag7 = 7,
+        SearchPage = 8, DownloadPage = 9, PlayHistory = 10, ClearPlayHistory = 11, Tag14 = 14, SettingsPage = 15
+    }
+
+    /// <summary>
     /// Collects device and timing values and sends each report to the statistics server, also
     /// saving it to the local log.
     /// </summary>

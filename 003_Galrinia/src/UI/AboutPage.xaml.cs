@@ -7,7 +7,7 @@ using Microsoft.Phone.Controls;
 using Galrinia.WebInterface;
 using Galrinia.Utilities;
 using Microsoft.Phone.Tasks;
-using Galrinia.Report.StatData;
+using static Galrinia.Report.StatData;
 
 namespace Galrinia.UI
 {
@@ -52,7 +52,7 @@ namespace Galrinia.UI
 
 			switch (update.UpdateType)
 			{
-				case UpdateType.NoUpdate:
+				case UpdateType.None:
                     if (Application.Current.RootVisual is PhoneApplicationFrame) {
                         var current = (Application.Current.RootVisual as PhoneApplicationFrame).Content;
                         if (current is AboutPage)
@@ -61,7 +61,7 @@ namespace Galrinia.UI
                         }
                     }
 					break;
-				case UpdateType.OptionalUpdate:
+				case UpdateType.Prompt:
 					var option = MessageBox.Show("检测到可用更新, 建议您请点击确定进行更新", "更新提示", MessageBoxButton.OKCancel);
                     if (option == MessageBoxResult.OK)
 					{
@@ -69,7 +69,7 @@ namespace Galrinia.UI
 					}
 
 					break;
-				case UpdateType.MandatoryUpdate:
+				case UpdateType.Force:
 					MessageBoxResult result = MessageBox.Show("检测到重要更新, 您必须更新才可以继续使用", "更新提示", MessageBoxButton.OK);
 					// If the mandatory prompt does not return OK, the app exits; otherwise the
 					// user is sent to the Marketplace.

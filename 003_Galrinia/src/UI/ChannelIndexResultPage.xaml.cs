@@ -10,8 +10,7 @@ using Galrinia.Controls;
 using Galrinia.Contents;
 using Galrinia.WebInterface;
 using Galrinia.Utilities;
-using Galrinia.Utilities.UIHelper;
-using Galrinia.Report.StatData;
+using Galrinia.Report;
 
 namespace Galrinia.UI
 {

@@ -10,7 +10,7 @@ using Galrinia.Utilities;
 using Galrinia.WebInterface;
 using Galrinia.Controls;
 using Galrinia.Contents;
-using Galrinia.Report.StatData;
+using static Galrinia.Report.StatData;
 using System.Windows.Media.Imaging;
 
 namespace Galrinia.UI

@@ -1,8 +1,6 @@
 using Galrinia.Utilities;
 using Galrinia.WebInterface;
 using Galrinia.Contents;
-using Galrinia.Management;
-using Galrinia.Global;
 
 namespace Galrinia.UI
 {

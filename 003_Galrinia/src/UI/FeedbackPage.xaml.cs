@@ -14,8 +14,7 @@ using Galrinia.Utilities;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Security.Cryptography;
-using Galrinia.Report.StatData;
-using Galrinia.MeidaUtilities;
+using Galrinia.Report;
 
 namespace Galrinia.UI
 {
@@ -30,7 +29,7 @@ namespace Galrinia.UI
 
 		private void btnSubmit_Click(object sender, EventArgs e)
 		{
-            if (!AppStat.IsNetworkAvailable)
+            if (!StatData.IsNetworkAvailable)
             {
                 App.Instance.ToastNotification("没有可用的网络连接, 请检查您的网络设置");
                 return;

@@ -4,15 +4,12 @@ using System.ComponentModel;
 using Microsoft.Phone.Controls;
 using System.Windows.Controls;
 using Galrinia.WebInterface;
-using Galrinia.MeidaUtilities.DataModel;
 using Microsoft.Phone.Tasks;
 using Galrinia.Report;
 using Galrinia.Utilities;
 using System.IO.IsolatedStorage;
-using Galrinia.MeidaUtilities;
 using System.IO;
 using System.Collections.Generic;
-using Newtonsoft.Json;   
 using System.Collections;
 using System.Windows.Input;
 using System.Threading;
@@ -597,7 +594,7 @@ namespace Galrinia.UI
                     PinToStart("星影五星体育", "/Images/sport.png", "星影", "/Images/Background.png", "/UI/TileToChannelPage.xaml?channel=sport");
                     break;
                 case "ranking":
-                    PinToStart("星影榜", "/Images/ranking.png", "星影", "/Images/Background.png", "/UI/TileToChannelPage.xaml?channel=ranking");
+                    PinToStart("星影榜", "/Images/ranking.png", "星影", "/Images/Background.png", "/UI/TileToChannelPage.xaml?ranking=ranking");
                     break;
                 default:
                     break;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using Galrinia.Download;
-using Galrinia.UI.Controls;
 using Galrinia.Utilities;
 using Galrinia.WebInterface;
 

@@ -17,10 +17,7 @@ using Galrinia.Caches;
 using Galrinia.Contents;
 using Galrinia.Controls;
 using Galrinia.Download;
-using Galrinia.Global;
-using Galrinia.Management;
 using Galrinia.Report;
-using Galrinia.Report.StatData;
 using Galrinia.Utilities;
 
 

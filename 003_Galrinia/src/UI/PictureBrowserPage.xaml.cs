@@ -12,7 +12,7 @@ using System.Windows.Media.Imaging;
 using Galrinia.Contents;
 using Galrinia.Report;
 using Galrinia.Utilities;
-using Galrinia.Utilities.UIHelper;
+using static Galrinia.Utilities.UIHelper;
 using Galrinia.WebInterface;
 using Microsoft.Phone.Controls;
 using Microsoft.Xna.Framework.Media;

@@ -9,7 +9,7 @@ using System.IO.IsolatedStorage;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 using Galrinia.Utilities;
-using Galrinia.Utilities.UIHelper;
+using static Galrinia.Utilities.UIHelper;
 using Galrinia.Caches;
 using Galrinia.Contents;
 

@@ -12,7 +12,7 @@ using Microsoft.Phone.Shell;
 using System.Threading;
 using Galrinia.Caches;
 using Galrinia.Report;
-using Galrinia.Report.FirstBuffering;
+using static Galrinia.Report.FirstBuffering;
 using Galrinia.Controls;
 using Galrinia.Utilities;
 using System.Windows.Input;
@@ -1487,7 +1487,7 @@ namespace Galrinia.UI
                 // FirstRequestSize * 300 bytes, capped at the file length. Nothing is built from
                 // the current data.
                 if(headerLength == 0 &&
-                    !Mp4MediaStreamSource.GetMovieHeadInfoNeedLength(e.Result, ref headerLength))
+                    !Mp4MediaStreamSource.GetMovieHeadInfoNeedLength(e.Result, out headerLength))
                 { 
                     headerLength = 0;
                     long num = (long)(Math.Min(Mp4MediaStreamSource.FirstRequestSize * 300, _mediaRequest.FileLength));

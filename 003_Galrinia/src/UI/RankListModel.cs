@@ -1,5 +1,5 @@
 using System.Collections.ObjectModel;
-using Galrinia.Utilities.UIHelper;
+using static Galrinia.Utilities.UIHelper;
 
 namespace Galrinia.UI
 {

@@ -1,7 +1,6 @@
 namespace Galrinia.UI
 {
   using System;
-  using Galrinia.Report.StatData;
   using Galrinia.Utilities;
   using Microsoft.Phone.Controls;
   using System.Windows;

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Galrinia.Report.StatData;
+using static Galrinia.Report.StatData;
 using Galrinia.Utilities;
 using Galrinia.WebInterface;
 using Microsoft.Phone.Controls;
@@ -13,6 +13,8 @@ namespace Galrinia.UI
 {
     public partial class RecommendedPage : INotifyPropertyChanged
     {
+        public static Uri Uri { get { return new Uri("/UI/RecommendedPage.xaml", UriKind.Relative); } }
+
         public List<MediaFocusImage> Images
         {
             get

@@ -1,5 +1,5 @@
 using Galrinia.Utilities;
-using Galrinia.Utilities.UIHelper;
+using static Galrinia.Utilities.UIHelper;
 using Galrinia.WebInterface;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -62,9 +62,9 @@ namespace Galrinia.UI
             _ranks = new ObservableCollection<TopRankingDetailData>();
 
             // Insertion order sets the display order: daily, weekly, then overall.
-            _ranks.Add(new TopRankingDetailData(RankType.Daily));
-            _ranks.Add(new TopRankingDetailData(RankType.Weekly));
-            _ranks.Add(new TopRankingDetailData(RankType.Overall));
+            _ranks.Add(new TopRankingDetailData(RankType.DailyRank));
+            _ranks.Add(new TopRankingDetailData(RankType.WeeklyRank));
+            _ranks.Add(new TopRankingDetailData(RankType.TotalRank));
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace Galrinia.UI
             /// </summary>
             private List<ItemData> _topRankingItems;
 
-            public TopRankingDetailData(RankType type = RankType.Daily, MediaRankingRequestResult result = null)
+            public TopRankingDetailData(RankType type = RankType.DailyRank, MediaRankingRequestResult result = null)
             {
                 Update(type, result);
             }
@@ -120,11 +120,11 @@ namespace Galrinia.UI
                 {
                     switch (_type)
                     {
-                        case RankType.Daily:
+                        case RankType.DailyRank:
                             return StringTable.AppRankTypeDaily;
-                        case RankType.Weekly:
+                        case RankType.WeeklyRank:
                             return StringTable.AppRankTypeWeekly;
-                        case RankType.Overall:
+                        case RankType.TotalRank:
                             return StringTable.AppRankTypeTotal;
                         default:
                             return string.Empty;
@@ -203,11 +203,11 @@ namespace Galrinia.UI
                     {
                         switch (_item.RankingTrend)
                         {
-                            case RankingTrend.TREND_UP:
+                            case RankingTrend.Ascend:
                                 return _iconAscend;
-                            case RankingTrend.TREND_STEADY:
+                            case RankingTrend.Steady:
                                 return _iconSteady;
-                            case RankingTrend.TREND_DOWN:
+                            case RankingTrend.Descend:
                                 return _iconDescend;
                             default:
                                 // An unrecognised trend shows no icon.

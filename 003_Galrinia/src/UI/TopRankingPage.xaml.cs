@@ -99,10 +99,10 @@ namespace Galrinia.UI
         // Statistic ids 21 and 22 are daily and weekly; every other rank type shares 23.
         switch (rankType)
         {
-          case RankType.Daily:
+          case RankType.DailyRank:
             Galrinia.Report.StatData.AppStat.ReportButtonClick(21);
             break;
-          case RankType.Weekly:
+          case RankType.WeeklyRank:
             Galrinia.Report.StatData.AppStat.ReportButtonClick(22);
             break;
           default:

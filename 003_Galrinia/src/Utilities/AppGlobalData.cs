@@ -8,7 +8,6 @@ using System.Windows;
 using Galrinia.WebInterface;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
-using Galrinia.MediaUtilities;
 using Galrinia.Report;
 using Galrinia.UI;
 

@@ -8,7 +8,7 @@ using Microsoft.Phone;
 using Microsoft.Phone.Controls;
 using System.Runtime.Serialization;
 
-using Galrinia.Utilities.UIHelper;
+using static Galrinia.Utilities.UIHelper;
 
 namespace Galrinia.Utilities
 {

@@ -1,5 +1,4 @@
 using System;
-using Galrinia.AccessLib;
 using System.Windows;
 using Microsoft.Phone.Controls;
 using System.IO.IsolatedStorage;

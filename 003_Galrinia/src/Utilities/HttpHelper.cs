@@ -41,7 +41,7 @@ namespace Galrinia.Utilities
         }
     }
 
-    public class HttpPostHelper
+    public class HttpMultipartPostHelper
     {
         /// <summary>
         /// Held in a field between the async steps, so one instance must not post twice at once or

@@ -97,20 +97,15 @@ namespace Galrinia.Utilities
 
     }
 
-    public class DownloadStringCompletedEventArgs : EventArgs
+    public class HttpPostState
     {
-        public string Result { get; private set; }
-        public System.Exception Error { get; private set; }
+        public HttpWebRequest Request { get; private set; }
+        public byte[] PostData { get; private set; }
 
-        public DownloadStringCompletedEventArgs(string result)
+        public HttpPostState(HttpWebRequest request, string postData)
         {
-            this.Result = result;
+            this.Request = request;
+            this.PostData = Encoding.UTF8.GetBytes(postData);
         }
-
-        public DownloadStringCompletedEventArgs(System.Exception ex)
-        {
-            this.Error = ex;
-        }
-
     }
 }

@@ -1,7 +1,4 @@
 using Coding4Fun.Phone.Controls;
-using Galrinia.JobsfeService.Entertainments;
-using Galrinia.MeidaUtilities;
-using Galrinia.PlayRecorder;
 using Galrinia.Report;
 using Galrinia.WebInterface;
 using Microsoft.Phone;

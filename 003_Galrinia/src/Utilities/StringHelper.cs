@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Galrinia.Utilities
 {
-    public class StringHelper
+    public static class StringHelper
     {
         /// <summary>
         /// Joins the items with a separator and drops the final one; for [1,2,3] the result is "1 2
@@ -50,7 +50,7 @@ namespace Galrinia.Utilities
         /// <summary>
         /// Null or unparsable text returns valueOnFail; an out-of-range number also fails to parse.
         /// </summary>
-        public static int IntParse(string value, int valueOnFail = 0)
+        public static int IntParse(this string value, int valueOnFail = 0)
         {
             int tmp;
             if (value != null && int.TryParse(value, out tmp))

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Galrinia.Controls;
-using Galrinia.Report.StatData;
+using static Galrinia.Report.StatData;
 using Galrinia.WebInterface;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
@@ -21,7 +21,7 @@ namespace Galrinia.Utilities
     /// Static helpers shared by pages: visual-tree search, press effects, playback navigation,
     /// error prompts, download setup and colour parsing.
     /// </summary>
-    public class UIHelper
+    public static class UIHelper
     {
         /// <summary>
         /// 在 page 及其子元素树中查找指定类型的元素。当 n = 0 时，将返回第一个找到的元素。
@@ -81,7 +81,7 @@ namespace Galrinia.Utilities
             }
         }
 
-        public static void PlayMicroVideo(Page currentPage, MediaItem mediaItem)
+        public static void PlayMicroVideo(this Page currentPage, MediaItem mediaItem)
         {
             MediaEpisode eps = new MediaEpisode();
             eps.medianame = mediaItem.name;
@@ -151,7 +151,7 @@ namespace Galrinia.Utilities
             }
         }
 
-        public static void HandleContentRequestComplete(IForegroundPage page, object sender, ContentRequestCompletedArgs e)
+        public static void HandleContentRequestComplete(this IForegroundPage page, object sender, ContentRequestCompletedArgs e)
         {
             // 提示错误信息
             MediaListView listView = sender as MediaListView;
@@ -204,7 +204,7 @@ namespace Galrinia.Utilities
         /// Overload with no page check: it always prompts when client.Error is set, and does
         /// nothing when the error is null.
         /// </summary>
-        public static void HandleFetchFailure(GalriniaClient client, RequestResult result)
+        public static void HandleFetchFailure(this GalriniaClient client, RequestResult result)
         {
             if (client.Error != null)
             {
@@ -254,7 +254,7 @@ namespace Galrinia.Utilities
         /// Navigate BACK to the previous page if there is sufficient entries in the back stack.
         /// </summary>
         /// <param name="page">The page calls the method</param>
-        public static void SafeGoBack(PhoneApplicationPage page)
+        public static void SafeGoBack(this PhoneApplicationPage page)
         {
             // Every caller must implement IForegroundPage, or this throws.
             IForegroundPage fpage = page as IForegroundPage;
@@ -275,7 +275,7 @@ namespace Galrinia.Utilities
         /// A null or empty message hides the indicator. Otherwise an indeterminate indicator is
         /// created once per page and then reused.
         /// </summary>
-        public static void SetProgressIndicator(PhoneApplicationPage page, string message = null)
+        public static void SetProgressIndicator(this PhoneApplicationPage page, string message = null)
         {
             ProgressIndicator indicator = SystemTray.GetProgressIndicator(page);
             if (string.IsNullOrEmpty(message))
