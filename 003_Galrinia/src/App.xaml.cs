@@ -428,6 +428,9 @@ namespace Galrinia
             // 处理导航故障
             this.RootFrame.NavigationFailed += OnRootFrameNavigationFailed;
 
+            // 崩溃后的导航生成崩溃报告
+            this.RootFrame.Navigated += OnRootFrameNavigated;
+
             // 确保我们还没有被再次初始化
             phoneApplicationInitialized = true;
         }
