@@ -40,7 +40,7 @@ namespace Galrinia.Utilities
             return string.Empty;
         }
 
-        public static string Copy(string source)
+        public static string Copy(this string source)
         {
             if (source == null) return null;
 

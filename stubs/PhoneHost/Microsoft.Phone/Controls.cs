@@ -25,7 +25,7 @@ namespace Microsoft.Phone.Controls
     {
     }
 
-    public class PhoneApplicationPage : Page
+    public partial class PhoneApplicationPage : Page
     {
     }
 }

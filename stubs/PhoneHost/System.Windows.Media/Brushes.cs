@@ -32,7 +32,7 @@ namespace System.Windows.Media
         public Color Color { get; set; }
     }
 
-    public static class VisualTreeHelper
+    public static partial class VisualTreeHelper
     {
         public static int GetChildrenCount(DependencyObject reference)
         {

@@ -55,7 +55,7 @@ namespace System.Windows.Media.Imaging
         }
     }
 
-    public sealed class WriteableBitmap : BitmapSource
+    public sealed partial class WriteableBitmap : BitmapSource
     {
         public WriteableBitmap(BitmapSource source)
         {

@@ -9,7 +9,7 @@ using System.Windows.Navigation;
 
 namespace System.Windows.Controls
 {
-    public class Control : FrameworkElement
+    public partial class Control : FrameworkElement
     {
     }
 
@@ -23,7 +23,7 @@ namespace System.Windows.Controls
         public UIElement Content { get; set; }
     }
 
-    public class Panel : FrameworkElement
+    public partial class Panel : FrameworkElement
     {
         public Panel()
         {
@@ -37,7 +37,7 @@ namespace System.Windows.Controls
     {
     }
 
-    public class Grid : Panel
+    public partial class Grid : Panel
     {
     }
 
@@ -50,16 +50,16 @@ namespace System.Windows.Controls
         public UIElement Child { get; set; }
     }
 
-    public class TextBlock : FrameworkElement
+    public partial class TextBlock : FrameworkElement
     {
         public string Text { get; set; }
     }
 
-    public class Image : FrameworkElement
+    public partial class Image : FrameworkElement
     {
     }
 
-    public class ScrollViewer : ContentControl
+    public partial class ScrollViewer : ContentControl
     {
     }
 
@@ -81,7 +81,7 @@ namespace System.Windows.Controls
     {
     }
 
-    public class Page : UserControl
+    public partial class Page : UserControl
     {
         public NavigationService NavigationService { get; internal set; }
     }
@@ -127,7 +127,7 @@ namespace System.Windows.Controls.Primitives
 
 namespace System.Windows.Input
 {
-    public class GestureEventArgs : RoutedEventArgs
+    public partial class GestureEventArgs : RoutedEventArgs
     {
     }
 
@@ -139,7 +139,7 @@ namespace System.Windows.Input
     {
     }
 
-    public class MouseEventArgs : RoutedEventArgs
+    public partial class MouseEventArgs : RoutedEventArgs
     {
     }
 
@@ -188,7 +188,7 @@ namespace System.Windows.Navigation
         public Uri Source { get; set; }
     }
 
-    public class NavigationService
+    public partial class NavigationService
     {
         public bool CanGoBack { get; internal set; }
 
@@ -226,7 +226,7 @@ namespace System.Windows.Ink
 
 namespace System.Windows.Media.Animation
 {
-    public class Storyboard
+    public partial class Storyboard
     {
     }
 }

@@ -7,7 +7,7 @@ using System.Windows.Threading;
 
 namespace System.Windows
 {
-    public class DependencyObject
+    public partial class DependencyObject
     {
         private readonly Dictionary<DependencyProperty, object> _values = new Dictionary<DependencyProperty, object>();
 
@@ -106,7 +106,7 @@ namespace System.Windows
         public double Bottom { get; set; }
     }
 
-    public class UIElement : DependencyObject
+    public partial class UIElement : DependencyObject
     {
         public Visibility Visibility { get; set; }
 
@@ -119,7 +119,7 @@ namespace System.Windows
         public event MouseEventHandler MouseMove;
     }
 
-    public class FrameworkElement : UIElement
+    public partial class FrameworkElement : UIElement
     {
         private readonly Dictionary<string, object> _names = new Dictionary<string, object>();
 
