@@ -49,7 +49,7 @@ namespace Galrinia.Caches
             AbsoluteExpiration = DateTime.Now.Add(expiration);
             // A new GUID name per write means Update can switch to the new file and then drop the
             // old one.
-            FilePath = _directory + "\\" + Guid.NewGuid().ToString() + ".cch";
+            FilePath = _directory + "/" + Guid.NewGuid().ToString() + ".cch";
 
             using (IsolatedStorageFile file = IsolatedStorageFile.GetUserStoreForApplication())
             {
@@ -225,10 +225,10 @@ namespace Galrinia.Caches
                 {
                     // Files are deleted first because IsolatedStorageFile.DeleteDirectory fails on
                     // a non-empty directory. Rows keeping the old paths then read back as null.
-                    string[] filesNames = storeFile.GetFileNames(_directory + "\\*");
+                    string[] filesNames = storeFile.GetFileNames(_directory + "/*");
                     foreach (string filesName in filesNames)
                     {
-                        storeFile.DeleteFile(_directory + "\\" + filesName);
+                        storeFile.DeleteFile(_directory + "/" + filesName);
                     }
 
                     storeFile.DeleteDirectory(_directory);
@@ -248,13 +248,13 @@ namespace Galrinia.Caches
             {
                 if (storeFile.DirectoryExists(_directory))
                 {
-                    string[] filesNames = storeFile.GetFileNames(_directory + "\\*");
+                    string[] filesNames = storeFile.GetFileNames(_directory + "/*");
                     if (filesNames != null && filesNames.Length > 0)
                     {
                         string[] files = new string[filesNames.Length];
                         for (int i = 0; i < filesNames.Length; i++)
                         {
-                            files[i] = _directory + "\\" + filesNames[i];
+                            files[i] = _directory + "/" + filesNames[i];
                         }
                         return files;
                     }

@@ -31,7 +31,7 @@ namespace Galrinia.Caches
             ImageTable table = new ImageTable();
             table.PicureUrl = url;
             // A new GUID file name keeps two entries from sharing one file, even for the same URL.
-            table.ImagePath = _directory + "\\" + Guid.NewGuid().ToString() + ".jpg";
+            table.ImagePath = _directory + "/" + Guid.NewGuid().ToString() + ".jpg";
             bool success = table.SaveImage(stream);
             if (!success)
             {
@@ -53,13 +53,13 @@ namespace Galrinia.Caches
             {
                 if (store.DirectoryExists(_directory))
                 {
-                    string[] files = store.GetFileNames(_directory + "\\*");
+                    string[] files = store.GetFileNames(_directory + "/*");
                     if (null != files && files.Length > 0)
                     {
                         string[] fullNames = new string[files.Length];
                         for (int i = 0; i < files.Length; i++)
                         {
-                            fullNames[i] = _directory + "\\" + files[i];
+                            fullNames[i] = _directory + "/" + files[i];
                         }
                         return fullNames;
                     }

@@ -207,7 +207,7 @@ namespace Galrinia.Report
             for (var i = files.Length - 1; i >= 0; i--)
             {
                 var filename = files[i];
-                string filePath = dir + "\\" + filename;
+                string filePath = dir + "/" + filename;
                 string[] ss = filename.Split('_');
                 int dateSpan = DateHelper.GetDateSpan(ss[4], DateTime.Now.Date.ToString("yyyyMMdd"), "yyyyMMdd");
 
@@ -237,7 +237,6 @@ namespace Galrinia.Report
                     Parameters = new Dictionary<string, object>();
                     Parameters.Add(zipFileName, buf);
                     var httpPostHelper = new HttpMultipartPostHelper();
-                    httpPostHelper.PostData(ReportUrl, Parameters);
                     // On a response containing "1" both the log and its zip are removed; on any
                     // other answer or error only the zip is removed, so the log is retried on the
                     // next upload.
@@ -261,6 +260,7 @@ namespace Galrinia.Report
                             FileHelper.DeleteFile(zipFileName);
                         }
                     };
+                    httpPostHelper.PostData(ReportUrl, Parameters);
                 }
             }
         }
@@ -273,7 +273,6 @@ namespace Galrinia.Report
                 StatData.AppStat.ApplicationVersion, string.Empty, StatData.AppStat.UserIdentifier);
 
             var httpGetHelper = new HttpGetHelper();
-            httpGetHelper.ExecuteGetReuqest(uploadDetalUrl);
             // Behaviour logs are uploaded only when the config response contains "1".
             httpGetHelper.DownloadStringCompleted += delegate(Object sender, DownloadStringCompletedEventArgs e)
             {
@@ -286,6 +285,7 @@ namespace Galrinia.Report
                     }
                 }
             };
+            httpGetHelper.ExecuteGetReuqest(uploadDetalUrl);
         }
     }
 }

@@ -178,7 +178,7 @@ namespace Galrinia.Utilities
                     {
                         // Lists the files directly inside the directory; null when it does not
                         // exist or listing fails.
-                        files = isoStore.GetFileNames(dir + "\\*");
+                        files = isoStore.GetFileNames(dir + "/*");
                     }
                 }
                 catch (Exception) { }

@@ -60,7 +60,6 @@ namespace Galrinia.Utilities
         public ReqWebMediaData()
         {
             webClient.OpenReadCompleted += OnMediaStreamRequestComplete;
-            webClient.Headers["Connection"] = "Keep-Alive";
             // Sets a 1 s tick and a 20 s timeout on the shared static timer; each new instance
             // adds one more handler.
             WebTimeOut.Init(1000, 20);
