@@ -1,6 +1,7 @@
 // Stand-in for the phone's Microsoft.Phone.Net.NetworkInformation (not .NET's System.Net.NetworkInformation types of
 // the same names): whether a network is there, the type of the interface in use, and the change notices, all read
-// from this machine's interfaces.
+// from this machine's interfaces, unless a caller playing a network state has set IsNetworkAvailable or the
+// interface type.
 using System.Linq;
 using SysNet = System.Net.NetworkInformation;
 
@@ -50,9 +51,12 @@ namespace Microsoft.Phone.Net.NetworkInformation
             };
         }
 
+        private static bool? _isNetworkAvailable;
+
         public static bool IsNetworkAvailable
         {
-            get { return SysNet.NetworkInterface.GetIsNetworkAvailable(); }
+            get { return _isNetworkAvailable ?? SysNet.NetworkInterface.GetIsNetworkAvailable(); }
+            set { _isNetworkAvailable = value; }
         }
 
         public static event System.EventHandler<NetworkNotificationEventArgs> NetworkAvailabilityChanged;
@@ -60,11 +64,15 @@ namespace Microsoft.Phone.Net.NetworkInformation
 
     public static class NetworkInterface
     {
+        private static NetworkInterfaceType? _networkInterfaceType;
+
         /// <summary>The type of the first interface that is up, other than loopback and tunnels.</summary>
         public static NetworkInterfaceType NetworkInterfaceType
         {
             get
             {
+                if (_networkInterfaceType != null)
+                    return _networkInterfaceType.Value;
                 SysNet.NetworkInterface nic = SysNet.NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(n =>
                     n.OperationalStatus == SysNet.OperationalStatus.Up && n.NetworkInterfaceType != SysNet.NetworkInterfaceType.Loopback
                     && n.NetworkInterfaceType != SysNet.NetworkInterfaceType.Tunnel);
@@ -78,6 +86,7 @@ namespace Microsoft.Phone.Net.NetworkInformation
                     default: return NetworkInterfaceType.Ethernet;
                 }
             }
+            set { _networkInterfaceType = value; }
         }
     }
 }

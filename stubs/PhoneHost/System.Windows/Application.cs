@@ -22,6 +22,7 @@ namespace System.Windows
             Host = new SilverlightHost();
             Resources = new ResourceDictionary();
             ApplicationLifetimeObjects = new List<object>();
+            System.Net.ReadStreamBuffering.Register();
         }
 
         public static Application Current { get; private set; }

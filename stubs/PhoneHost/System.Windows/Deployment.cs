@@ -1,5 +1,6 @@
 // Stand-in for Silverlight's System.Windows.Deployment and System.Windows.Threading.Dispatcher:
-// the phone's UI thread, one thread of its own that runs the queued actions one after another.
+// the phone's UI thread, one thread of its own that runs the queued actions one after another. As on the phone, the
+// thread's SynchronizationContext is the dispatcher's, so a WebClient started there raises its events there.
 using System.Collections.Concurrent;
 using System.Threading;
 using System.Windows.Threading;
@@ -54,6 +55,7 @@ namespace System.Windows.Threading
 
         private void Run()
         {
+            SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(this));
             foreach (var action in _queue.GetConsumingEnumerable())
             {
                 try
