@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Galrinia.Caches;
+using Galrinia.Download;
+using Galrinia.Report;
+using Galrinia.Utilities;
+using Galrinia.WebInterface;
+using Galrinia.WebInterface.Interfaces;
+using Xunit;
+
+/// <summary>The rules the jobs rest on, where a fault would break a job.</summary>
+[Collection("server")]
+public class CacheRules
+{
+    public CacheRules(ServerFixture server) { Phone.Start(); }
+
+    static MediaDetailRequestResult Fetch(CacheManageUtility<MediaDetailRequestArgs, MediaDetailRequestResult> cache, string mid)
+    {
+        var done = new TaskCompletionSource<MediaDetailRequestResult>();
+        AsyncIoCompletedHandler<MediaDetailRequestResult> handler = (c, r) => done.TrySetResult(r);
+        cache.FetchCompleted += handler;
+        try
+        {
+            Assert.True(cache.AsyncFetch(new MediaDetailRequestArgs(mid)));
+            return done.Wait();
+        }
+        finally { cache.FetchCompleted -= handler; }
+    }
+
+    static CacheManageUtility<MediaDetailRequestArgs, MediaDetailRequestResult> Cache(TimeSpan expiration, List<string> updates)
+    {
+        var cache = new CacheManageUtility<MediaDetailRequestArgs, MediaDetailRequestResult>(typeof(IMediaDetailFetch), expiration);
+        cache.UpdateCompleted += (old, now) => updates.Add(old.data.mid);
+        return cache;
+    }
+
+    [Fact]
+    public void AFreshCacheAnswersAndAnExpiredOneIsFetchedAgain()
+    {
+        var updates = new List<string>();
+        var fresh = Cache(TimeSpan.FromHours(1), updates);
+        Fetch(fresh, "c2");
+        Assert.Equal("c2", Fetch(fresh, "c2").data.mid);
+        Assert.Empty(updates);
+
+        var expired = Cache(TimeSpan.Zero, updates);
+        Fetch(expired, "v2");
+        Assert.Equal("v2", Fetch(expired, "v2").data.mid);
+        Assert.Equal(new[] { "v2" }, updates);
+    }
+
+    [Fact]
+    public void ABadReplyFallsBackToTheStaleCacheOrIsPassedOnWithoutOne()
+    {
+        var expired = Cache(TimeSpan.Zero, new List<string>());
+        Fetch(expired, "e2");
+        Phone.Offline(() =>
+        {
+            Assert.Equal("e2", Fetch(expired, "e2").data.mid);
+            Assert.True(RequestResult.IsBadRequestResult(Fetch(expired, "e3")));
+        });
+    }
+}
+
+[Collection("server")]
+public class DownloadRules
+{
+    public DownloadRules(ServerFixture server) { Phone.Start(); }
+
+    static NewDownloadArgs Args(string hash)
+    {
+        return new NewDownloadArgs
+        {
+            name = hash, hash = hash, mid = "m", mtype = "movie", path = "/download/" + hash,
+            url = "http://dispatch.video.example/mp4down?hash=" + hash, mpurl = "http://dispatch.video.example/mp4play?hash=" + hash
+        };
+    }
+
+    static bool New(NewDownloadArgs args)
+    {
+        bool accepted = false;
+        Phone.Ui(() => accepted = DownloadManager.Instance.NewDownload(args));
+        return accepted;
+    }
+
+    [Fact]
+    public void NoMoreThanMaxDownloads()
+    {
+        var notes = new Notes();
+        Phone.Ui(() => DownloadManager.Instance.RemovalAll());
+        Phone.Offline(() =>
+        {
+            for (int i = 0; i < DownloadManager.MaxDownloads; i++)
+                Assert.True(New(Args("full" + i)));
+            Assert.False(New(Args("one-more")));
+        });
+        notes.Until("one-more", DownloadNotificationType.DownloadLimitReached);
+        Assert.Equal(new[] { DownloadNotificationType.DownloadLimitReached }, notes.Of("one-more"));
+        for (int i = 0; i < DownloadManager.MaxDownloads; i++)
+            notes.Until("full" + i, DownloadNotificationType.DownloadFailed);
+        Phone.Ui(() => DownloadManager.Instance.RemovalAll());
+        Assert.True(New(Args("after")));
+        Phone.Ui(() => DownloadManager.Instance.RemoveDownload("after"));
+    }
+
+    [Fact]
+    public void AFailedDownloadIsToldAfterItsCreationAndARetryCompletesIt()
+    {
+        var notes = new Notes();
+        string hash = Jobs.Detail("m5").pinfos.Movie.hashid;
+        Phone.Offline(() =>
+        {
+            Assert.True(New(Args(hash)));
+            notes.Until(hash, DownloadNotificationType.DownloadFailed);
+        });
+        Phone.Ui(() => Assert.True(DownloadManager.Instance.RetryDownload(hash)));
+        notes.Until(hash, DownloadNotificationType.DownloadCompleted);
+        Assert.Equal(new[] { DownloadNotificationType.DownloadCreated, DownloadNotificationType.DownloadFailed, DownloadNotificationType.DownloadCompleted }, notes.Of(hash));
+        Assert.NotNull(AppGlobalData.GetLocalMediaFilePath(hash));
+        Phone.Ui(() => DownloadManager.Instance.RemovalAll());
+        Assert.Null(AppGlobalData.GetLocalMediaFilePath(hash));
+    }
+}
+
+[Collection("server")]
+public class LogRules
+{
+    public LogRules(ServerFixture server) { Phone.Start(); }
+
+    /// <summary>Writes a usage log dated the given number of days ago, named as CreateFileName names them.</summary>
+    internal static string Log(int daysAgo, string action)
+    {
+        string name = null;
+        Phone.Ui(() =>
+        {
+            name = string.Format("ub_winphone_{0}_{1}_{2:yyyyMMdd}_0.log", AppSettings.ApplicationVersion, AppSettings.UserIdentifier, DateTime.Now.Date.AddDays(-daysAgo));
+            ServiceLogReport.Savelog(action, "0", "", new Dictionary<string, string> { ["k"] = "v" }, name);
+        });
+        return name;
+    }
+
+    [Fact]
+    public void LogsOlderThanSixDaysAreDeletedUnsentAndTodaysIsKept()
+    {
+        string week = Log(7, "old"), six = Log(6, "recent"), today = Log(0, "today");
+        Phone.Ui(() => new ServiceLogReport(LogType.ub).UploadLog("UBLogs"));
+        Phone.Until(() => !Phone.Exists("UBLogs/" + six));
+        Assert.False(Phone.Exists("UBLogs/" + week));
+        Assert.True(Phone.Exists("UBLogs/" + today));
+        var sent = Stubs.Server.Records.Select(r => r.Values.GetValueOrDefault("file")).ToList();
+        Assert.Contains(six + ".zip", sent);
+        Assert.DoesNotContain(week + ".zip", sent);
+        Assert.DoesNotContain(today + ".zip", sent);
+    }
+}
