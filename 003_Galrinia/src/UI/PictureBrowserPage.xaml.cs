@@ -486,13 +486,13 @@ namespace Galrinia.UI
             {
                 if (storage.DirectoryExists("ImageCache"))
                 {
-                    string[] ss = storage.GetFileNames("ImageCache\\*");
+                    string[] ss = storage.GetFileNames("ImageCache/*");
 
                     if (ss.Length > 0)
                     {
                         for (int i = 0; i < ss.Length; i++)
                         {
-                            storage.DeleteFile("ImageCache\\" + ss[i]);
+                            storage.DeleteFile("ImageCache/" + ss[i]);
                         }
                     }
                 }
@@ -801,14 +801,14 @@ namespace Galrinia.UI
 
                     // CreateFile replaces any earlier cache file with the same name. The image is
                     // re-encoded as JPEG at quality 100.
-                    using (IsolatedStorageFileStream imageFile = storage.CreateFile("ImageCache\\" + fileName))
+                    using (IsolatedStorageFileStream imageFile = storage.CreateFile("ImageCache/" + fileName))
                     {
                         imageBitmap.SaveJpeg(imageFile, imageBitmap.PixelWidth, imageBitmap.PixelHeight, 0, 100);
                     }
 
                     // The library is given a fresh read stream of the finished file, because the
                     // write stream has been closed by then.
-                    using (IsolatedStorageFileStream isoFileStream = storage.OpenFile("ImageCache\\" + fileName, FileMode.Open, FileAccess.Read))
+                    using (IsolatedStorageFileStream isoFileStream = storage.OpenFile("ImageCache/" + fileName, FileMode.Open, FileAccess.Read))
                     {
                         library.SavePicture(fileName, isoFileStream);
 
