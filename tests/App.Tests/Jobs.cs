@@ -359,18 +359,13 @@ public class Jobs
         Assert.Contains(Stubs.Server.Records, r => r.Host == "update.example" && r.Values["client"] == "winphone");
         Assert.Contains(Stubs.Server.Records, r => r.Values.GetValueOrDefault("file") == old + ".zip" && r.Values[old].Contains("ubhomebtn"));
 
-        // A crash report is saved and uploaded, as App.OnRootFrameNavigated does after a crash.
-        Exception crash;
-        try { throw new InvalidOperationException("崩溃"); } catch (Exception e) { crash = e; }
-        string name = null;
-        Phone.Ui(() =>
-        {
-            name = ServiceLogReport.CreateFileName(LogType.crash);
-            ServiceLogReport.Savelog(new CrashReport(crash).Parameters, name);
-            new ServiceLogReport(LogType.crash).UploadLog("CrashLogs");
-        });
+        // A crash on the UI thread: App goes back to the main page, and that navigation saves and uploads the report.
+        System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() => throw new InvalidOperationException("崩溃"));
+        Phone.Until(() => Stubs.Server.Records.Any(r => r.Values.GetValueOrDefault("type") == "crash"));
+        var crash = Stubs.Server.Records.First(r => r.Values.GetValueOrDefault("type") == "crash");
+        string name = crash.Values["file"].Replace(".zip", "");
+        Assert.Contains("[崩溃]", crash.Values[name]);
         Phone.Until(() => !Phone.Exists("CrashLogs/" + name));
-        Assert.Contains(Stubs.Server.Records, r => r.Values.GetValueOrDefault("file") == name + ".zip" && r.Values["type"] == "crash" && r.Values[name].Contains("[崩溃]"));
     }
 
     [Fact]

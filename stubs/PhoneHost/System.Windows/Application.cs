@@ -37,6 +37,15 @@ namespace System.Windows
 
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
 
+        /// <summary>What the host does with an exception that no one on the UI thread caught.</summary>
+        internal bool RaiseUnhandledException(Exception e)
+        {
+            var args = new ApplicationUnhandledExceptionEventArgs(e, false);
+            if (UnhandledException != null)
+                UnhandledException(this, args);
+            return args.Handled;
+        }
+
         /// <summary>Loads the XAML at "/Assembly;component/path" into the component.</summary>
         public static void LoadComponent(object component, Uri resourceLocator)
         {

@@ -96,9 +96,12 @@ namespace System.Windows.Controls
 
         public event NavigationFailedEventHandler NavigationFailed;
 
+        /// <summary>Nothing is shown; the frame reports the new page as navigated to.</summary>
         public bool Navigate(Uri source)
         {
-            return false;
+            if (Navigated != null)
+                Navigated(this, new NavigationEventArgs { Uri = source, NavigationMode = NavigationMode.New });
+            return true;
         }
 
         public void GoBack()

@@ -64,9 +64,10 @@ namespace System.Windows.Threading
                 }
                 catch (Exception e)
                 {
-                    // An unhandled exception on the phone's UI thread goes to Application.UnhandledException;
-                    // here it is written out and the thread goes on.
-                    Console.Error.WriteLine(e);
+                    // As on the phone, an unhandled exception on the UI thread goes to Application.UnhandledException;
+                    // one that stays unhandled is written out, and the thread goes on.
+                    if (Application.Current == null || !Application.Current.RaiseUnhandledException(e))
+                        Console.Error.WriteLine(e);
                 }
             }
         }
