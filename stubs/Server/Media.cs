@@ -82,6 +82,11 @@ namespace Stubs
                 ctx.Response.Headers.Location = "http://media.video.example/file/" + parts[2] + ".mp4";
                 return;
             }
+            if (MediaUnavailable)
+            {
+                await Text(ctx, "unavailable", 503);
+                return;
+            }
             byte[] f = Sample();
             if (parts.Length != 3 || parts[1] != "file" || !parts[2].EndsWith(".mp4") || !_hashes.ContainsKey(parts[2][..^4]) || f == null)
             {

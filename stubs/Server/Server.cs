@@ -46,6 +46,9 @@ namespace Stubs
         /// <summary>What the upload switch answers: "1" (upload the logs) when on.</summary>
         public static bool UploadSwitch { get; set; } = true;
 
+        /// <summary>While set, the media files answer 503 (a test fails a transfer with it).</summary>
+        public static bool MediaUnavailable { get; set; }
+
         public static string Folder { get { return AppContext.BaseDirectory; } }
 
         /// <summary>Starts the server once per process on the given port (0: a free one) and returns its port.</summary>

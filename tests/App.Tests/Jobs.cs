@@ -425,6 +425,11 @@ class Notes
         Phone.Ui(() => DownloadManager.Instance.DownloadNotification += (s, e) => { lock (_all) _all.Add(e); });
     }
 
+    public DownloadNotificationArgs Last(string hash)
+    {
+        lock (_all) return _all.Last(n => n.TaskHash == hash);
+    }
+
     public List<DownloadNotificationType> Of(string hash)
     {
         lock (_all) return _all.Where(n => n.TaskHash == hash).Select(n => n.NotificationType).ToList();

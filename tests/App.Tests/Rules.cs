@@ -110,11 +110,14 @@ public class DownloadRules
     {
         var notes = new Notes();
         string hash = Jobs.Detail("m5").pinfos.Movie.hashid;
-        Phone.Offline(() =>
+        Stubs.Server.MediaUnavailable = true;
+        try
         {
             Assert.True(New(Args(hash)));
             notes.Until(hash, DownloadNotificationType.DownloadFailed);
-        });
+            Assert.Equal(503, notes.Last(hash).StatusCode);
+        }
+        finally { Stubs.Server.MediaUnavailable = false; }
         Phone.Ui(() => Assert.True(DownloadManager.Instance.RetryDownload(hash)));
         notes.Until(hash, DownloadNotificationType.DownloadCompleted);
         Assert.Equal(new[] { DownloadNotificationType.DownloadCreated, DownloadNotificationType.DownloadFailed, DownloadNotificationType.DownloadCompleted }, notes.Of(hash));
