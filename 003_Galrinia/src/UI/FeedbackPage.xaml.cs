@@ -102,7 +102,6 @@ namespace Galrinia.UI
         {
             string url = "http://feedback.example/api/zeus_feedback";
             HttpPostHelper post = new HttpPostHelper();
-            post.PostData(url, parameters); 
             post.DownloadStringCompleted += new HttpPostHelper.DownloadStringCompletedHandler(
             (object sender, Galrinia.Utilities.DownloadStringCompletedEventArgs e) =>
             {
@@ -128,6 +127,7 @@ namespace Galrinia.UI
                     }
                 }
             });
+            post.PostData(url, parameters); 
         }
 
         private void txtContact_GotFocus(object sender, RoutedEventArgs e)
