@@ -2,10 +2,6 @@ using System.Runtime.Serialization;
 using Galrinia.WebInterface.Helpers;
 namespace Galrinia.WebInterface
 {
-    /// <summary>
-    /// The member names are sent as-is through ToString, so renaming one changes the pictype value
-    /// in the query.
-    /// </summary>
     [DataContract()]
     public class MediaPictureRequestArgs : RequestArgs
     {

@@ -32,7 +32,7 @@ namespace Stubs
             var values = Query(ctx);
             Keep(ctx, values);
             bool asked = new[] { "client", "ver", "mac" }.All(k => values.ContainsKey(k) && values[k] != "");
-            return Text(ctx, UploadSwitch && asked ? "1" : "0");
+            return Text(ctx, asked ? "1" : "0");
         }
 
         /// <summary>Answers "1" when the multipart body holds a zip file that opens, else "0".</summary>

@@ -43,9 +43,6 @@ namespace Stubs
         /// <summary>Held before every answer (a test uses it to cancel a request in flight).</summary>
         public static TimeSpan Delay { get; set; }
 
-        /// <summary>What the upload switch answers: "1" (upload the logs) when on.</summary>
-        public static bool UploadSwitch { get; set; } = true;
-
         /// <summary>While set, the media files answer 503 (a test fails a transfer with it).</summary>
         public static bool MediaUnavailable { get; set; }
 

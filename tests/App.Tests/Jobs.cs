@@ -135,14 +135,9 @@ public class Jobs
         MediaEpisode movie = Detail("m2").pinfos.Movie;
         string file = "http://media.video.example/file/" + movie.hashid + ".mp4";
 
-        // The two ways PlaybackPage.GetPurl gets the address.
+        // PlaybackPage.GetPurl's mpurl dispatch gives the address (its purl redirect is tested in WebInterface.Tests).
         var dispatch = Fetch<FspMp4PlayingDispatchResult>((c, h) => c.FspMp4PlayingDispatchCompleted += h, c => c.FspMp4PlayingDispatch(new FspDispatchRequestArgs(movie.mpurl)));
         Assert.Equal(file, dispatch.playlist[0].urls[0]);
-        var traced = new TaskCompletionSource<string>();
-        var tracer = new HttpRedirectTracer();
-        tracer.TraceCompleted += (t, error) => { if (error != null || t.RedirectFinish) traced.TrySetResult(error == null ? t.FinalRequest : error.Message); };
-        Phone.Ui(() => Assert.True(tracer.Begin(movie.purl)));
-        Assert.Equal(file, traced.Wait());
 
         // As PlaybackPage.OnMediaRequestComplete: the header first, then the ranges the stream source asks for.
         Mp4MediaStreamSource.FirstRequestSize = 4096;

@@ -1,5 +1,5 @@
 // Stand-in for the phone's frame and page (Microsoft.Phone.Controls) and the toolkit's TransitionFrame, the frame in
-// which the toolkit's page transitions play: plain declarations, nothing navigated or drawn.
+// which the toolkit's page transitions play: plain declarations, nothing drawn.
 using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Navigation;

@@ -1,5 +1,5 @@
-// Stand-in for Silverlight's System.Windows.Media.ImageSource and .Imaging: SetSource reads the picture into memory
-// and a BitmapImage then reports ImageOpened; nothing is decoded or drawn.
+// Stand-in for Silverlight's System.Windows.Media.ImageSource and .Imaging: SetSource reads the picture and a
+// BitmapImage then reports ImageOpened; nothing is decoded or drawn.
 using System.IO;
 
 namespace System.Windows.Media
@@ -13,17 +13,13 @@ namespace System.Windows.Media.Imaging
 {
     public abstract class BitmapSource : ImageSource
     {
-        private byte[] _data;
-
         public int PixelWidth { get; protected set; }
 
         public int PixelHeight { get; protected set; }
 
         public void SetSource(Stream streamSource)
         {
-            MemoryStream copy = new MemoryStream();
-            streamSource.CopyTo(copy);
-            _data = copy.ToArray();
+            streamSource.CopyTo(Stream.Null);
             OnOpened();
         }
 

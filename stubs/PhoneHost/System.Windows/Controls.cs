@@ -1,6 +1,7 @@
 // Stand-in for Silverlight's controls and the small namespaces around them (System.Windows.Controls, .Primitives,
 // .Input, .Data, .Navigation, .Resources, .Markup, .Ink, .Media.Animation): plain declarations, nothing drawn.
-// ItemsControl.ItemsSource keeps what it is given; children and items are kept in lists.
+// ItemsControl.ItemsSource keeps what it is given; children and items are kept in lists; Frame.Navigate reports the
+// navigation (no page is built).
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
