@@ -95,6 +95,22 @@ namespace MediaUtilities.Mp4Utilities.Mp4Parser
             } while ((b & 0x80) != 0);
             return size;
         }
+
+        /// <summary> 在end之前的子描述符中找tag: 找到时流停在其内容处并返回其长度, 否则返回-1 </summary>
+        internal static long FindDescriptor(Mp4Stream stream, long end, int wanted)
+        {
+            while (stream.Position < end)
+            {
+                int tag;
+                long size = ReadDescriptorHeader(stream, out tag);
+                if (tag == wanted)
+                {
+                    return size;
+                }
+                stream.Position += size;
+            }
+            return -1;
+        }
     }
 
     public class Mp4EsDescriptor
@@ -115,16 +131,10 @@ namespace MediaUtilities.Mp4Utilities.Mp4Parser
             {
                 stream.Position += 2;
             }
-            while (stream.Position < end)
+            long size = Mp4EsdsBox.FindDescriptor(stream, end, 0x04);
+            if (size >= 0)
             {
-                int tag;
-                long size = Mp4EsdsBox.ReadDescriptorHeader(stream, out tag);
-                long next = stream.Position + size;
-                if (tag == 0x04)
-                {
-                    DecoderConfigDescriptor = new Mp4DecoderConfigDescriptor(stream, next);
-                }
-                stream.Position = next;
+                DecoderConfigDescriptor = new Mp4DecoderConfigDescriptor(stream, stream.Position + size);
             }
         }
 
@@ -137,16 +147,10 @@ namespace MediaUtilities.Mp4Utilities.Mp4Parser
         {
             // objectTypeIndication, streamType, bufferSizeDB, maxBitrate, avgBitrate
             stream.Position += 13;
-            while (stream.Position < end)
+            long size = Mp4EsdsBox.FindDescriptor(stream, end, 0x05);
+            if (size >= 0)
             {
-                int tag;
-                long size = Mp4EsdsBox.ReadDescriptorHeader(stream, out tag);
-                long next = stream.Position + size;
-                if (tag == 0x05)
-                {
-                    DecoderSpecificInfoDescriptor = new Mp4DecoderSpecificInfoDescriptor(stream.ReadBytes((int)size));
-                }
-                stream.Position = next;
+                DecoderSpecificInfoDescriptor = new Mp4DecoderSpecificInfoDescriptor(stream.ReadBytes((int)size));
             }
         }
 
