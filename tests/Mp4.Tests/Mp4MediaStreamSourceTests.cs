@@ -19,6 +19,7 @@ namespace Mp4.Tests
 
         private readonly Mp4MediaStreamSource _source = new Mp4MediaStreamSource(Mp4.Length) { _nextRequestSize = 8192 };
         private readonly List<long> _requests = new List<long>();
+        private readonly int[] _asked = new int[Mp4.Length];
         private RangeInfo _request;
 
         [ModuleInitializer]
@@ -35,6 +36,10 @@ namespace Mp4.Tests
             {
                 _request = e.RequesRange;
                 _requests.Add(_request.VitualOffset);
+                for (long p = _request.VitualOffset; p < _request.VitualOffset + _request.VitualSize; p++)
+                {
+                    _asked[p]++;
+                }
             };
         }
 
@@ -124,6 +129,8 @@ namespace Mp4.Tests
             long gap = _requests.Skip(seekRequest).First(o => o < _requests[seekRequest]);
             Assert.Contains(_source.PlayRangeList.audioSamples.Concat(_source.PlayRangeList.videoSamples), s => s.Offset == gap && gap < downloaded && downloaded < gap + s.Count);
             Assert.Equal(0, _request.VitualSize);
+            // every byte after the header is asked for once, but for that sample's part already held
+            Assert.Empty(Enumerable.Range(HeadLength, Mp4.Length - HeadLength).Where(p => _asked[p] != 1 && (p < gap || p >= downloaded)));
             var sample = _source.RequestSample(MediaStreamType.Video);
             Assert.Equal(TimeSpan.FromSeconds(3).Ticks, sample.Timestamp);
             Assert.Equal(AnnexB(keyFrame.Offset, keyFrame.Count), Bytes(sample));

@@ -65,13 +65,13 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
             return new RangeInfo(NextRequestRange.VitualOffset, NextRequestRange.VitualSize);
         }
 
-        /// <summary> 从offset起最多请求size, 不超过下一片断的起点和文件尾 </summary>
+        /// <summary> 从offset起最多请求size, 不超过offset处或其后有数据的片断的起点和文件尾(从offset续传的空片断不算) </summary>
         public long GetNextRequestSize(long offset, long size)
         {
             long limit = Filesize;
             foreach (var space in Spaces)
             {
-                if (space.VitualOffset > offset)
+                if (space.VitualOffset >= offset && space.VitualEndPosition > offset)
                 {
                     limit = Math.Min(limit, space.VitualOffset);
                 }
