@@ -319,10 +319,11 @@ public class Jobs
         Phone.Ui(() =>
         {
             var post = new HttpPostHelper();
-            post.DownloadStringCompleted += (s, e) => answer.TrySetResult(e.Error == null ? e.Result : e.Error.Message);
+            post.DownloadStringCompleted += (s, e) => answer.TrySetResult((e.Error == null ? e.Result : e.Error.Message) + System.Windows.Deployment.Current.Dispatcher.CheckAccess());
             post.PostData("http://feedback.example/api/zeus_feedback", form);
         });
-        Assert.Equal("ok", answer.Wait());
+        // the reply comes back on the UI thread, where the page resets its form
+        Assert.Equal("okTrue", answer.Wait());
         Assert.Contains(Stubs.Server.Records, r => r.Host == "feedback.example" && r.Values["askDescription"] == "播放 & 暂停");
     }
 

@@ -236,7 +236,7 @@ namespace Galrinia.Report
                     zipReportFile.Read(buf, 0, buf.Length);
                     Parameters = new Dictionary<string, object>();
                     Parameters.Add(zipFileName, buf);
-                    var httpPostHelper = new HttpMultipartPostHelper();
+                    var httpPostHelper = new HttpPostHelper();
                     // On a response containing "1" both the log and its zip are removed; on any
                     // other answer or error only the zip is removed, so the log is retried on the
                     // next upload.

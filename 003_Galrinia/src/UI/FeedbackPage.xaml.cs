@@ -96,7 +96,7 @@ namespace Galrinia.UI
 
         /// <summary>
         /// The reply counts as success if its body contains "ok". A network error shows no message.
-        /// The handler runs on the thread of the web response.
+        /// The handler runs on the UI thread.
         /// </summary>
         private void PostData(IDictionary<string, object> parameters, string message)
         {

@@ -41,7 +41,7 @@ namespace Galrinia.Utilities
         }
     }
 
-    public class HttpMultipartPostHelper
+    public class HttpPostHelper
     {
         /// <summary>
         /// Held in a field between the async steps, so one instance must not post twice at once or

@@ -6,9 +6,9 @@ using System.Collections.Generic;
 
 namespace Galrinia.Utilities
 {
-    public class HttpPostHelper
+    public class HttpUrlEncodedPostHelper
     {
-        public HttpPostHelper()
+        public HttpUrlEncodedPostHelper()
         {
         }
 
