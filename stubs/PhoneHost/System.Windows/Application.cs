@@ -98,8 +98,9 @@ namespace System.Windows
         const string Xaml = "http://schemas.microsoft.com/winfx/2006/xaml";
         static readonly string[] PresentationNamespaces =
         {
-            "System.Windows.Controls", "System.Windows", "System.Windows.Controls.Primitives", "System.Windows.Media",
-            "System.Windows.Media.Animation", "System.Windows.Media.Imaging", "System.Windows.Input", "System.Windows.Data",
+            "System.Windows.Controls", "System.Windows", "System.Windows.Controls.Primitives", "System.Windows.Shapes",
+            "System.Windows.Media", "System.Windows.Media.Animation", "System.Windows.Media.Imaging", "System.Windows.Input",
+            "System.Windows.Data",
         };
         static readonly HashSet<string> Templates = new HashSet<string> { "DataTemplate", "ControlTemplate", "ItemsPanelTemplate" };
 
@@ -114,10 +115,12 @@ namespace System.Windows
             foreach (XAttribute attribute in element.Attributes())
             {
                 EventInfo e = attribute.Name.Namespace == XNamespace.None ? target.GetType().GetEvent(attribute.Name.LocalName) : null;
-                MethodInfo handler = e == null ? null : component.GetType().GetMethod(attribute.Value,
-                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                // of the methods with that name, the one whose parameters fit the event's delegate
+                Delegate handler = e == null ? null : component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                    .Where(m => m.Name == attribute.Value).Select(m => Delegate.CreateDelegate(e.EventHandlerType, component, m, false))
+                    .FirstOrDefault(d => d != null);
                 if (handler != null)
-                    e.AddEventHandler(target, Delegate.CreateDelegate(e.EventHandlerType, component, handler));
+                    e.AddEventHandler(target, handler);
             }
             if (Templates.Contains(element.Name.LocalName) || element.Name.LocalName == "Style")
                 return; // built later, per item
@@ -137,7 +140,7 @@ namespace System.Windows
 
         static PropertyInfo ContentProperty(object target)
         {
-            foreach (string name in new[] { "Children", "Items", "Content", "Child" })
+            foreach (string name in new[] { "Children", "Items", "Content", "Child", "Buttons" })
             {
                 PropertyInfo p = target.GetType().GetProperty(name);
                 if (p != null)
