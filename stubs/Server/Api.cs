@@ -278,8 +278,11 @@ namespace Stubs
         static Task Tip(HttpContext ctx)
         {
             string key = Q(ctx, "key");
-            if (string.IsNullOrEmpty(key)) return Err(ctx, "missing parameter key");
             int size = Int(ctx, "size");
+            // No key asks for the popular keywords: the most-played titles, each searched for in every channel.
+            if (string.IsNullOrEmpty(key))
+                return Ok(ctx, new JsonArray(_media.OrderByDescending(m => Plays(m, "all")).Take(size < 1 ? 8 : size)
+                    .Select(m => (JsonNode)new JsonObject { ["type"] = "all", ["key"] = S(m, "name"), ["extra"] = new JsonArray(S(m, "mtype"), S(m, "year")) }).ToArray()));
             Func<string, bool> prefix = s => s != null && s.StartsWith(key, StringComparison.OrdinalIgnoreCase);
             var titles = _media.Where(m => prefix(S(m, "name")) || prefix(S(m, "name_en"))).OrderByDescending(m => Plays(m, "all"))
                 .Select(m => new JsonObject { ["type"] = "movie", ["key"] = S(m, "name"), ["extra"] = new JsonArray(S(m, "mtype"), S(m, "year")) });

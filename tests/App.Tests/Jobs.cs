@@ -226,6 +226,9 @@ public class Jobs
     public void Search()
     {
         var data = new SearchPageData();
+        Phone.Ui(() => data.UpdateSuggestion(string.Empty));
+        Phone.Until(() => data.TopKeywords.Count > 0);
+        Assert.Equal(new[] { "长安街的日子", "春天的约定", "星海漂流", "风之旅人", "远山的回声", "夜话", "最后一班地铁", "小熊的森林" }, data.TopKeywords.Select(k => k.key));
         Phone.Ui(() => data.UpdateSuggestion("Tom"));
         Phone.Until(() => data.Suggestions.Count > 0);
         Assert.Equal("Tom Hale", data.Suggestions.Single().key);
