@@ -277,16 +277,13 @@ namespace Stubs
 
         static Task Tip(HttpContext ctx)
         {
-            string key = Q(ctx, "key");
+            string key = Q(ctx, "key") ?? string.Empty;
             int size = Int(ctx, "size");
-            // No key asks for the popular keywords: the most-played titles, each searched for in every channel.
-            if (string.IsNullOrEmpty(key))
-                return Ok(ctx, new JsonArray(_media.OrderByDescending(m => Plays(m, "all")).Take(size < 1 ? 8 : size)
-                    .Select(m => (JsonNode)new JsonObject { ["type"] = "all", ["key"] = S(m, "name"), ["extra"] = new JsonArray(S(m, "mtype"), S(m, "year")) }).ToArray()));
+            // No key asks for the popular keywords: every title matches, each searched for in every channel, and no staff.
             Func<string, bool> prefix = s => s != null && s.StartsWith(key, StringComparison.OrdinalIgnoreCase);
             var titles = _media.Where(m => prefix(S(m, "name")) || prefix(S(m, "name_en"))).OrderByDescending(m => Plays(m, "all"))
-                .Select(m => new JsonObject { ["type"] = "movie", ["key"] = S(m, "name"), ["extra"] = new JsonArray(S(m, "mtype"), S(m, "year")) });
-            var staff = _media.SelectMany(Staff).Where(prefix).Distinct()
+                .Select(m => new JsonObject { ["type"] = key.Length == 0 ? "all" : "movie", ["key"] = S(m, "name"), ["extra"] = new JsonArray(S(m, "mtype"), S(m, "year")) });
+            var staff = _media.SelectMany(Staff).Where(n => key.Length > 0 && prefix(n)).Distinct()
                 .Select(n => new JsonObject { ["type"] = "staff", ["key"] = n, ["extra"] = new JsonArray(_media.Where(m => Staff(m).Contains(n)).Select(m => (JsonNode)S(m, "name")).ToArray()) });
             return Ok(ctx, new JsonArray(titles.Concat(staff).Take(size < 1 ? 8 : size).ToArray()));
         }
