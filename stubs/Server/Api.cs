@@ -261,8 +261,9 @@ namespace Stubs
             Func<string, bool> hit = s => s != null && s.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0;
             IEnumerable<JsonObject> found;
             if (type == "staff") found = _media.Where(m => Staff(m).Any(hit));
+            // A title tip's type "movie" names a title of any channel, so it looks in every channel, as "all" does.
             else if (type == "all" || Channel(type).Any())
-                found = _media.Where(m => (type == "all" || S(m, "mtype") == type)
+                found = _media.Where(m => (type == "all" || type == "movie" || S(m, "mtype") == type)
                                           && (hit(S(m, "name")) || hit(S(m, "name_en")) || L(m, "name_ot").Any(n => hit(n.ToString()))));
             else return Err(ctx, "unknown type " + type);
             return Ok(ctx, Paged(found.OrderByDescending(m => Plays(m, "all")).ToList(), page, size, "lists", m => new JsonObject
@@ -279,10 +280,10 @@ namespace Stubs
         {
             string key = Q(ctx, "key") ?? string.Empty;
             int size = Int(ctx, "size");
-            // No key asks for the popular keywords: every title matches, each searched for in every channel, and no staff.
+            // No key asks for the popular keywords: every title matches, and no staff.
             Func<string, bool> prefix = s => s != null && s.StartsWith(key, StringComparison.OrdinalIgnoreCase);
             var titles = _media.Where(m => prefix(S(m, "name")) || prefix(S(m, "name_en"))).OrderByDescending(m => Plays(m, "all"))
-                .Select(m => new JsonObject { ["type"] = key.Length == 0 ? "all" : "movie", ["key"] = S(m, "name"), ["extra"] = new JsonArray(S(m, "mtype"), S(m, "year")) });
+                .Select(m => new JsonObject { ["type"] = "movie", ["key"] = S(m, "name"), ["extra"] = new JsonArray(S(m, "mtype"), S(m, "year")) });
             var staff = _media.SelectMany(Staff).Where(n => key.Length > 0 && prefix(n)).Distinct()
                 .Select(n => new JsonObject { ["type"] = "staff", ["key"] = n, ["extra"] = new JsonArray(_media.Where(m => Staff(m).Contains(n)).Select(m => (JsonNode)S(m, "name")).ToArray()) });
             return Ok(ctx, new JsonArray(titles.Concat(staff).Take(size < 1 ? 8 : size).ToArray()));

@@ -237,6 +237,11 @@ public class Jobs
         Assert.Equal(new[] { "m2", "e1" }, Ids(Phone.Page(data.ContentSource, 1, 12), i => ((MediaSearchResultItem)i).mid));
         Phone.Until(() => UsageLog().Contains("ubsearch,"));
         Assert.Contains("," + Uri.EscapeDataString("最后一班") + ",1,1,", UsageLog().Split('\n').Single(l => l.StartsWith("ubsearch,")));
+        Phone.Ui(() => data.UpdateSuggestion("长安"));
+        Phone.Until(() => data.Suggestions.Any(t => t.key == "长安街的日子"));
+        SearchTipData tip = data.Suggestions.First(t => t.key == "长安街的日子");
+        data.ContentSource = new SearchContentSource(new MediaSearchArgs(tip.key, 12, 1, tip.type));
+        Assert.Equal(new[] { "t1" }, Ids(Phone.Page(data.ContentSource, 1, 12), i => ((MediaSearchResultItem)i).mid));
     }
 
     [Fact]
