@@ -48,15 +48,20 @@ public class Jobs
         return Fetch<MediaDetailRequestResult>((c, h) => c.MediaDetailFetchCompleted += h, c => c.FetchMediaDetail(new MediaDetailRequestArgs(mid))).data;
     }
 
-    /// <summary>Today's usage log.</summary>
+    /// <summary>Today's usage log, read on the UI thread, where the app appends to it.</summary>
     internal static string UsageLog()
     {
-        using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+        string log = null;
+        Phone.Ui(() =>
         {
-            string today = store.GetFileNames("UBLogs/*").Single(f => f.Contains(DateTime.Now.ToString("_yyyyMMdd_")));
-            using (var reader = new StreamReader(store.OpenFile("UBLogs/" + today, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                return reader.ReadToEnd();
-        }
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                string today = store.GetFileNames("UBLogs/*").Single(f => f.Contains(DateTime.Now.ToString("_yyyyMMdd_")));
+                using (var reader = new StreamReader(store.OpenFile("UBLogs/" + today, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    log = reader.ReadToEnd();
+            }
+        });
+        return log;
     }
 
     [Fact]
@@ -349,9 +354,11 @@ public class Jobs
     [Fact]
     public void StatisticsAndLogs()
     {
+        // The main page may have reported a boot already: this one is the record that follows.
+        int boots = Stubs.Server.Records.Count(r => r.Path == "/ecom_mobile/bootstrap");
         Phone.Ui(() => _app.ReportBoot());
-        Phone.Until(() => Stubs.Server.Records.Any(r => r.Path == "/ecom_mobile/bootstrap"));
-        var boot = Stubs.Server.Records.First(r => r.Path == "/ecom_mobile/bootstrap").Values;
+        Phone.Until(() => Stubs.Server.Records.Count(r => r.Path == "/ecom_mobile/bootstrap") > boots);
+        var boot = Stubs.Server.Records.Last(r => r.Path == "/ecom_mobile/bootstrap").Values;
         Assert.Equal(new[] { AppSettings.UserIdentifier, AppSettings.ApplicationVersion, "1", "1" }, new[] { boot["mac"], boot["ver"], boot["nt"], boot["ok"] });
         Assert.StartsWith("winphone_", boot["dev"]);
         Assert.Contains("bootstrap,", UsageLog());

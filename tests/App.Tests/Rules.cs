@@ -16,50 +16,43 @@ public class CacheRules
 {
     public CacheRules(ServerFixture server) { Phone.Start(); }
 
-    static MediaDetailRequestResult Fetch(CacheManageUtility<MediaDetailRequestArgs, MediaDetailRequestResult> cache, string mid)
-    {
-        var done = new TaskCompletionSource<MediaDetailRequestResult>();
-        AsyncIoCompletedHandler<MediaDetailRequestResult> handler = (c, r) => done.TrySetResult(r);
-        cache.FetchCompleted += handler;
-        try
-        {
-            Assert.True(cache.AsyncFetch(new MediaDetailRequestArgs(mid)));
-            return done.Wait();
-        }
-        finally { cache.FetchCompleted -= handler; }
-    }
-
-    static CacheManageUtility<MediaDetailRequestArgs, MediaDetailRequestResult> Cache(TimeSpan expiration, List<string> updates)
+    /// <summary>
+    /// Each fetch goes through its own utility over the one cache store, as each page holds its own: a utility's
+    /// client refuses a request made while its completion handler still runs.
+    /// </summary>
+    static MediaDetailRequestResult Fetch(TimeSpan expiration, List<string> updates, string mid)
     {
         var cache = new CacheManageUtility<MediaDetailRequestArgs, MediaDetailRequestResult>(typeof(IMediaDetailFetch), expiration);
         cache.UpdateCompleted += (old, now) => updates.Add(old.data.mid);
-        return cache;
+        var done = new TaskCompletionSource<MediaDetailRequestResult>();
+        cache.FetchCompleted += (c, r) => done.TrySetResult(r);
+        Assert.True(cache.AsyncFetch(new MediaDetailRequestArgs(mid)));
+        return done.Wait();
     }
 
     [Fact]
     public void AFreshCacheAnswersAndAnExpiredOneIsFetchedAgain()
     {
         var updates = new List<string>();
-        var fresh = Cache(TimeSpan.FromHours(1), updates);
-        Fetch(fresh, "c2");
-        Assert.Equal("c2", Fetch(fresh, "c2").data.mid);
+        TimeSpan fresh = TimeSpan.FromHours(1), expired = TimeSpan.Zero;
+        Fetch(fresh, updates, "c2");
+        Assert.Equal("c2", Fetch(fresh, updates, "c2").data.mid);
         Assert.Empty(updates);
 
-        var expired = Cache(TimeSpan.Zero, updates);
-        Fetch(expired, "v2");
-        Assert.Equal("v2", Fetch(expired, "v2").data.mid);
+        Fetch(expired, updates, "v2");
+        Assert.Equal("v2", Fetch(expired, updates, "v2").data.mid);
         Assert.Equal(new[] { "v2" }, updates);
     }
 
     [Fact]
     public void ABadReplyFallsBackToTheStaleCacheOrIsPassedOnWithoutOne()
     {
-        var expired = Cache(TimeSpan.Zero, new List<string>());
-        Fetch(expired, "e2");
+        var updates = new List<string>();
+        Fetch(TimeSpan.Zero, updates, "e2");
         Phone.Offline(() =>
         {
-            Assert.Equal("e2", Fetch(expired, "e2").data.mid);
-            Assert.True(RequestResult.IsBadRequestResult(Fetch(expired, "e3")));
+            Assert.Equal("e2", Fetch(TimeSpan.Zero, updates, "e2").data.mid);
+            Assert.True(RequestResult.IsBadRequestResult(Fetch(TimeSpan.Zero, updates, "e3")));
         });
     }
 }
