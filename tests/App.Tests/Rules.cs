@@ -151,3 +151,52 @@ public class LogRules
         Assert.DoesNotContain(today + ".zip", sent);
     }
 }
+
+/// <summary>The controls' rules that a run can show: each control built from its XAML on the UI thread, given plain input.</summary>
+[Collection("server")]
+public class ControlRules
+{
+    public ControlRules(ServerFixture server) { Phone.Start(); }
+
+    [Fact]
+    public void TheVolumeSliderTakesATapWithNoOneListening()
+    {
+        double value = 0;
+        Phone.Ui(() =>
+        {
+            var slider = new Galrinia.Controls.FsSliderV();
+            // the track's Tap as the host raises it; the tap is at the top, so the volume is full
+            var tap = typeof(System.Windows.UIElement).GetField("Tap", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            ((EventHandler<System.Windows.Input.GestureEventArgs>)tap.GetValue(slider.FindName("LayoutRoot")))(slider, new System.Windows.Input.GestureEventArgs());
+            value = slider.PlayValue;
+        });
+        Assert.Equal(1, value);
+    }
+
+    [Fact]
+    public void MassTextBlockKeepsItsBlocksWithoutTextAndTakesAnEmptyBreakerAsNone()
+    {
+        // on a task, so that a split that never ends fails the test instead of holding it
+        var split = Task.Run(() => Phone.Ui(() =>
+        {
+            var text = new Galrinia.Controls.MassTextBlock { BlockSize = 1, Text = "a\nb" };
+            text.Text = null;
+            text.BlockSize = 2;
+            Assert.Equal(new[] { "a", "b" }, text.TextBlocks);
+            text.Text = "a\nb";
+            text.BlockBreaker = "";
+            Assert.Equal(new[] { "a\nb" }, text.TextBlocks);
+        }));
+        Assert.True(split.Wait(Phone.Timeout), "timed out");
+    }
+
+    [Fact]
+    public void EpisodePickerLoadsNoNextPageOfAListWithoutEpisodes()
+    {
+        Phone.Ui(() =>
+        {
+            var picker = new Galrinia.Controls.EpisodePicker { Episodes = new MediaEpisodeList() };
+            picker.LoadNextItemsSource();
+        });
+    }
+}

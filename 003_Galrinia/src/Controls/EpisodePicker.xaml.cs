@@ -108,7 +108,7 @@ namespace Galrinia.Controls
     /// </summary>
     public void LoadNextItemsSource()
     {
-      if (Episodes == null)
+      if (Episodes == null || Episodes.fsps == null)
         return;
 
       MediaEpisodeList list = Episodes;
@@ -214,7 +214,11 @@ namespace Galrinia.Controls
 
       MediaEpisodeList list = Episodes;
       if (list == null || list.fsps == null)
+      {
+        // The items shown for the old list go with it.
+        WrapPanel.Children.Clear();
         return;
+      }
 
       int index = 1;
       // The first load is capped at 100 items; the rest come from LoadNextItemsSource in pages of

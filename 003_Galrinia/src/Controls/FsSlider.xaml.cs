@@ -133,12 +133,13 @@ namespace Galrinia.Controls
                 ImgBall.Margin = margin;
                 _dPlayValue = 0 ;
             }
-            else if ((playWidth + eDeltaTransX) > (RctBack.Width + BallHeight ))
+            else if ((playWidth + eDeltaTransX) > RctBack.Width)
             {
                 RctPlay.Width = RctBack.Width;
                 Thickness margin = new Thickness();
                 margin.Left = RctBack.Width;
                 ImgBall.Margin = margin;
+                _dPlayValue = 1;
             }
             else
             {

@@ -13,8 +13,8 @@ namespace Galrinia.Controls
         private ValueChanged _sliderValueChanged;
 
         /// <summary>
-        /// Subscribers are combined into one delegate; with none attached, raising it from a drag
-        /// or tap throws.
+        /// Subscribers are combined into one delegate; with none attached, a drag or tap raises
+        /// nothing.
         /// </summary>
         public event ValueChanged SliderValueChanged
         {
@@ -100,6 +100,7 @@ namespace Galrinia.Controls
                 Thickness t = new Thickness();
                 t.Bottom = RctBack.Height;
                 ImgBall.Margin = t;
+                _dPlayValue = 1;
             }
             else
             {
@@ -113,7 +114,10 @@ namespace Galrinia.Controls
                 _playHeight = RctPlay.Height - _initHeight;
                 _dPlayValue = _playHeight / RctBack.Height;
             }
-            _sliderValueChanged(this, _dPlayValue);
+            if (_sliderValueChanged != null)
+            {
+                _sliderValueChanged(this, _dPlayValue);
+            }
         }
 
         /// <summary>
@@ -148,7 +152,10 @@ namespace Galrinia.Controls
             Thickness t = new Thickness();
             t.Bottom = RctPlay.Height;
             ImgBall.Margin = t;
-            _sliderValueChanged(this, _dPlayValue);
+            if (_sliderValueChanged != null)
+            {
+                _sliderValueChanged(this, _dPlayValue);
+            }
         }
     }
 }

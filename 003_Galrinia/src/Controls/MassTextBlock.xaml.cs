@@ -39,7 +39,8 @@ namespace Galrinia.Controls
         }
 
         /// <summary>
-        /// A null Text skips the rebuild, so the old blocks stay shown.
+        /// A null Text skips the rebuild, so the old blocks stay shown; so do BlockSize and
+        /// BlockBreaker changes while Text is null.
         /// </summary>
         private static void OnTextPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
@@ -54,7 +55,7 @@ namespace Galrinia.Controls
         private static void OnBlockSizePropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
             MassTextBlock self = sender as MassTextBlock;
-            if (self != null)
+            if (self != null && self.Text != null)
             {
                 UpdateLayout(self, self.Text);
             }
@@ -63,7 +64,7 @@ namespace Galrinia.Controls
         private static void OnBlockBreakerPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
             MassTextBlock self = sender as MassTextBlock;
-            if (self != null)
+            if (self != null && self.Text != null)
             {
                 UpdateLayout(self, self.Text);
             }
@@ -82,7 +83,8 @@ namespace Galrinia.Controls
             int blockPos = 0;
             String breaker = source.BlockBreaker;
 
-            int blockBreakPos = value.IndexOf(breaker, blockPos);
+            // An empty or null breaker breaks nothing, so the whole text is one block.
+            int blockBreakPos = String.IsNullOrEmpty(breaker) ? -1 : value.IndexOf(breaker, blockPos);
 
             while (blockBreakPos >= 0)
             {
