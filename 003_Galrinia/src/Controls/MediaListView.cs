@@ -50,7 +50,7 @@ namespace Galrinia.Controls
         private bool _isBusy = false;
         /// <summary>
         /// Number of leading items in the next result that are already shown and must be skipped
-        /// (forward) or the count of items to take (backward).
+        /// (forward), or of trailing items of the page that are already shown (backward).
         /// </summary>
         private int _intersection;
         private NavigationAction _action = NavigationAction.Home;
@@ -366,6 +366,12 @@ namespace Galrinia.Controls
                 this.ScrollViewer.Visibility = Visibility.Collapsed;
                 this.GridList.Visibility = Visibility.Visible;
 
+                // Rows are paired again from the loaded items, which another style left unpaired.
+                _lineCollection.Clear();
+                if (_collection.Count > 0)
+                {
+                    this.OnSourceCollectionChanged(_collection, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, _collection.ToList(), 0));
+                }
                 this.GridItemsControl.ItemsSource = _lineCollection;
             }
             else
@@ -705,9 +711,9 @@ namespace Galrinia.Controls
             int i = 0;
             foreach (object item in result)
             {
-                // Takes items while i <= _intersection and inserts them in order at the front,
-                // shifting _position back one per item.
-                if (i > _intersection)
+                // Takes the page's items before the _intersection trailing ones already shown and
+                // inserts them in order at the front, shifting _position back one per item.
+                if (i >= result.Count - _intersection)
                 {
                     break;
                 }

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Media.Animation;
 
 namespace Galrinia.Controls
@@ -177,12 +178,10 @@ namespace Galrinia.Controls
                 return;
             }
             FrameworkElement element = (FrameworkElement)sender;
-            // Every gold star holds the same Uri, and so does every silver one. IndexOf therefore
-            // returns the first star of that colour, not the one tapped. Tapping any silver star
-            // sets the rating to one more than the current gold count.
-            Uri star = element.DataContext as Uri;
-            List<Uri> stars = (List<Uri>)StarsStack.ItemsSource;
-            int starIndex = stars.IndexOf(star) + 1;
+            // Every gold star holds the same Uri, and so does every silver one, so the tapped star
+            // is found by its item container's place in the items panel, not by its Uri.
+            UIElement container = (UIElement)VisualTreeHelper.GetParent(element);
+            int starIndex = ((Panel)VisualTreeHelper.GetParent(container)).Children.IndexOf(container) + 1;
             int goldStars = GoldStars;
             // Tapping the only gold star when it is the first star clears the rating to zero.
             // Without this, a one-star rating could not be removed.
