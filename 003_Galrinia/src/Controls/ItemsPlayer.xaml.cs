@@ -159,12 +159,12 @@ namespace Galrinia.Controls
         {
             get
             {
-                // Uses the explicit Width/Height and not the laid-out size. Unless the control is
-                // given a fixed size this is NaN, and the slide targets become NaN too.
+                // Uses the laid-out size, so a control sized by layout alone slides as one given a
+                // fixed Width/Height does.
                 if (Orientation != Orientation.Vertical)
-                    return this.Width;
+                    return this.RenderSize.Width;
                 else
-                    return this.Height;
+                    return this.RenderSize.Height;
             }
         }
 
@@ -213,7 +213,9 @@ namespace Galrinia.Controls
         private void OnItemsSourceChanged()
         {
             // Elements are rebuilt from scratch on every ItemsSource change, and any earlier
-            // rotation order is discarded.
+            // rotation order is discarded. The running cycle stops with them; new items start it
+            // again after the next layout pass.
+            Stop();
             _itemOrder.Clear();
             StackPanel.Children.Clear();
 
