@@ -77,6 +77,12 @@ public class Jobs
         Assert.Equal(new[] { "m4" }, Mids(last));
         Assert.Equal("已经到最后一条记录了", last.Message);
 
+        // Back two pages and on again: the page after is fetched ahead once more, so it shows without network.
+        var paged = new ChannelContentSourceWithCache(new ChannelVideoListRequestArgs(1, 1) { OrderBy = "ka" }, false);
+        foreach (int page in new[] { 1, 2, 3, 2, 1, 2 })
+            Phone.Page(paged, page, 1);
+        Phone.Offline(() => Assert.Equal(new[] { "m2" }, Mids(Phone.Page(paged, 3, 1))));
+
         AppGlobalData.Instance.ChannelPageParameters.Channel = "sport";
         var micro = new ChannelContentSourceWithCache(new MicroVideoListRequestArgs(20, 1) { MediaType = "sport" }, true);
         Assert.Equal(new[] { "s2", "s1" }, Mids(Phone.Page(micro, 1, 20)));
@@ -247,6 +253,12 @@ public class Jobs
         SearchTipData tip = data.Suggestions.First(t => t.key == "长安街的日子");
         data.ContentSource = new SearchContentSource(new MediaSearchArgs(tip.key, 12, 1, tip.type));
         Assert.Equal(new[] { "t1" }, Ids(Phone.Page(data.ContentSource, 1, 12), i => ((MediaSearchResultItem)i).mid));
+
+        // A page's answer still names that page once the next one is asked for.
+        var paged = new SearchContentSource(new MediaSearchArgs("最后一班", 1));
+        var first = Phone.Page(paged, 1, 1);
+        Phone.Page(paged, 2, 1);
+        Assert.Equal(1, ((MediaSearchArgs)first.Request).Page);
     }
 
     [Fact]
@@ -279,8 +291,10 @@ public class Jobs
         Assert.Equal("已经到最后一条记录了", pages[2].Message);
 
         var comments = new CommentContentSource(new MediaCommentsRequestArgs("m3", 1, 10));
-        Assert.Equal(new[] { "moonlight", "星河" }, Ids(Phone.Page(comments, 1, 2), c => ((MediaCommentsResultItem)c).uname));
+        var firstComments = Phone.Page(comments, 1, 2);
+        Assert.Equal(new[] { "moonlight", "星河" }, Ids(firstComments, c => ((MediaCommentsResultItem)c).uname));
         Assert.Equal(new[] { "老周" }, Ids(Phone.Page(comments, 2, 2), c => ((MediaCommentsResultItem)c).uname));
+        Assert.Equal(1, ((MediaCommentsRequestArgs)firstComments.Request).Page);
     }
 
     [Fact]
@@ -390,6 +404,11 @@ public class Jobs
         var png = new MemoryStream();
         row.GetImageStream().CopyTo(png);
         Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.ToArray().Take(4));
+
+        // A batch naming one url twice keeps one row for it.
+        string twice = "http://img.video.example/poster/twice.png";
+        ImageDataBase.AddAllItemsToDataBase(new[] { ImageTable.CreateImageTable(twice, png), ImageTable.CreateImageTable(twice, png) });
+        Assert.NotNull(ImageDataBase.ThreadSafeGetImageTableFromDataBase(twice));
 
         // Without network the poster comes from the cache at once: each call gets a new image with its picture set
         // (an image still downloading would be handed out again).

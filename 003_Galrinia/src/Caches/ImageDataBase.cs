@@ -106,11 +106,12 @@ namespace Galrinia.Caches
             lock (_lockObject)
             {
                 OpenDataBase();
+                HashSet<string> urls = new HashSet<string>();
                 foreach (ImageTable item in collection)
                 {
-                    // Checks only the database, not earlier items in this batch, so two items with
-                    // one URL in the same collection are both inserted.
-                    if (GetImageTableFromDataBase(item.PicureUrl) == null)
+                    // Checks the database and earlier items in this batch, so of two items with one
+                    // URL in the same collection only the first is inserted.
+                    if (urls.Add(item.PicureUrl) && GetImageTableFromDataBase(item.PicureUrl) == null)
                     {
                         _instance.Items.InsertOnSubmit(item);
                     }

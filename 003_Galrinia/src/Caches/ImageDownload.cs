@@ -98,7 +98,8 @@ namespace Galrinia.Caches
 
         /// <summary>
         /// Number of requests in flight, between 0 and _maxRequestCount. It is incremented in
-        /// StartTask and decremented when each completion callback runs.
+        /// StartTask and decremented when each completion callback runs, or when the request
+        /// fails to start.
         /// </summary>
         private int _currentRequestCount = 0;
 
@@ -189,6 +190,7 @@ namespace Galrinia.Caches
                 i = Interlocked.CompareExchange(ref _currentRequestCount, 0, 0))
             {//如果当前请求数小于最大请求数,则执行
                 string url;
+                bool counted = false;
                 try
                 {
                     url = _tasks.Dequeue();
@@ -206,10 +208,14 @@ namespace Galrinia.Caches
                     // The count is incremented before BeginGetResponse, so a callback that
                     // completes synchronously decrements a value that has already been counted.
                     Interlocked.Increment(ref _currentRequestCount);
+                    counted = true;
                     //异步Http请求
                     state.WebRequest.BeginGetResponse(OnWebRequestCompleted, state);
                 }
-                catch(Exception) { }
+                catch(Exception)
+                {//未能开始的请求交还名额
+                    if(counted) Interlocked.Decrement(ref _currentRequestCount);
+                }
 
                 if(_tasks.Count <= 0)
                 {//没有新任务则返回

@@ -156,14 +156,14 @@ namespace Galrinia.Caches
             }
             finally
             {
-                if (null != store)
-                {
-                    store.Dispose();
-                }
-
                 if (null != fs)
                 {
                     fs.Dispose();
+                }
+
+                if (null != store)
+                {
+                    store.Dispose();
                 }
             }
             return true;

@@ -16,13 +16,14 @@ namespace Galrinia.Caches
         private readonly ImageDownload _imageDownloader;
         private ImagesSynchronousDownloader(ICollection<string> list)
         {
-            _count = list.Count;
             ImagesStream = new Dictionary<string, Stream>();
             _manualResetEvent = new ManualResetEvent(false);
 
             _imageDownloader = new ImageDownload();
             _imageDownloader.DownloadCompleted += OnImageDownloadCompleted;
             _imageDownloader.AddAllTasks(list, false);
+            // Counts the URLs queued, so a URL listed twice is waited for once.
+            _count = _imageDownloader.GetWaitStartTaskCount();
         }
 
         /// <summary>
@@ -76,15 +77,14 @@ namespace Galrinia.Caches
                 // Completions arriving after WaitDone are dropped, so ImagesStream stops changing
                 // once the caller has it.
                 if (!_isInWaiting) return;
-                // A repeated URL is stored once and counted once; a list with duplicate URLs holds
-                // fewer distinct keys than _count and so waits for the full timeout.
+                // A repeated URL is stored once and counted once.
                 if (!ImagesStream.ContainsKey(e.Url))
                 {
                     ImagesStream.Add(e.Url, e.Stream);
                 }
 
-                // _count is the input size taken at construction, so the event is set only when
-                // that many distinct URLs have completed.
+                // _count is the number of distinct URLs queued at construction, so the event is set
+                // once all of them have completed.
                 if (ImagesStream.Count >= _count)
                 {
                     _manualResetEvent.Set();

@@ -262,11 +262,9 @@ namespace Galrinia.Contents
             else
             {
                 // Any page other than the cached one goes straight to the network; moving to an
-                // earlier page is flagged so its completion leaves the cache alone.
-                if (args.Page < Args.Page)
-                {
-                    _isRequestPrePage = true;
-                }
+                // earlier page is flagged so its completion leaves the cache alone, and moving to
+                // a later one clears the flag.
+                _isRequestPrePage = args.Page < Args.Page;
 
                 base.RequestContent(args);
             }            

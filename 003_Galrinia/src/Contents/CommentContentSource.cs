@@ -51,8 +51,9 @@ namespace Galrinia.Contents
                 NotifyContentRequestCompleted(ea);
                 return;
             }
-            // The shared _requestArgs is changed in place, so overlapping requests report
-            // whichever page was set last.
+            // The clone made by PrepareRequest is sent and reported, so an earlier page's Request
+            // keeps its page; overlapping requests still report whichever page was set last.
+            _requestArgs = (MediaCommentsRequestArgs)args.Request;
             UpdateArgs(args);
             _client.FetchMediaComments(_requestArgs);
         }

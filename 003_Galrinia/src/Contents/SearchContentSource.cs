@@ -57,6 +57,9 @@ namespace Galrinia.Contents
                 return;
             }
 
+            // The clone made by PrepareRequest is sent and reported, so an earlier page's Request
+            // keeps its page.
+            _requestArgs = (MediaSearchArgs)args.Request;
             _requestArgs.Page = args.Page;
             _requestArgs.PageSize = args.PageSize;
             _client.FetchMediaSearchResult(_requestArgs);
