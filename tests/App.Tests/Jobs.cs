@@ -199,6 +199,12 @@ public class Jobs
             if (source != null) { source.MediaStoped = true; source.Dispose(); }
         }
 
+        // A request made before any address is known has nothing to retry: it returns at once.
+        var early = new ReqWebMediaData();
+        early.PopTimeOutWindow += seconds => { };
+        try { Assert.True(Task.Run(() => early.mediaStreamRequest(0, Mp4MediaStreamSource.FirstRequestSize)).Wait(Phone.Timeout)); }
+        finally { early.ResetPropertys(); WebTimeOut.TimeOutCall -= early.TimeoutChecK; }
+
         // The play record, as PlaybackPage.WriteToIsolatedStorage keeps it for the history list.
         var record = new RecordElement { mid = movie.mid, hashid = movie.hashid, medianame = movie.medianame, purl = file, mpurl = movie.mpurl, Position = "00:00:01", mediaType = RecordFileType.NET };
         WRPlayRecord.WriteRecordFile(ref _app.PlayBackList, record);
@@ -319,6 +325,14 @@ public class Jobs
         Phone.Ui(() => PhoneApplicationService.Current.Launch());
         RecordElement read = AppGlobalData.GetPlayBackList().RecordList.Single(r => r.mid == "t2");
         Assert.Equal(new object[] { "h-t2", "春天的约定", "00:12:00", 1 }, new object[] { read.hashid, read.medianame, read.Position, read.EpsIndex });
+
+        // The local history matches by hashid even once the net history has been opened: two downloaded episodes stay two.
+        var local = new WRPlayRecord();
+        local.Initial(AppSettings.PlaybackLocalFile, RecordFileType.LOCAL);
+        new WRPlayRecord().Initial(AppSettings.PlaybackHistoryFile, RecordFileType.NET);
+        local.WriteRecordFile(new RecordElement { mid = "t1", hashid = "h-t1-1", mediaType = RecordFileType.LOCAL });
+        local.WriteRecordFile(new RecordElement { mid = "t1", hashid = "h-t1-2", EpsIndex = 1, mediaType = RecordFileType.LOCAL });
+        Assert.Equal(new[] { "h-t1-1", "h-t1-2" }, local.Records.RecordList.Select(r => r.hashid));
     }
 
     [Fact]
@@ -328,16 +342,26 @@ public class Jobs
         {
             ["cli"] = "winphone", ["type"] = "25", ["askDescription"] = "播放 & 暂停", ["contact-value"] = "winphone@mail.example", ["ver"] = AppSettings.ApplicationVersion
         };
-        var answer = new TaskCompletionSource<string>();
-        Phone.Ui(() =>
+        string Post(IDictionary<string, object> fields)
         {
-            var post = new HttpPostHelper();
-            post.DownloadStringCompleted += (s, e) => answer.TrySetResult((e.Error == null ? e.Result : e.Error.Message) + System.Windows.Deployment.Current.Dispatcher.CheckAccess());
-            post.PostData("http://feedback.example/api/zeus_feedback", form);
-        });
+            var answer = new TaskCompletionSource<string>();
+            Phone.Ui(() =>
+            {
+                var post = new HttpPostHelper();
+                post.DownloadStringCompleted += (s, e) => answer.TrySetResult((e.Error == null ? e.Result : e.Error.Message) + System.Windows.Deployment.Current.Dispatcher.CheckAccess());
+                post.PostData("http://feedback.example/api/zeus_feedback", fields);
+            });
+            return answer.Wait();
+        }
         // the reply comes back on the UI thread, where the page resets its form
-        Assert.Equal("okTrue", answer.Wait());
-        Assert.Contains(Stubs.Server.Records, r => r.Host == "feedback.example" && r.Values["askDescription"] == "播放 & 暂停");
+        Assert.Equal("okTrue", Post(form));
+        var sent = Stubs.Server.Records.Last(r => r.Host == "feedback.example").Values;
+        Assert.Equal(new[] { "播放 & 暂停", AppSettings.ApplicationVersion }, new[] { sent["askDescription"], sent["ver"] });
+
+        // A file part ends with its line break too, so the field after it arrives.
+        var attached = new Dictionary<string, object> { ["log.zip"] = new byte[] { 80, 75 } };
+        foreach (var field in form) attached.Add(field.Key, field.Value);
+        Assert.Equal("okTrue", Post(attached));
     }
 
     [Fact]

@@ -27,7 +27,7 @@ namespace Galrinia.Report
         public Dictionary<string, object> Parameters { get; private set; }
 
         /// <summary>
-        /// Stores the enum name, so ReportUrl ends with type=UB for behaviour logs.
+        /// Stores the enum name, so ReportUrl ends with type=ub for behaviour logs.
         /// </summary>
         public ServiceLogReport(LogType logType)
         {
@@ -69,7 +69,7 @@ namespace Galrinia.Report
             }
 
             // Behaviour logs keep the same sequence for the whole day, so every entry of a day
-            // appends to one file, for example UB_winphone_<ver>_<id>_20121225_0.log.
+            // appends to one file, for example ub_winphone_<ver>_<id>_20121225_0.log.
             if (logType == Galrinia.Report.LogType.ub)
             {
                 if (settings.Contains("ubSequence"))
@@ -125,6 +125,7 @@ namespace Galrinia.Report
                         AppSettings.UserIdentifier,
                         DateTime.Now.Date.ToString("yyyyMMdd"),
                         sequence);
+                    settings["crashSequence"] = Convert.ToInt32( settings["crashSequence"])+1;
                 }
             }
                        

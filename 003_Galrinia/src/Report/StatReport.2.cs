@@ -245,7 +245,7 @@ namespace Galrinia.Report
             string log = '[' + e.Message.Trim(trims) + "]\n" + e.StackTrace.Replace("  at ", string.Empty);
             if (log.Length > 2000)
             {
-                Parameters["crashlog"] = log.Substring(0, 768);
+                Parameters["crashlog"] = log.Substring(0, 2000);
             }
             else
             {

@@ -75,14 +75,26 @@ namespace Galrinia.Utilities
         private void RequestReady(IAsyncResult asyncResult)
         {
             HttpWebRequest request = asyncResult.AsyncState as HttpWebRequest;
-            // Runs on a background thread; an exception here is not caught and no completion event
-            // is raised.
-            using (Stream postStream = request.EndGetRequestStream(asyncResult))
+            // Runs on a background thread; a failure here is reported through the completion
+            // event, as in ResponseReady.
+            try
             {
-                postStream.Write(formData, 0, formData.Length);
-                postStream.Close();
+                using (Stream postStream = request.EndGetRequestStream(asyncResult))
+                {
+                    postStream.Write(formData, 0, formData.Length);
+                    postStream.Close();
+                }
+                request.BeginGetResponse(ResponseReady, request);
             }
-            request.BeginGetResponse(ResponseReady, request);
+            catch (Exception ex)
+            {
+                if (DownloadStringCompleted != null)
+                {
+                    Deployment.Current.Dispatcher.BeginInvoke(
+                        () => DownloadStringCompleted.Invoke(this,
+                        new DownloadStringCompletedEventArgs(ex)));
+                }
+            }
         }
 
         private void ResponseReady(IAsyncResult asyncResult)
@@ -142,9 +154,10 @@ namespace Galrinia.Utilities
 
                     byte[] headerBytes = encoding.GetBytes(headerTemplate);
                     postDataStream.Write(headerBytes, 0, headerBytes.Length);
-                    // No CRLF follows the file bytes here; the next part's header or the trailer
-                    // starts with its own line break.
+                    // The file bytes end with a CRLF, as the text parts do, before the next
+                    // boundary or the trailer.
                     postDataStream.Write(fileBuffer, 0, fileBuffer.Length);
+                    postDataStream.Write(encoding.GetBytes("\r\n"), 0, 2);
                 }
                 else
                 {
@@ -154,7 +167,7 @@ namespace Galrinia.Utilities
                 }
             }
 
-            string trailer = "\r\n--" + boundary + "--\r\n";
+            string trailer = "--" + boundary + "--\r\n";
             // Writes trailer.Length bytes, which equals the UTF-8 byte count only because the
             // trailer is ASCII.
             postDataStream.Write(encoding.GetBytes(trailer), 0, trailer.Length);

@@ -36,7 +36,16 @@ namespace Galrinia.Utilities
 
         private void PostCallBack(IAsyncResult result)
         {
-            Stream s = ((HttpPostState)result.AsyncState).Request.EndGetRequestStream(result);
+            Stream s;
+            try
+            {
+                s = ((HttpPostState)result.AsyncState).Request.EndGetRequestStream(result);
+            }
+            catch (Exception ex)
+            {
+                OnDownloadStringCompleted(new DownloadStringCompletedEventArgs(ex));
+                return;
+            }
 
             // The bytes come from HttpPostState.PostData, whose encoding is decided there.
             foreach (var b in ((HttpPostState)result.AsyncState).PostData)

@@ -59,9 +59,9 @@ namespace Galrinia.Utilities
         //Response call back for BeginGetResponse
         private void ResponseCallback(IAsyncResult result)
         {
-            // A new item on every response; PlayerContext starts empty so the two Add calls cannot
-            // collide on duplicate keys.
-            mediaHistoryItem = new MediaHistoryItem();
+            // A new item on every response, kept by this response's own block; PlayerContext
+            // starts empty so the two Add calls cannot collide on duplicate keys.
+            MediaHistoryItem mediaHistoryItem = new MediaHistoryItem();
             try
             {
                 HttpWebRequest request = (HttpWebRequest)result.AsyncState;

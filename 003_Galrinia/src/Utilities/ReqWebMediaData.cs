@@ -120,12 +120,13 @@ namespace Galrinia.Utilities
             catch (Exception)
             {
                 // If the client is busy, the pending call is cancelled and no retry is made here;
-                // otherwise a retry follows after 100 ms.
+                // a missing or invalid URL would fail the same way again, so it is not retried
+                // either; otherwise a retry follows after 100 ms.
                 if (webClient.IsBusy)
                 {
                     webClient.CancelAsync();
                 }
-                else
+                else if (Uri.TryCreate(PUrl, UriKind.Absolute, out _))
                 {
                     Thread.Sleep(100);
                     mediaStreamRequest(startPosition, length, null);
@@ -211,6 +212,7 @@ namespace Galrinia.Utilities
             {
                 Thread.Sleep(100);
                 mediaStreamRequest(_lastStartPosition, LastRequestLength);
+                return;
             }
             // 计算下载进度
 
@@ -242,8 +244,7 @@ namespace Galrinia.Utilities
                 string contentRange = responseObj.ResponseHeaders["Content-Range"];
                 int index = contentRange.IndexOf("/");
                 string strLen = contentRange.Substring(index + 1);
-                // int.Parse fails above 2^31-1 bytes, and that case also returns 0.
-                return (int.Parse(strLen));
+                return (long.Parse(strLen));
             }
             catch
             {

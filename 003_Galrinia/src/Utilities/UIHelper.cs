@@ -363,10 +363,9 @@ namespace Galrinia.Utilities
 
             protected void SetValue<T>(string propertyName, ref T p, T value)
             {
-                // This compares references after boxing. Value types such as int are boxed
-                // separately each time, so they always count as changed and always notify. Strings
-                // notify unless both refer to the same instance.
-                if ((object)p != (object)value)
+                // Compares by value: an int or a string set to what it already holds does not
+                // notify.
+                if (!object.Equals(p, value))
                 {
                     p = value;
                     NotifyPropertyChanged(propertyName);

@@ -58,7 +58,7 @@ namespace Galrinia.Utilities
             set { _record = value; }
         }
 
-        public static RecordFileType RecordType { get; set; }
+        public RecordFileType RecordType { get; set; }
         #region private attribute
         private int _icount;
         private string _filePath;
@@ -133,8 +133,8 @@ namespace Galrinia.Utilities
             }
             if (rElement != null)
             {
-                // Under 100 entries the new item is appended even if nothing was removed, so the
-                // list can exceed 100; _icount is set only in Initial and is never updated here.
+                // Under 100 entries the new item is appended even if nothing was removed; _icount
+                // follows the list after each write, so the list stops at 100.
                 if (_icount < 100)
                 {
                     this.DeleteExistItem(rElement);
@@ -150,6 +150,7 @@ namespace Galrinia.Utilities
                     }
                     _record.RecordList.Add(rElement);
                 }
+                _icount = _record.RecordList.Count;
                     
             }           
 
@@ -263,8 +264,8 @@ namespace Galrinia.Utilities
              for (int i=0;i< this._record.RecordList.Count;i++)
              {
                  bool isSameMid = false;
-                 // RecordType is static, so the last Initial call on any instance decides whether
-                 // entries match by hashid or by mid.
+                 // The RecordType given to this instance's Initial decides whether entries match by
+                 // hashid or by mid.
                  if (RecordType.Equals(RecordFileType.LOCAL))
                  {
                      isSameMid = (this._record.RecordList[i].hashid == rElement.hashid);

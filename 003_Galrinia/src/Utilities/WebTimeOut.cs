@@ -87,8 +87,12 @@ namespace Galrinia.Utilities
 
         private static void TimerFunction(Object obj)
         {
-            // Throws if no handler is subscribed.
-            _timeOutCall(obj);
+            // A tick that comes while no handler is subscribed (a page that has left) calls no one.
+            TimeoutCaller call = _timeOutCall;
+            if (call != null)
+            {
+                call(obj);
+            }
         }
     }
 }
