@@ -390,6 +390,8 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                     //打开moov box
                     _mp4File = new Mp4File(inputStream);
                     mvhd = ParseMp4MovieHeadInfo(ref samplesPerSec);
+                    if (_audioTrack.stsdBox == null)
+                        throw new MediaStreamExcepction("没有音频轨");
                 }
                 catch (Exception ex)
                 {
@@ -421,7 +423,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                 audioFormat.Channels = mp4aBox.Esds.EsDescriptor.DecoderConfigDescriptor.DecoderSpecificInfoDescriptor.ChannelConfiguration;
                 audioFormat.SamplesPerSec = mp4aBox.Esds.EsDescriptor.DecoderConfigDescriptor.DecoderSpecificInfoDescriptor.SamplingFrequency;
             }
-            audioFormat.AverageBytesPerSecond = audioFormat.SamplesPerSec * audioFormat.Channels * audioFormat.BitsPerSample / audioFormat.BlockAlign;
+            audioFormat.AverageBytesPerSecond = audioFormat.SamplesPerSec * audioFormat.Channels * audioFormat.BitsPerSample / 8;
             audioFormat.Size = 0;
 
             string audioCodecPrivateData = audioFormat.ToHexString();
@@ -992,7 +994,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                 {
                     if (!_isInBuffering && !MediaStoped)
                     {
-                        if ((CurrentPosition.Ticks >= videoSamples[videoSampleIndex - 1].Timestamp) || IsStucked)
+                        if ((CurrentPosition.Ticks >= videoSamples[Math.Max(videoSampleIndex - 1, 0)].Timestamp) || IsStucked)
                         {
                             IsStucked = false;
                             throw new NeedBufferException();
@@ -1016,6 +1018,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
         {
             // Seek的值必须小于总值
 
+            lock (_sampleIndexLock)
             lock (_streamLock)
             {
                 if (this.CurrentPosition >= TimeSpan.FromMilliseconds(0) && this.CurrentPosition < TotalTime)

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media;
 using MediaUtilities.Mp4Utilities.Mp4Process;
@@ -60,8 +61,8 @@ namespace Mp4.Tests
             Assert.Equal(TimeSpan.FromSeconds(4).Ticks.ToString(), _source.MediaSourceAttributes[MediaSourceAttributesKeys.Duration]);
             var audio = _source.AvailableMediaStreams.Single(d => d.Type == MediaStreamType.Audio);
             var video = _source.AvailableMediaStreams.Single(d => d.Type == MediaStreamType.Video);
-            // WAVEFORMATEX: AAC, 2 channels, 44100 Hz, the file's average bytes formula, block align 4, 16 bit, cbSize 0
-            Assert.Equal("FF00" + "0200" + "44AC0000" + "20620500" + "0400" + "1000" + "0000", audio.MediaAttributes[MediaStreamAttributeKeys.CodecPrivateData]);
+            // WAVEFORMATEX: AAC, 2 channels, 44100 Hz, 176400 average bytes per second, block align 4, 16 bit, cbSize 0
+            Assert.Equal("FF00" + "0200" + "44AC0000" + "10B10200" + "0400" + "1000" + "0000", audio.MediaAttributes[MediaStreamAttributeKeys.CodecPrivateData]);
             string spsPps = video.MediaAttributes[MediaStreamAttributeKeys.CodecPrivateData];
             Assert.StartsWith("00000167", spsPps);
             Assert.Contains("00000168", spsPps);
@@ -108,6 +109,38 @@ namespace Mp4.Tests
         }
 
         [Fact]
+        public void ASeekWhileASampleWaitsForItsDataGoesOnWhenTheDataArrives()
+        {
+            Header(Mp4, HeadLength);
+            _source.OpenMedia();
+            _source.Seek(0);
+
+            var sample = Waiting(() => _source.RequestSample(MediaStreamType.Video));
+            var seek = Waiting(() => _source.Seek(0));
+            Assert.True(Task.Run(() => Download()).Wait(5000));
+            Assert.True(sample.Join(5000) && seek.Join(5000));
+        }
+
+        [Fact]
+        public void AnAudioSampleNotYetDownloadedBeforeAnyVideoSampleWaitsUntilItArrives()
+        {
+            Header(Mp4, HeadLength);
+            _source.OpenMedia();
+            _source.Seek(0);
+            Download(1);
+            var audio = _source.PlayRangeList.audioSamples;
+            int held = audio.TakeWhile(s => s.Offset + s.Count <= _request.VitualOffset).Count();
+            Read(MediaStreamType.Audio, held);
+
+            MediaStreamSample sample = null;
+            var pending = Waiting(() => sample = _source.RequestSample(MediaStreamType.Audio));
+            Assert.Null(_source.Error);
+            Download();
+            Assert.True(pending.Join(5000));
+            Assert.Equal(audio[held].Timestamp, sample.Timestamp);
+        }
+
+        [Fact]
         public void ASeekIntoAPartNotDownloadedMovesTheNextRequestThere()
         {
             Header(Mp4, HeadLength);
@@ -146,6 +179,19 @@ namespace Mp4.Tests
             Assert.Null(_source.AvailableMediaStreams);
         }
 
+        [Fact]
+        public void AFileWithoutAnAudioTrackReportsThroughErrorOccurred()
+        {
+            // the audio trak (the second) made a free box
+            byte[] videoOnly = (byte[])Mp4.Clone();
+            Encoding.ASCII.GetBytes("free").CopyTo(videoOnly, Find("trak", Find("trak", 0) + 4));
+            Header(videoOnly, HeadLength);
+            _source.OpenMedia();
+
+            Assert.NotNull(_source.Error);
+            Assert.Null(_source.AvailableMediaStreams);
+        }
+
         // as PlaybackPage.OnMediaRequestComplete hands over the header
         private void Header(byte[] data, int length)
         {
@@ -160,6 +206,15 @@ namespace Mp4.Tests
             {
                 _source.ApendStream(new MemoryStream(Mp4, (int)_request.VitualOffset, (int)_request.VitualSize));
             }
+        }
+
+        // runs a call on a thread of its own until it waits (for data or a lock) or ends
+        private static Thread Waiting(Action call)
+        {
+            var thread = new Thread(() => call()) { IsBackground = true };
+            thread.Start();
+            Assert.True(SpinWait.SpinUntil(() => (thread.ThreadState & (ThreadState.WaitSleepJoin | ThreadState.Stopped)) != 0, 5000));
+            return thread;
         }
 
         private List<MediaStreamSample> Read(MediaStreamType type, int count)
