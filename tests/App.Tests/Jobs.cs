@@ -81,6 +81,7 @@ public class Jobs
         var paged = new ChannelContentSourceWithCache(new ChannelVideoListRequestArgs(1, 1) { OrderBy = "ka" }, false);
         foreach (int page in new[] { 1, 2, 3, 2, 1, 2 })
             Phone.Page(paged, page, 1);
+        Phone.Ui(() => { }); // the completion has asked for the page after
         Phone.Offline(() => Assert.Equal(new[] { "m2" }, Mids(Phone.Page(paged, 3, 1))));
 
         AppGlobalData.Instance.ChannelPageParameters.Channel = "sport";
