@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Threading.Tasks;
 using Galrinia.Caches;
@@ -8,6 +10,7 @@ using Galrinia.Report;
 using Galrinia.Utilities;
 using Galrinia.WebInterface;
 using Galrinia.WebInterface.Interfaces;
+using Microsoft.Phone.BackgroundTransfer;
 using Xunit;
 
 /// <summary>The rules the jobs rest on, where a fault would break a job.</summary>
@@ -117,6 +120,64 @@ public class DownloadRules
         Assert.NotNull(AppGlobalData.GetLocalMediaFilePath(hash));
         Phone.Ui(() => DownloadManager.Instance.RemovalAll());
         Assert.Null(AppGlobalData.GetLocalMediaFilePath(hash));
+    }
+
+    [Fact]
+    public void ARetryOfARunningDownloadRemovesItsTransfer()
+    {
+        var notes = new Notes();
+        string hash = Jobs.Detail("m2").pinfos.Movie.hashid;
+        BackgroundTransferRequest running = null;
+        Stubs.Server.Delay = TimeSpan.FromSeconds(1);
+        try
+        {
+            Assert.True(New(Args(hash)));
+            Phone.Until(() => (running = BackgroundTransferService.Requests.FirstOrDefault(r => r.DownloadLocation.OriginalString == "/shared/transfers/" + hash)) != null);
+            Phone.Ui(() => Assert.True(DownloadManager.Instance.RetryDownload(hash)));
+            Assert.Null(BackgroundTransferService.Find(running.RequestId));
+            notes.Until(hash, DownloadNotificationType.DownloadCompleted);
+        }
+        finally { Stubs.Server.Delay = TimeSpan.Zero; }
+        Assert.True(Phone.Exists("/download/" + hash));
+        Phone.Ui(() => DownloadManager.Instance.RemoveDownload(hash));
+    }
+
+    [Fact]
+    public void AMergeAppendsTheSourceToTheDestination()
+    {
+        using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+        {
+            using (var writer = new StreamWriter(store.OpenFile("merge-to", FileMode.Create))) writer.Write("0123456789");
+            using (var writer = new StreamWriter(store.OpenFile("merge-from", FileMode.Create))) writer.Write("abcd");
+            Assert.Equal(14, FileHelper.MergeFile("merge-from", "merge-to"));
+            using (var reader = new StreamReader(store.OpenFile("merge-to", FileMode.Open))) Assert.Equal("0123456789abcd", reader.ReadToEnd());
+            store.DeleteFile("merge-to");
+        }
+    }
+
+    [Fact]
+    public void AContentRangeIsWrittenAsItIsRead()
+    {
+        Assert.Equal("bytes 0-99/1234", HttpContentRangeSpecifier.Parse("bytes 0-99/1234").ToString());
+    }
+
+    [Fact]
+    public void ARangedRequestLeavesNoRangeOnTheNextRequest()
+    {
+        string url = "http://media.video.example/file/" + Jobs.Detail("m1").pinfos.Movie.hashid + ".mp4";
+        var client = new HttpClient();
+        TaskCompletionSource<HttpDownloadCompletedResult> done = null;
+        client.DownloadCompleted += (c, e) => done.TrySetResult(e.Result);
+        long Get(HttpRangeSpecifier range)
+        {
+            done = new TaskCompletionSource<HttpDownloadCompletedResult>();
+            Phone.Ui(() => Assert.True(client.Download(new HttpDownloadRequest(url, range))));
+            long length = done.Wait().TransferredLength;
+            Phone.Until(() => !client.IsBusy);
+            return length;
+        }
+        Assert.Equal(100, Get(new HttpRangeSpecifier(0, 99)));
+        Assert.Equal(new FileInfo(Path.Combine(Stubs.Server.Folder, "media", "sample.mp4")).Length, Get(null));
     }
 }
 

@@ -53,6 +53,7 @@ namespace Galrinia.Download
             {
                 //init thread;
                 DownloadManager.Instance.RegisterObserver(this, TaskListViewer);
+                DownloadManager.InstanceChanged -= OnDownloadManagerInstanceChanged;
                 DownloadManager.InstanceChanged += OnDownloadManagerInstanceChanged;
             });
             init.Start();

@@ -156,6 +156,14 @@ namespace Galrinia.Download
                     else
                     {
                         task.TransferRequestId = null;
+                        // A finished or failed task keeps its status; any other goes back to
+                        // Pending, from the start, so SchedulePendingTask queues it again.
+                        if (task.Status != TaskStatus.Completed && task.Status != TaskStatus.Failed)
+                        {
+                            task.Status = TaskStatus.Pending;
+                            task.BytesTransferred = 0;
+                        }
+                        _taskPool.Update(task);
                     }
                 }
                 else if (task.Status == TaskStatus.Completed && task.BytesTransferred != task.TotalBytesToTransfer)
@@ -717,6 +725,17 @@ namespace Galrinia.Download
             {
                 return false;
             }
+            // A transfer still waiting or running is removed, so it frees its slot and its later
+            // events don't delete the temporary file the retry downloads into.
+            if (!String.IsNullOrEmpty(task.TransferRequestId))
+            {
+                BackgroundTransferRequest transfer = BackgroundTransferService.Find(task.TransferRequestId);
+                if (transfer != null)
+                {
+                    BackgroundTransferService.Remove(transfer);
+                }
+            }
+            FileHelper.DeleteFile(task.TemporaryPath);
             task.Status = TaskStatus.Accepted;
             task.RequestUrl = null;
             task.RequestUrlCandidates = null;
@@ -727,7 +746,6 @@ namespace Galrinia.Download
             task.DateUpdated = DateTime.Now;
             _taskPool.Update(task);
 
-            FileHelper.DeleteFile(task.TemporaryPath);
             FileHelper.DeleteFile(task.FilePath);
 
             DispatchDownloadUsingPool(task);

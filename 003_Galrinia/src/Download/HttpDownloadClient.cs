@@ -240,6 +240,8 @@ namespace Galrinia.Download
             // A null range sends no Range header, which requests the whole object.
             if (range != null)
                 headers["Range"] = range.ToString();
+            else
+                headers.Remove("Range");
         }
 
         /// <summary>
@@ -327,8 +329,8 @@ namespace Galrinia.Download
 
             try
             {
-                // Headers are set on the shared client before each open; with a null range any
-                // Range header from an earlier request stays on the client.
+                // Headers are set on the shared client before each open; a null range removes any
+                // Range header left from an earlier request.
                 HttpHelper.SetHttpRequestRange(_client.Headers, request.Range);
 
                 _client.OpenReadAsync(new Uri(request.ObjectUrl, UriKind.Absolute));

@@ -111,7 +111,7 @@ namespace Galrinia.Download
         public override string ToString()
         {
             return string.Format("bytes {0}/{1}",
-                Range.ToString(),
+                Range.ToString().Remove(0, 6),
                 (InstanceLength != -1) ? InstanceLength.ToString() : "*");
         }
 

@@ -108,11 +108,10 @@ namespace Galrinia.Utilities
                         IsolatedStorageFileStream destinationStream = null;
                         try
                         {
-                            // FileMode.Open positions at the start, so CopyTo overwrites from
-                            // offset 0 rather than appending; a 10-byte destination merged with a
-                            // 4-byte source stays 10 bytes.
+                            // FileMode.Append positions at the end, so CopyTo appends; a 10-byte
+                            // destination merged with a 4-byte source becomes 14 bytes.
                             sourceStream = isoStore.OpenFile(sourcePath, FileMode.Open);
-                            destinationStream = isoStore.OpenFile(destinationPath, FileMode.Open);
+                            destinationStream = isoStore.OpenFile(destinationPath, FileMode.Append);
                             sourceStream.CopyTo(destinationStream);
                             sourceStream.Close();
                             size = destinationStream.Length;
