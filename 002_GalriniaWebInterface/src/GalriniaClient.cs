@@ -374,8 +374,9 @@ namespace Galrinia.WebInterface {
         private string _requestUrl = string.Empty;
         private WebClient _webClient = null;
         /// <summary>
-        /// Completion target for the current request. The stub always forwards to whichever handler
-        /// was registered last.
+        /// Completion target of the latest request. Each read also carries its own handler as its
+        /// user state, and the stub forwards to that one, so a cancelled read still reaches the
+        /// event of the fetch that started it.
         /// </summary>
         private OpenReadCompletedEventHandler _registeredHandler = null;
         private Stopwatch _responseStopWatch = new Stopwatch();
@@ -489,7 +490,7 @@ namespace Galrinia.WebInterface {
                 // method returns false.
                 Uri uri = new Uri(_requestUrl);
                 bool debug = Debugger.IsAttached;
-                _webClient.OpenReadAsync(uri);
+                _webClient.OpenReadAsync(uri, _registeredHandler);
 
                 // Response time
                 _responseTimeSpan = TimeSpan.FromTicks(0);
@@ -664,8 +665,9 @@ namespace Galrinia.WebInterface {
             // Marks the handler window so that Fetch refuses new requests until the handler
             // returns.
             _overlap = true;
-            if (_registeredHandler != null) {
-                _registeredHandler(o, e);
+            OpenReadCompletedEventHandler handler = e.UserState as OpenReadCompletedEventHandler;
+            if (handler != null) {
+                handler(o, e);
             }
             // Reached only if the handler returns normally. An exception from the handler would
             // leave the flag set.

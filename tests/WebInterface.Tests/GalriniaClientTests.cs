@@ -222,6 +222,29 @@ public class GalriniaClientTests
     }
 
     [Fact]
+    public async Task FetchWhileBusyLeavesTheCancelledCompletionToItsOwnEvent()
+    {
+        Stubs.Server.Delay = TimeSpan.FromSeconds(1);
+        try
+        {
+            var client = new GalriniaClient();
+            var detail = new TaskCompletionSource<MediaDetailRequestResult>(TaskCreationOptions.RunContinuationsAsynchronously);
+            client.MediaDetailFetchCompleted += (c, r) => detail.TrySetResult(r);
+            // On the UI thread, as the pages fetch: the cancelled read's completion is queued behind the second fetch.
+            System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() =>
+            {
+                client.FetchMediaDetail(new MediaDetailRequestArgs("m1"));
+                client.FetchFocusImages(new MediaFocusImageRequestArgs());
+            });
+            Assert.Null(await detail.Task.WaitAsync(Timeout));
+        }
+        finally
+        {
+            Stubs.Server.Delay = TimeSpan.Zero;
+        }
+    }
+
+    [Fact]
     public void MalformedAddressIsRefusedWithError()
     {
         var client = new GalriniaClient();
