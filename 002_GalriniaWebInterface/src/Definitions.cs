@@ -793,12 +793,17 @@ namespace Galrinia.WebInterface
         }
 
         /// <summary>
-        /// This is a culture-sensitive text comparison, not a numeric one. For example, "1.10"
-        /// sorts before "1.9", so 1.10 would not count as newer than 1.9. A null myVersion sorts
-        /// before any non-empty LatestVersion and gives true.
+        /// Two numeric versions are compared part by part, so 1.10 counts as newer than 1.9.
+        /// Otherwise this is a culture-sensitive text comparison: a null myVersion sorts before
+        /// any non-empty LatestVersion and gives true.
         /// </summary>
         public bool NewerThanVersion(string myVersion)
         {
+            Version latest, mine;
+            if (Version.TryParse(LatestVersion, out latest) && Version.TryParse(myVersion, out mine))
+            {
+                return latest > mine;
+            }
             return (string.Compare(LatestVersion, myVersion) > 0);
         }
     }
@@ -849,6 +854,7 @@ namespace Galrinia.WebInterface
     }
 
     [DataContract]
+    [Attributes.UseThirdpartyJsonParse]
     public class EntertainmentTagRequestResult : RequestResult
     {
         [DataMember]

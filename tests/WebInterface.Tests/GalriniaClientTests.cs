@@ -91,6 +91,11 @@ public class GalriniaClientTests
         Assert.IsType<MicroVideoTagRequestArgs>(sport);
         var tags = await Get<MediaTagRequestResult>((c, h) => c.MediaTagFetchCompleted += h, c => c.FetchMediaTag(sport));
         Assert.Equal("football", tags.data.Content["cate"].list[1].key);
+
+        // The entertainment tag result reads the same reply with its dictionaries.
+        using var http = new System.Net.Http.HttpClient();
+        var reply = await http.GetStreamAsync(RequestFactory.CreateMediaTagRequest("entertainments").RequestUrl);
+        Assert.Equal("gossip", Json.Deserialize<EntertainmentTagRequestResult>(reply).data.Content["cate"].list[1].key);
     }
 
     [Fact]
@@ -159,6 +164,12 @@ public class GalriniaClientTests
         Assert.Equal("2.1.0.0", info.LatestVersion);
         if (expected != UpdateType.None)
             Assert.Equal("http://update.video.example/download/Galrinia_2.1.0.0.xap", info.UpdateAddress);
+    }
+
+    [Fact]
+    public void UpdateVersionsCompareByNumber()
+    {
+        Assert.True(new AppUpdateInformation { version = "2.10.0.0" }.NewerThanVersion("2.9.0.0"));
     }
 
     [Fact]
