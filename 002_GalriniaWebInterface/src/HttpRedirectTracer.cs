@@ -76,8 +76,8 @@ namespace Galrinia.WebInterface
                         response.Close();
                         // The handler can return false to stop the trace at this hop; with no
                         // handler attached, every redirect is followed.
-                        if (HandleRedirected(response))
-                            InitiateRequest(responseLocation);
+                        if (HandleRedirected(response) && !InitiateRequest(responseLocation))
+                            error = new WebException("Invalid HTTP 301/302 location");
                     } else {
                         error = new WebException("Invalid HTTP 301/302 response");
                     }
@@ -85,6 +85,7 @@ namespace Galrinia.WebInterface
                 else
                 {
                     RedirectFinish = true;
+                    response.Close();
                 }
             } catch (Exception e) {
                 error = e;                

@@ -79,7 +79,8 @@ namespace Stubs
             if (parts.Length == 3 && parts[1] == "play" && _hashes.ContainsKey(parts[2]))
             {
                 ctx.Response.StatusCode = 302;
-                ctx.Response.Headers.Location = "http://media.video.example/file/" + parts[2] + ".mp4";
+                // ?relative: the address as a relative reference
+                ctx.Response.Headers.Location = (Q(ctx, "relative") == null ? "http://media.video.example" : "") + "/file/" + parts[2] + ".mp4";
                 return;
             }
             if (MediaUnavailable)

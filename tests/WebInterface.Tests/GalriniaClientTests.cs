@@ -200,6 +200,11 @@ public class GalriniaClientTests
         Assert.Null(await done.Task.WaitAsync(Timeout));
         Assert.Equal(new[] { FileUrl(movie) }, tracer.Redirects);
         Assert.Equal(FileUrl(movie), tracer.FinalRequest);
+
+        // A relative Location can't be requested as it stands: the trace ends with an error rather than never.
+        done = new TaskCompletionSource<Exception>(TaskCreationOptions.RunContinuationsAsynchronously);
+        Assert.True(tracer.Begin(movie.purl + "?relative"));
+        Assert.NotNull(await done.Task.WaitAsync(Timeout));
     }
 
     [Fact]
