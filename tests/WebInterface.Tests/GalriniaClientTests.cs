@@ -91,6 +91,11 @@ public class GalriniaClientTests
         Assert.IsType<MicroVideoTagRequestArgs>(sport);
         var tags = await Get<MediaTagRequestResult>((c, h) => c.MediaTagFetchCompleted += h, c => c.FetchMediaTag(sport));
         Assert.Equal("football", tags.data.Content["cate"].list[1].key);
+
+        // The entertainment tag result reads the same reply with its dictionaries.
+        using var http = new System.Net.Http.HttpClient();
+        var reply = await http.GetStreamAsync(RequestFactory.CreateMediaTagRequest("entertainments").RequestUrl);
+        Assert.Equal("gossip", Json.Deserialize<EntertainmentTagRequestResult>(reply).data.Content["cate"].list[1].key);
     }
 
     [Fact]
@@ -162,6 +167,12 @@ public class GalriniaClientTests
     }
 
     [Fact]
+    public void UpdateVersionsCompareByNumber()
+    {
+        Assert.True(new AppUpdateInformation { version = "2.10.0.0" }.NewerThanVersion("2.9.0.0"));
+    }
+
+    [Fact]
     public async Task DispatchesGiveTheFile()
     {
         var movie = await Movie();
@@ -189,6 +200,11 @@ public class GalriniaClientTests
         Assert.Null(await done.Task.WaitAsync(Timeout));
         Assert.Equal(new[] { FileUrl(movie) }, tracer.Redirects);
         Assert.Equal(FileUrl(movie), tracer.FinalRequest);
+
+        // A relative Location can't be requested as it stands: the trace ends with an error rather than never.
+        done = new TaskCompletionSource<Exception>(TaskCreationOptions.RunContinuationsAsynchronously);
+        Assert.True(tracer.Begin(movie.purl + "?relative"));
+        Assert.NotNull(await done.Task.WaitAsync(Timeout));
     }
 
     [Fact]
@@ -214,6 +230,29 @@ public class GalriniaClientTests
             client.CancelLastAsyncOperation();
             Assert.Null(await done.Task.WaitAsync(Timeout));
             Assert.True(client.IoCancelled);
+        }
+        finally
+        {
+            Stubs.Server.Delay = TimeSpan.Zero;
+        }
+    }
+
+    [Fact]
+    public async Task FetchWhileBusyLeavesTheCancelledCompletionToItsOwnEvent()
+    {
+        Stubs.Server.Delay = TimeSpan.FromSeconds(1);
+        try
+        {
+            var client = new GalriniaClient();
+            var detail = new TaskCompletionSource<MediaDetailRequestResult>(TaskCreationOptions.RunContinuationsAsynchronously);
+            client.MediaDetailFetchCompleted += (c, r) => detail.TrySetResult(r);
+            // On the UI thread, as the pages fetch: the cancelled read's completion is queued behind the second fetch.
+            System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() =>
+            {
+                client.FetchMediaDetail(new MediaDetailRequestArgs("m1"));
+                client.FetchFocusImages(new MediaFocusImageRequestArgs());
+            });
+            Assert.Null(await detail.Task.WaitAsync(Timeout));
         }
         finally
         {
