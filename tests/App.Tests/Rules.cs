@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Galrinia.Caches;
 using Galrinia.Download;
 using Galrinia.Report;
+using Galrinia.UI;
 using Galrinia.Utilities;
 using Galrinia.WebInterface;
 using Galrinia.WebInterface.Interfaces;
+using MediaUtilities.Mp4Utilities.Mp4Process;
 using Xunit;
 
 /// <summary>The rules the jobs rest on, where a fault would break a job.</summary>
@@ -117,6 +121,79 @@ public class DownloadRules
         Assert.NotNull(AppGlobalData.GetLocalMediaFilePath(hash));
         Phone.Ui(() => DownloadManager.Instance.RemovalAll());
         Assert.Null(AppGlobalData.GetLocalMediaFilePath(hash));
+    }
+}
+
+[Collection("server")]
+public class PageRules
+{
+    public PageRules(ServerFixture server) { Phone.Start(); }
+
+    static object Field(object o, string name)
+    {
+        return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+    }
+
+    static void Call(object o, string name, params object[] args)
+    {
+        o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);
+    }
+
+    /// <summary>Creates the playback page and loads the episode, as its OnNavigatedTo does for a new page.</summary>
+    static PlaybackPage Play(MediaEpisode episode, bool leave = false)
+    {
+        PlaybackPage page = null;
+        Phone.Ui(() =>
+        {
+            PlayPageParameters parameters = AppGlobalData.Instance.PlayPageParameters;
+            parameters.EpisodeList = new MediaEpisodeList { fsps = new List<MediaEpisode> { episode } };
+            parameters.InitialEpisode = 0;
+            parameters.IsLocalMedia = false;
+            page = new PlaybackPage();
+            Call(page, "SetPlayParam");
+            Call(page, "LoadVideo", Field(page, "_mediaEpisode"));
+            if (leave)
+                Call(page, "ResetPropertys", false);
+        });
+        return page;
+    }
+
+    [Fact]
+    public void AFirstChunkTooShortForTheHeaderIsFetchedAgainFromTheStart()
+    {
+        long size = Mp4MediaStreamSource.FirstRequestSize;
+        Mp4MediaStreamSource.FirstRequestSize = 36; // the sample's ftyp box and the next box's size, not its type
+        PlaybackPage page = null;
+        try
+        {
+            page = Play(Jobs.Detail("m2").pinfos.Movie);
+            Phone.Until(() => ((ReqWebMediaData)Field(page, "_mediaRequest")).HasWrite); // set once the source holds the bytes
+            var source = (Mp4MediaStreamSource)Field(page, "_mediaStreamSource");
+            source.OpenMedia();
+            Assert.Null(source.Error);
+        }
+        finally
+        {
+            Mp4MediaStreamSource.FirstRequestSize = size;
+            if (page != null)
+                Phone.Ui(() => Call(page, "ResetPropertys", true));
+        }
+    }
+
+    [Fact]
+    public void AFailureArrivingAfterThePlaybackPageWasLeftDoesNotBlockTheUiThread()
+    {
+        var gone = new MediaEpisode { mid = "m2", medianame = "gone", hashid = "gone", mpurl = "http://dispatch.video.example/mp4play?hash=gone" };
+        PlaybackPage page = Play(gone, leave: true);
+        try
+        {
+            // the dispatch answers "no such file" after the page was left; the failure is reported, then handled
+            Phone.Until(() => Field(Field(page, "_bufArgus"), "FirstBuffingStatusCode").ToString() == "UnknowMediaError");
+            var free = new TaskCompletionSource<bool>();
+            System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() => free.SetResult(true));
+            Assert.True(free.Task.Wait(Phone.Timeout), "the UI thread is blocked");
+        }
+        finally { ((ManualResetEvent)Field(page, "NavToFinishiedEvent")).Set(); }
     }
 }
 

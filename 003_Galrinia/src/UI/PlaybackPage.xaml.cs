@@ -59,6 +59,7 @@ namespace Galrinia.UI
         private string _strSeekPosition = null;
 
         private MemoryStream _tStream = null;
+        private IsolatedStorageFileStream _localStream = null;
 
         private BufferingArgus _bufArgus = new BufferingArgus();
         private MediaEpisode _mediaEpisode = null;
@@ -151,7 +152,7 @@ namespace Galrinia.UI
             this.LoadVideo(_mediaEpisode);
             base.OnNavigatedTo(e);
 
-            // This releases the waits in NavBackFun and the back-key handler.
+            // This releases the back-key handler's wait and lets NavBackFun leave the page.
             NavToFinishiedEvent.Set();
         }
 
@@ -819,10 +820,12 @@ namespace Galrinia.UI
             {
                 using (IsolatedStorageFile file = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    using (IsolatedStorageFileStream istream = new IsolatedStorageFileStream(episode.purl, FileMode.Open, file))
-                    {
-                        mediaPlayer.SetSource(istream);
-                    }
+                    // The element goes on reading the stream after SetSource returns, so it stays
+                    // open until the next local episode or ResetPropertys.
+                    if (_localStream != null)
+                        _localStream.Dispose();
+                    _localStream = new IsolatedStorageFileStream(episode.purl, FileMode.Open, file);
+                    mediaPlayer.SetSource(_localStream);
                 }
             }
             else
@@ -938,7 +941,7 @@ namespace Galrinia.UI
                 }
                 else 
                 {
-                    int elapsedTime = mediaPlayer.Position.Milliseconds;
+                    int elapsedTime = Convert.ToInt32(mediaPlayer.Position.TotalMilliseconds);
                     // A failure after first buffering counts as a playback failure. A failure
                     // before it is reported as a first-buffering error, so each load reports first
                     // buffering exactly once.
@@ -953,10 +956,11 @@ namespace Galrinia.UI
 
                     MessageBox.Show("设备暂时不能播放该视频, 您可以试试其他视频内容!");
                 }
-                // Navigation waits until OnNavigatedTo has finished, because navigating back
-                // before the page is fully shown would start from a half-set-up page. The event is
-                // reset in ResetPropertys.
-                this.NavToFinishiedEvent.WaitOne();
+                // This runs on the UI thread, so OnNavigatedTo has either finished and set the
+                // event, or the page has been left and ResetPropertys has reset it: then there is
+                // nothing to leave, and waiting would block the UI thread for good.
+                if (!this.NavToFinishiedEvent.WaitOne(0))
+                    return;
                 Thread.Sleep(50);
                 mediaPlayer.ClearValue(MediaElement.SourceProperty);
                 mediaPlayer.Source = null;
@@ -1485,11 +1489,12 @@ namespace Galrinia.UI
                 // The moov header length is learned from the first chunk only while headerLength
                 // is 0. If the chunk is too short to tell, a larger block is requested:
                 // FirstRequestSize * 300 bytes, capped at the file length. Nothing is built from
-                // the current data.
+                // the current data, which is dropped since the block starts again at offset 0.
                 if(headerLength == 0 &&
                     !Mp4MediaStreamSource.GetMovieHeadInfoNeedLength(e.Result, out headerLength))
                 { 
                     headerLength = 0;
+                    _tStream.SetLength(0);
                     long num = (long)(Math.Min(Mp4MediaStreamSource.FirstRequestSize * 300, _mediaRequest.FileLength));
                    
                     _mediaRequest.mediaStreamRequest(0, num, null);
@@ -1537,6 +1542,11 @@ namespace Galrinia.UI
             this.mediaPlayer.Stop();
             mediaPlayer.ClearValue(MediaElement.SourceProperty);
             this.mediaPlayer.Source = null;
+            if (_localStream != null)
+            {
+                _localStream.Dispose();
+                _localStream = null;
+            }
 
             if (_mediaStreamSource != null)
             {
