@@ -229,19 +229,19 @@ namespace Galrinia.UI
             this.NavigationService.RemoveBackEntry();
 
             PlayRecord PlayList = AppGlobalData.GetPlayBackList();
-            // When there is no play list, this returns early. Because of that, the banner resume,
-            // the shake timer start and the parameter resets below all get skipped on this visit.
-            if (PlayList == null)
+            // When there is no play list (its file could not be read), no history rows are
+            // loaded; the banner resume, the shake timer start and the parameter resets below
+            // still run.
+            if (PlayList != null)
             {
-                return;
-            }
-            hsList.Items.Clear();
-            // This loop walks RecordList from its end to its start, so the last record appears
-            // first in hsList. The index mapping used in item_Click and OnHsListTap depends on
-            // this ordering. An empty RecordList adds no rows.
-            for (int i = PlayList.RecordList.Count; i > 0; i--)
-            {
-                LoadPlayHistory(PlayList.RecordList[i - 1].medianame, PlayList.RecordList[i - 1].PlayDate);
+                hsList.Items.Clear();
+                // This loop walks RecordList from its end to its start, so the last record appears
+                // first in hsList. The index mapping used in item_Click and OnHsListTap depends on
+                // this ordering. An empty RecordList adds no rows.
+                for (int i = PlayList.RecordList.Count; i > 0; i--)
+                {
+                    LoadPlayHistory(PlayList.RecordList[i - 1].medianame, PlayList.RecordList[i - 1].PlayDate);
+                }
             }
             NoPlayHistoryTip.Visibility = (hsList.Items.Count > 0) ? Visibility.Collapsed : Visibility.Visible;
             

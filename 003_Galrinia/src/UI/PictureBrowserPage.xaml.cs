@@ -431,15 +431,17 @@ namespace Galrinia.UI
             ResetTransform();
             ImageClosed.Begin();
 
-            // Each handler is attached again every time an image opens.
+            // Each handler is attached once, however many images open.
             _isFirstOpened = false;
 
+            ImageClosed.Completed -= new EventHandler(ImageClosed_Completed);
             ImageClosed.Completed += new EventHandler(ImageClosed_Completed);
         }
         private void ImageClosed_Completed(object sender, EventArgs e)
         {
             ImageOpened.Begin();
 
+            ImageOpened.Completed -= new EventHandler(ImageOpened_Completed);
             ImageOpened.Completed += new EventHandler(ImageOpened_Completed);
         }
 
@@ -822,7 +824,9 @@ namespace Galrinia.UI
             }
             catch (Exception)
             {
+                PromptLoading.Visibility = System.Windows.Visibility.Collapsed;
 
+                App.Instance.ToastNotification("保存失败，请稍后再试！");
             }
         }
     }
