@@ -245,18 +245,20 @@ public class Jobs
     {
         var data = new SearchPageData();
         Phone.Ui(() => data.UpdateSuggestion(string.Empty));
-        Phone.Until(() => data.TopKeywords.Count > 0);
-        Assert.Equal(new[] { "长安街的日子", "春天的约定", "星海漂流", "风之旅人", "远山的回声", "夜话", "最后一班地铁", "小熊的森林" }, data.TopKeywords.Select(k => k.key));
+        // the lists are filled on the UI thread, so they are read there
+        List<string> Keys(IEnumerable<SearchTipData> tips) { List<string> keys = null; Phone.Ui(() => keys = tips.Select(t => t.key).ToList()); return keys; }
+        Phone.Until(() => Keys(data.TopKeywords).Count > 0);
+        Assert.Equal(new[] { "长安街的日子", "春天的约定", "星海漂流", "风之旅人", "远山的回声", "夜话", "最后一班地铁", "小熊的森林" }, Keys(data.TopKeywords));
         Phone.Ui(() => data.UpdateSuggestion("Tom"));
-        Phone.Until(() => data.Suggestions.Count > 0);
-        Assert.Equal("Tom Hale", data.Suggestions.Single().key);
+        Phone.Until(() => Keys(data.Suggestions).Count > 0);
+        Assert.Equal("Tom Hale", Keys(data.Suggestions).Single());
 
         data.ContentSource = new SearchContentSource(new MediaSearchArgs("最后一班", 12, 1, "all"));
         Assert.Equal(new[] { "m2", "e1" }, Ids(Phone.Page(data.ContentSource, 1, 12), i => ((MediaSearchResultItem)i).mid));
         Phone.Until(() => UsageLog().Contains("ubsearch,"));
         Assert.Contains("," + Uri.EscapeDataString("最后一班") + ",1,1,", UsageLog().Split('\n').Single(l => l.StartsWith("ubsearch,")));
         Phone.Ui(() => data.UpdateSuggestion("长安"));
-        Phone.Until(() => data.Suggestions.Any(t => t.key == "长安街的日子"));
+        Phone.Until(() => Keys(data.Suggestions).Contains("长安街的日子"));
         SearchTipData tip = data.Suggestions.First(t => t.key == "长安街的日子");
         data.ContentSource = new SearchContentSource(new MediaSearchArgs(tip.key, 12, 1, tip.type));
         Assert.Equal(new[] { "t1" }, Ids(Phone.Page(data.ContentSource, 1, 12), i => ((MediaSearchResultItem)i).mid));
