@@ -20,9 +20,6 @@ namespace Galrinia.Utilities
         private static string Id = string.Empty;
         private static bool IsMicorV = false;
 
-        //recently visited tile item
-        static MediaHistoryItem mediaHistoryItem = null; 
-
         //constructor
         private MediaHubHelper() { }
 
