@@ -230,27 +230,16 @@ public class GalriniaClientTests
             client.CancelLastAsyncOperation();
             Assert.Null(await done.Task.WaitAsync(Timeout));
             Assert.True(client.IoCancelled);
-        }
-        finally
-        {
-            Stubs.Server.Delay = TimeSpan.Zero;
-        }
-    }
 
-    [Fact]
-    public async Task FetchWhileBusyLeavesTheCancelledCompletionToItsOwnEvent()
-    {
-        Stubs.Server.Delay = TimeSpan.FromSeconds(1);
-        try
-        {
-            var client = new GalriniaClient();
+            // A read cancelled by the next fetch completes into its own event. On the UI thread, as the pages fetch:
+            // the cancelled read's completion is queued behind the second fetch.
+            var busy = new GalriniaClient();
             var detail = new TaskCompletionSource<MediaDetailRequestResult>(TaskCreationOptions.RunContinuationsAsynchronously);
-            client.MediaDetailFetchCompleted += (c, r) => detail.TrySetResult(r);
-            // On the UI thread, as the pages fetch: the cancelled read's completion is queued behind the second fetch.
+            busy.MediaDetailFetchCompleted += (c, r) => detail.TrySetResult(r);
             System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
-                client.FetchMediaDetail(new MediaDetailRequestArgs("m1"));
-                client.FetchFocusImages(new MediaFocusImageRequestArgs());
+                busy.FetchMediaDetail(new MediaDetailRequestArgs("m1"));
+                busy.FetchFocusImages(new MediaFocusImageRequestArgs());
             });
             Assert.Null(await detail.Task.WaitAsync(Timeout));
         }
