@@ -120,6 +120,7 @@ namespace Galrinia.UI
                             rdo.IsChecked = false;
                         }
                         this.txtContact.Text = ContactDefaultValue;
+                        this.txtContact.Foreground = new SolidColorBrush(Colors.Gray);
                     }
                     else
                     {
