@@ -48,7 +48,7 @@ namespace Galrinia.UI
         /// second, which is at most 59 * 60 + 59 = 3599, so 3660 can never come from a tap.
         /// OnRendering compares against this exact value to decide when to hide the wait indicator.
         /// </summary>
-        private int _dTapPosition = 60 * 61;
+        private int _lastTapTime = 60 * 61;
         private int _iCurrentEps = -1;
         private int stuckTimes = 0;
         private long headerLength = 0;
@@ -383,13 +383,13 @@ namespace Galrinia.UI
         private void OnApplicationPageMouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
             DateTime now = DateTime.Now;
-            _dTapPosition = now.Minute * 60 + now.Second;
+            _lastTapTime = now.Minute * 60 + now.Second;
         }
 
         private void OnApplicationTap(object sender, EventArgs e)
         {
             DateTime now = DateTime.Now;
-            _dTapPosition = now.Minute * 60 + now.Second;
+            _lastTapTime = now.Minute * 60 + now.Second;
         }
 
         #endregion
@@ -488,7 +488,7 @@ namespace Galrinia.UI
             this.mediaPlayer.AutoPlay = false;
             _hasTapPressKey = false;
             // Restores the no-tap sentinel so the wait text can hide again once playing.
-            _dTapPosition = 3660;
+            _lastTapTime = 3660;
             _strSeekPosition = contract.PlayerPosition;
             _playParameters.IsLocalMedia = contract.IsLocalMedia;
 
@@ -1077,22 +1077,22 @@ namespace Galrinia.UI
             // The wait text is hidden at once for local files. For network media it is hidden only
             // when playing and no tap has happened since load, which is the sentinel case.
             if (_playParameters.IsLocalMedia || 
-                _dTapPosition == 60 * 61 && mediaPlayer.CurrentState == MediaElementState.Playing
+                _lastTapTime == 60 * 61 && mediaPlayer.CurrentState == MediaElementState.Playing
                 && tbWait.Visibility == Visibility.Visible)
             {
                 tbWait.Visibility = Visibility.Collapsed;
                 progressBar.Visibility = Visibility.Collapsed;
             }
             
-            DateTime fooBar = DateTime.Now;
+            DateTime timeNow = DateTime.Now;
             // Seconds since the last tap or mouse move, counted only within the clock hour. A tap
             // at 10:20:00 stores 1200; at 10:20:06 this gives 1206 - 1200 = 6, which is over 5, so
             // the bars hide. While the 3660 sentinel is in place the result is negative, so the
             // bars stay up until the first tap.
-            int nowDTapPosition = fooBar.Minute * 60 + DateTime.Now.Second - _dTapPosition;
+            int secondsSinceTap = timeNow.Minute * 60 + DateTime.Now.Second - _lastTapTime;
             
             if (Titlecanvas.Visibility.Equals(Visibility.Visible)
-                && nowDTapPosition > 5)
+                && secondsSinceTap > 5)
             {
                 canvasButton.Visibility = Visibility.Collapsed;
                 Titlecanvas.Visibility = Visibility.Collapsed;
@@ -1243,7 +1243,7 @@ namespace Galrinia.UI
                         DateTime now = DateTime.Now;
                         // Entering Playing counts as a tap, so the bars stay visible for 5 s after
                         // playback starts.
-                        _dTapPosition = now.Minute * 60 + now.Second;
+                        _lastTapTime = now.Minute * 60 + now.Second;
                         ImgPlay.Source = new BitmapImage(new Uri("../Images/Player/stop.png", UriKind.Relative));
                         if (tbWait.Visibility == Visibility.Visible)
                         {
