@@ -1129,10 +1129,10 @@ namespace Galrinia.UI
             }
             // _totalSpan stays zero until here, which keeps OnRendering from doing anything but
             // updating the clock.
-            TimeSpan sr = mediaPlayer.NaturalDuration.TimeSpan;
-            _totalSpan = sr;
+            TimeSpan duration = mediaPlayer.NaturalDuration.TimeSpan;
+            _totalSpan = duration;
             string strVideoLen = string.Format("{0:00}:{1:00}:{2:00}",
-                        sr.Hours, sr.Minutes, sr.Seconds);
+                        duration.Hours, duration.Minutes, duration.Seconds);
             videoLen.Text = strVideoLen;
 
             // local play info report
@@ -1178,9 +1178,9 @@ namespace Galrinia.UI
 
                 _bufArgus.EndPlayDateTime = PublicFuns.GetMilliSecond(DateTime.Now);
 
-                int elapsedOencTime = _bufArgus.EndPlayDateTime - _bufArgus.StartPlayDateTime;
+                int elapsedPlayTime = _bufArgus.EndPlayDateTime - _bufArgus.StartPlayDateTime;
 
-                StatData.AppStat.ReportPlayTiming(_mediaEpisode.hashid, elapsedOencTime, _bufArgus.EndPlayPosition, _bufArgus.StartPlayPosition, _bufArgus.StuckTimes, _bufArgus.TotalStuckDuration);
+                StatData.AppStat.ReportPlayTiming(_mediaEpisode.hashid, elapsedPlayTime, _bufArgus.EndPlayPosition, _bufArgus.StartPlayPosition, _bufArgus.StuckTimes, _bufArgus.TotalStuckDuration);
                 _hasTapPressKey = true;
             }
         }
@@ -1649,9 +1649,9 @@ namespace Galrinia.UI
                         }
                         _bufArgus.EndPlayDateTime = PublicFuns.GetMilliSecond(DateTime.Now);
 
-                        int elapsedOencTime = _bufArgus.EndPlayDateTime - _bufArgus.StartPlayDateTime;
+                        int elapsedPlayTime = _bufArgus.EndPlayDateTime - _bufArgus.StartPlayDateTime;
 
-                        StatData.AppStat.ReportPlayTiming(_mediaEpisode.hashid, elapsedOencTime, _bufArgus.EndPlayPosition,
+                        StatData.AppStat.ReportPlayTiming(_mediaEpisode.hashid, elapsedPlayTime, _bufArgus.EndPlayPosition,
                             _bufArgus.StartPlayPosition, _bufArgus.StuckTimes, _bufArgus.TotalStuckDuration);
 
                         if (NavigationService.CanGoBack)
