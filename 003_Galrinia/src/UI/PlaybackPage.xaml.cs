@@ -552,18 +552,18 @@ namespace Galrinia.UI
             recEle.taskname = Episode.taskname;
         }
 
-        private void SetPlayerParam(RecordElement  mediaEpisode, int index )
+        private void SetPlayerParam(RecordElement  record, int index )
         {
-            _mediaEpisode.purl = mediaEpisode.purl;
+            _mediaEpisode.purl = record.purl;
             //binding TitleBar'Text
-            if (!string.IsNullOrEmpty(mediaEpisode.taskname)
-                        && mediaEpisode.medianame != mediaEpisode.taskname)
+            if (!string.IsNullOrEmpty(record.taskname)
+                        && record.medianame != record.taskname)
             {
-                _mediaEpisode.taskname = mediaEpisode.medianame + " - " + mediaEpisode.taskname;
+                _mediaEpisode.taskname = record.medianame + " - " + record.taskname;
             }
             else
             {
-                _mediaEpisode.taskname = mediaEpisode.medianame;
+                _mediaEpisode.taskname = record.medianame;
             }
             
             if(_mediaEpisode.taskname.Length > 30)
@@ -571,19 +571,19 @@ namespace Galrinia.UI
                 _mediaEpisode.taskname = _mediaEpisode.taskname.Substring(0, 30) + "...";
             }
 
-            _mediaEpisode.medianame = mediaEpisode.medianame;
+            _mediaEpisode.medianame = record.medianame;
 
-            _mediaEpisode.mid = mediaEpisode.mid;
-            _mediaEpisode.hashid = mediaEpisode.hashid;
-            _mediaEpisode.fsp = mediaEpisode.fsp;
-            _mediaEpisode.mpurl = mediaEpisode.mpurl;
+            _mediaEpisode.mid = record.mid;
+            _mediaEpisode.hashid = record.hashid;
+            _mediaEpisode.fsp = record.fsp;
+            _mediaEpisode.mpurl = record.mpurl;
             // A non-null Position means a history record, so its own episode index and resume
             // position are used instead of the passed index.
-            if (mediaEpisode.Position != null)
+            if (record.Position != null)
             {
-                _iCurrentEps = mediaEpisode.EpsIndex;
+                _iCurrentEps = record.EpsIndex;
                 ProgName.Text = _mediaEpisode.taskname;
-                _strSeekPosition = mediaEpisode.Position;
+                _strSeekPosition = record.Position;
             }
             else
             {
