@@ -58,7 +58,7 @@ namespace Galrinia.UI
         private string _strDate;
         private string _strSeekPosition = null;
 
-        private MemoryStream _tStream = null;
+        private MemoryStream _headerStream = null;
         private IsolatedStorageFileStream _localStream = null;
 
         private BufferingArgus _bufArgus = new BufferingArgus();
@@ -755,7 +755,7 @@ namespace Galrinia.UI
             FsSlider.RctDownload.Visibility = Visibility.Visible;
             _timeOutPoped = false;
 
-            _tStream = new MemoryStream();
+            _headerStream = new MemoryStream();
             _bufArgus.StartStuckDateTime = PublicFuns.GetMilliSecond(DateTime.Now);
 
             if (_mediaStreamSource != null
@@ -1484,7 +1484,7 @@ namespace Galrinia.UI
                 this._IsNewProgStart = false;
                 Stream stream = e.Result;
                  
-                stream.CopyTo(_tStream);
+                stream.CopyTo(_headerStream);
 
                 // The moov header length is learned from the first chunk only while headerLength
                 // is 0. If the chunk is too short to tell, a larger block is requested:
@@ -1494,7 +1494,7 @@ namespace Galrinia.UI
                     !Mp4MediaStreamSource.GetMovieHeadInfoNeedLength(e.Result, out headerLength))
                 { 
                     headerLength = 0;
-                    _tStream.SetLength(0);
+                    _headerStream.SetLength(0);
                     long num = (long)(Math.Min(Mp4MediaStreamSource.FirstRequestSize * 300, _mediaRequest.FileLength));
                    
                     _mediaRequest.mediaStreamRequest(0, num, null);
@@ -1505,7 +1505,7 @@ namespace Galrinia.UI
                 // The stream source is created only once the accumulated bytes exceed the header
                 // length. Otherwise the missing range, starting at the current buffer length, is
                 // fetched with a longer timeout, and this handler runs again.
-                if (_tStream.Length > headerLength)
+                if (_headerStream.Length > headerLength)
                 {
                     _mediaRequest.SetTimeOut(1000, 20);
                     _mediaRequest.CheckedTimeOut = true;
@@ -1513,10 +1513,10 @@ namespace Galrinia.UI
                     _mediaStreamSource = new Mp4MediaStreamSource(_mediaRequest.FileLength);
                     // The first range is sized to the bytes already held, so the next request
                     // starts after them.
-                    _mediaStreamSource.PlayRangeList.NextRequestRange.VitualSize = _tStream.Length;
+                    _mediaStreamSource.PlayRangeList.NextRequestRange.VitualSize = _headerStream.Length;
                     _mediaStreamSource.RequestMoreData += _mediaRequest.OnRequestMoreData;
                     _mediaStreamSource.BufferingReport += OnMediaBufferingReport;
-                    _mediaStreamSource.ApendStream(_tStream);
+                    _mediaStreamSource.ApendStream(_headerStream);
                     _mediaRequest.HasWrite = true;
                     // SetSource is posted to the dispatcher because this completion handler may
                     // run off the UI thread.
@@ -1525,7 +1525,7 @@ namespace Galrinia.UI
                 else
                 {
                     _mediaRequest.SetTimeOut(1000, 300);
-                    _mediaRequest.mediaStreamRequest(_tStream.Length, headerLength, null);
+                    _mediaRequest.mediaStreamRequest(_headerStream.Length, headerLength, null);
                 }
             }
             else
