@@ -127,7 +127,7 @@ namespace Galrinia.UI
             {
                 // The view model is restored from page State if the page was recreated, otherwise
                 // it is created empty.
-                SaveDataContext();
+                RestoreDataContext();
                 _strDate = PublicFuns.GetCurrentTimeEx();
 
                 // An "index" query key means the page was opened from the history list.
@@ -396,7 +396,7 @@ namespace Galrinia.UI
 
         #region private methods
 
-        private void SaveDataContext()
+        private void RestoreDataContext()
         {
             if (_viewModel == null)
             {
