@@ -621,8 +621,7 @@ namespace Galrinia.UI
                 }
                 else
                 {
-                    string errorMessage = "Have no valid media URL!";
-                    this.mediaFailedResponse(errorMessage);
+                    this.mediaFailedResponse("Have no valid media URL!");
 
                     return false;
                 }
@@ -636,8 +635,7 @@ namespace Galrinia.UI
 
             if (RequestResult.IsBadRequestResult(result))
             {
-                string errorMessage = "FSP Dispatch failed";
-                mediaFailedResponse(errorMessage);
+                mediaFailedResponse("FSP Dispatch failed");
                 return;
             }
             // The second playlist entry and the second URL are taken when more than one exists,
@@ -860,16 +858,14 @@ namespace Galrinia.UI
         {
             if (error != null)
             {
-                string errorMessage = "Get purl ms address failed";
-                mediaFailedResponse(errorMessage);
+                mediaFailedResponse("Get purl ms address failed");
 
                 return;
             }
             // Nothing happens until the tracer reports the final address of the redirect chain.
             if (sender.RedirectFinish)
             {
-                Uri uri = new Uri(sender.FinalRequest);
-                _mediaEpisode.purl = uri.ToString();
+                _mediaEpisode.purl = new Uri(sender.FinalRequest).ToString();
                 InitialPlayer(_mediaEpisode);
             }
         }
@@ -1131,9 +1127,8 @@ namespace Galrinia.UI
             // updating the clock.
             TimeSpan duration = mediaPlayer.NaturalDuration.TimeSpan;
             _totalSpan = duration;
-            string strVideoLen = string.Format("{0:00}:{1:00}:{2:00}",
+            videoLen.Text = string.Format("{0:00}:{1:00}:{2:00}",
                         duration.Hours, duration.Minutes, duration.Seconds);
-            videoLen.Text = strVideoLen;
 
             // local play info report
             if (_playParameters.IsLocalMedia)
@@ -1215,8 +1210,7 @@ namespace Galrinia.UI
             if (_playParameters.IsLocalMedia)
             {
                 recEle.mediaType = RecordFileType.LOCAL;
-                RecordFileType filetype = RecordFileType.LOCAL;
-                writeRecord.Initial(filePath, filetype);
+                writeRecord.Initial(filePath, RecordFileType.LOCAL);
                 writeRecord.WriteRecordFile(recEle);
 
                 // update the fixed length list at memory
@@ -1226,7 +1220,6 @@ namespace Galrinia.UI
             else
             {
                 recEle.mediaType = RecordFileType.NET;
-                RecordFileType filetype = RecordFileType.NET;
 
                 // update the fixed length list at memory
                 App app = System.Windows.Application.Current as App;
@@ -1588,14 +1581,12 @@ namespace Galrinia.UI
             WRPlayRecord reader = new WRPlayRecord();
             if (filePath.Equals(AppSettings.PlaybackLocalFile))
             {
-                RecordFileType filetype = RecordFileType.LOCAL;
-                reader.Initial(filePath, filetype);
+                reader.Initial(filePath, RecordFileType.LOCAL);
                 
             }
             else
             {
-                RecordFileType filetype = RecordFileType.NET;
-                reader.Initial(filePath, filetype);
+                reader.Initial(filePath, RecordFileType.NET);
             } 
 
             PlayRecord rList = reader.ReadRecordFile();
