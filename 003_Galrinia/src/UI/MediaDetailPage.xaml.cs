@@ -304,7 +304,7 @@ namespace Galrinia.UI
 
             // Any detail request still running is cancelled on leaving, so a late reply cannot
             // update or navigate this page while it is in the background.
-            GalriniaClient.SafeIoCancel((IHttpRequestClient)_client);
+            GalriniaClient.SafeIoCancel(_client);
 
             base.OnNavigatedFrom(e);
         }

@@ -1488,7 +1488,7 @@ namespace Galrinia.UI
                 { 
                     headerLength = 0;
                     _headerStream.SetLength(0);
-                    long num = (long)(Math.Min(Mp4MediaStreamSource.FirstRequestSize * 300, _mediaRequest.FileLength));
+                    long num = Math.Min(Mp4MediaStreamSource.FirstRequestSize * 300, _mediaRequest.FileLength);
                    
                     _mediaRequest.mediaStreamRequest(0, num, null);
 
