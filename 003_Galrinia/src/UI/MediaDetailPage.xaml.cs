@@ -589,7 +589,7 @@ namespace Galrinia.UI
                         InitializeComments(MediaId);
                         // Content-click reports run on the thread pool so the pivot swipe is not
                         // delayed by the report.
-                        ThreadPool.QueueUserWorkItem(new WaitCallback(Fubc => 
+                        ThreadPool.QueueUserWorkItem(new WaitCallback(state => 
                         { StatData.AppStat.ReportContentClick("3", MediaId); }));
                     }
                     commentContentView.LoadHomePage();
@@ -604,7 +604,7 @@ namespace Galrinia.UI
                     {
                         pictureContentView.PageSize = 24;
                         InitializePictures(MediaId);
-                        ThreadPool.QueueUserWorkItem(new WaitCallback(Fubc => 
+                        ThreadPool.QueueUserWorkItem(new WaitCallback(state => 
                         { StatData.AppStat.ReportContentClick("4", MediaId); }));
                     }
                     pictureContentView.LoadHomePage();
