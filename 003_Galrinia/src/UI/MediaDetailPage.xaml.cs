@@ -242,9 +242,7 @@ namespace Galrinia.UI
                 ApplicationBar.IsVisible = false;
                 UIHelper.SetProgressIndicator(this, "数据加载中, 请稍等...");
 
-                var args = new MediaDetailRequestArgs(MediaId);
-
-                this._client.FetchMediaDetail(args);
+                this._client.FetchMediaDetail(new MediaDetailRequestArgs(MediaId));
             }
 
             base.OnNavigatedTo(e);
@@ -655,8 +653,7 @@ namespace Galrinia.UI
             AppGlobalData.Instance.PictureBrowserPageParameters.CollectionLength = pictureContentView.ContentSource.Length;
             AppGlobalData.Instance.PictureBrowserPageParameters.Id = MediaId;
 
-            var frame = (Application.Current as App).RootFrame;
-            frame.Navigate(new Uri(@"/UI/PictureBrowserPage.xaml", UriKind.Relative));
+            (Application.Current as App).RootFrame.Navigate(new Uri(@"/UI/PictureBrowserPage.xaml", UriKind.Relative));
         }
 
         private void OnContentRequestCompleted(object sender, ContentRequestCompletedArgs e)
@@ -702,8 +699,7 @@ namespace Galrinia.UI
 
         private void PictureItemOpened(object sender, RoutedEventArgs e)
         {
-            var element = sender as Image;
-            PlayOpacityAnimation(element);
+            PlayOpacityAnimation(sender as Image);
         }
 
         /// <summary>
@@ -734,15 +730,13 @@ namespace Galrinia.UI
         }
         private void CommentGridSizeChanged(object sender, SizeChangedEventArgs e)
         {
-            var element = sender as Grid;
-            PlayOpacityAnimation(element);
+            PlayOpacityAnimation(sender as Grid);
         }
 
         private static void PlayOpacityAnimation(UIElement element)
         {
             Storyboard storyBoard = new Storyboard();
-            DoubleAnimation anime = Create(element, 0.5, 1.0, new PropertyPath(UIElement.OpacityProperty));
-            storyBoard.Children.Add(anime);
+            storyBoard.Children.Add(Create(element, 0.5, 1.0, new PropertyPath(UIElement.OpacityProperty)));
             storyBoard.Begin();
         }
     }
