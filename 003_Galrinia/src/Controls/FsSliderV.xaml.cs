@@ -81,11 +81,11 @@ namespace Galrinia.Controls
         /// </summary>
         private void OnGridManipulationDelta(object sender, System.Windows.Input.ManipulationDeltaEventArgs e)
         {
-            double h1 = RctPlay.Height;
-            double h2 = -(e.DeltaManipulation.Translation.Y);
+            double playHeight = RctPlay.Height;
+            double deltaHeight = -(e.DeltaManipulation.Translation.Y);
             // Clamp at the bottom: fill shrinks to _initHeight, the ball returns to the bottom and
             // the value becomes 0.
-            if (h1 + h2 < _initHeight)
+            if (playHeight + deltaHeight < _initHeight)
             {
                 RctPlay.Height = _initHeight;
                 Thickness t = new Thickness();
@@ -94,7 +94,7 @@ namespace Galrinia.Controls
                 ImgBall.Margin = t;
                 _dPlayValue = 0;
             }
-            else if (h1 + h2 > RctBack.Height)
+            else if (playHeight + deltaHeight > RctBack.Height)
             {
                 RctPlay.Height = RctBack.Height;
                 Thickness t = new Thickness();
@@ -104,10 +104,10 @@ namespace Galrinia.Controls
             }
             else
             {
-                RctPlay.Height += h2;
+                RctPlay.Height += deltaHeight;
                 Thickness t = new Thickness();
                 t = ImgBall.Margin;
-                t.Bottom += h2;
+                t.Bottom += deltaHeight;
                 ImgBall.Margin = t;                
                 // Value is the fill above _initHeight as a share of the track, e.g. 120 of 160
                 // gives 0.75.
