@@ -141,7 +141,7 @@ namespace Galrinia.Controls
           _itemsSource.Add(model);
 
           // Item ava...bility
-          GetItemAvailability(model);
+          SetItemAvailability(model);
 
           // Get the data template for display
           UpdateVisualItem(template, model);
@@ -159,7 +159,7 @@ namespace Galrinia.Controls
           _itemsSource.Add(model);
 
           // Item ava...bility
-          GetItemAvailability(model);
+          SetItemAvailability(model);
 
           // Get the data template for display
           UpdateVisualItem(template, model);
@@ -320,11 +320,11 @@ namespace Galrinia.Controls
     {
       foreach (EpisodePickerItemModel model in _itemsSource)
       {
-        GetItemAvailability(model);
+        SetItemAvailability(model);
       }
     }
 
-    private void GetItemAvailability(EpisodePickerItemModel item)
+    private void SetItemAvailability(EpisodePickerItemModel item)
     {
       // Modes other than play and download leave IsAvailable unchanged.
       switch (Mode)
