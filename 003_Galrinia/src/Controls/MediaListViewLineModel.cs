@@ -24,7 +24,7 @@ namespace Galrinia.Controls
                 if (_prompts != value)
                 {
                     _prompts = value;
-                    this.OnProperChanged("Prompts");
+                    this.OnPropertyChanged("Prompts");
                 }
             }
         }
@@ -40,7 +40,7 @@ namespace Galrinia.Controls
                 if (_left != value)
                 {
                     _left = value;
-                    this.OnProperChanged("Left");
+                    this.OnPropertyChanged("Left");
                 }
             }
         }
@@ -56,18 +56,18 @@ namespace Galrinia.Controls
                 if (_right != value)
                 {
                     _right = value;
-                    this.OnProperChanged("Right");
+                    this.OnPropertyChanged("Right");
                 }
             }
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        private void OnProperChanged(string properName)
+        private void OnPropertyChanged(string propertyName)
         {
             if (this.PropertyChanged != null)
             {
-                this.PropertyChanged(this, new PropertyChangedEventArgs(properName));
+                this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
     }
