@@ -167,9 +167,9 @@ namespace Galrinia.UI
                 _firstLoaded = false;
                 if (!StatData.IsNetworkAvailable)
                 {
-                    // isBeforePress is set in OnBackKeyPress. Once back has been pressed, the
+                    // _backKeyPressed is set in OnBackKeyPress. Once back has been pressed, the
                     // offline prompt is skipped so it doesn't show up while the page is leaving.
-                    if (isBeforePress)
+                    if (_backKeyPressed)
                     {
                         return;
                     }
@@ -394,10 +394,10 @@ namespace Galrinia.UI
 
         #region backkey
 
-        private bool isBeforePress = false;
+        private bool _backKeyPressed = false;
         private void OnBackKeyPress(object sender, CancelEventArgs e)
         {
-            isBeforePress = true;
+            _backKeyPressed = true;
             // While a context menu is open, back only clears the flag and returns without
             // cancelling. The menu closes and the app doesn't exit.
             if (IsContextMenuOpened || dmc.IsContextMenuOpened)
@@ -495,11 +495,11 @@ namespace Galrinia.UI
         void item_Click(object sender, RoutedEventArgs e)
         {
             PlayRecord PlayList = AppGlobalData.GetPlayBackList();
-            String aString = (sender as MenuItem).Header.ToString();
+            String header = (sender as MenuItem).Header.ToString();
 
             // The two menu items are told apart only by their header text, so the string here must
             // match the headers set in AddMenu.
-            if ("删除" == aString)
+            if ("删除" == header)
             {
                 ContextMenu menu = (sender as MenuItem).Parent as ContextMenu;
                 Grid deleteGrid = menu.Owner as Grid;
@@ -553,10 +553,10 @@ namespace Galrinia.UI
 
             //使用新的回放列表
             PlayRecord PlayList = AppGlobalData.GetPlayBackList();
-            string hashCode = AppGlobalData.GetLocalMediaFilePath(PlayList.RecordList[Convert.ToInt32(indexStr)].hashid);
+            string localPath = AppGlobalData.GetLocalMediaFilePath(PlayList.RecordList[Convert.ToInt32(indexStr)].hashid);
             // An empty local path combined with no network means the item can't be played. A
             // downloaded file can still be played offline.
-            if (StatData.IsNetworkAvailable == false && string.IsNullOrEmpty(hashCode))
+            if (StatData.IsNetworkAvailable == false && string.IsNullOrEmpty(localPath))
             {
                MessageBox.Show("没有可用的网络连接, 请检查您的网络设置", "星影 - 提示", MessageBoxButton.OK);
                return;
@@ -637,7 +637,7 @@ namespace Galrinia.UI
             String panaName = pi.Name;
             // Usage reporting runs on a pool thread. The panel name is read on the UI thread
             // beforehand, because the closure must not touch UI elements.
-            ThreadPool.QueueUserWorkItem(Func => 
+            ThreadPool.QueueUserWorkItem(state => 
             {
                 if (panaName == "SearchItem")
                 {
