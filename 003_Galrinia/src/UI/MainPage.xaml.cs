@@ -111,16 +111,14 @@ namespace Galrinia.UI
         {
             GalriniaClient fsclient = new GalriniaClient();
             fsclient.CheckForUpdateCompleted += AboutPage.OnCheckForUpdateCompleted;
-            AppUpdateRequestArgs ruars = new AppUpdateRequestArgs(StatData.AppStat.UserIdentifier, StatData.AppStat.OSVersion, string.Empty);
-            fsclient.CheckForUpdate(ruars);
+            fsclient.CheckForUpdate(new AppUpdateRequestArgs(StatData.AppStat.UserIdentifier, StatData.AppStat.OSVersion, string.Empty));
         }
 
         private void RequestFocusImage()
         {
             GalriniaClient fc = new GalriniaClient();
             fc.FocusImagesFetchCompleted += OnFocusImageFetchCompleted;
-            MediaFocusImageRequestArgs ruars = new MediaFocusImageRequestArgs();
-            fc.FetchFocusImages(ruars);
+            fc.FetchFocusImages(new MediaFocusImageRequestArgs());
         }
         
         private void OnShakeTimerTick(object sender, EventArgs e)
