@@ -167,7 +167,7 @@ namespace Galrinia.UI
         /// </summary>
         private void SetSelectedListSourceActivating()
         {
-            if (_selectedModel == null)
+            if (SelectedModel == null)
             {
                 return;
             }
@@ -176,7 +176,7 @@ namespace Galrinia.UI
                 if (model.ContentSource is ChannelContentSourceWithCache)
                 {
                     // Compares by reference because every tab owns its own source instance.
-                    var isOn = Object.ReferenceEquals(model.ContentSource, _selectedModel.ContentSource);
+                    var isOn = Object.ReferenceEquals(model.ContentSource, SelectedModel.ContentSource);
                     (model.ContentSource as ChannelContentSourceWithCache).IsActivating = isOn;
                 }
             }
@@ -269,19 +269,19 @@ namespace Galrinia.UI
 		/// </summary>
 		private void OnChannelPivotSelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-            if (_selectedListView != null)
+            if (SelectedListView != null)
             {
-                if (_selectedListView.ItemCount == 0)
+                if (SelectedListView.ItemCount == 0)
                 {
-                    _selectedListView.LoadHomePage();
+                    SelectedListView.LoadHomePage();
                 }
             }
             else
             {
-                _updateOnLoad = _selectedModel;
+                _updateOnLoad = SelectedModel;
             }
 
-            var model = _selectedModel;
+            var model = SelectedModel;
             var sortOrder = model.SortOrder;
             if (sortOrder != null && !_isFirstPivotChanged)
             {
@@ -291,22 +291,22 @@ namespace Galrinia.UI
 
             // Records the selected tab's request URL in the global category trace for later
             // reporting.
-            AppGlobalData.Instance.MediaCategoryTrace.RequestUrl = _selectedModel.ContentSource.Args.RequestUrl;
+            AppGlobalData.Instance.MediaCategoryTrace.RequestUrl = SelectedModel.ContentSource.Args.RequestUrl;
 
             SetSelectedListSourceActivating();
 		}
 
-		private ChannelSubcatagoryModel _selectedModel { get { return (ChannelSubcatagoryModel)this.mainPivot.SelectedItem; } }
+		private ChannelSubcatagoryModel SelectedModel { get { return (ChannelSubcatagoryModel)this.mainPivot.SelectedItem; } }
 
         /// <summary>
         /// Returns null until the selected tab's list view has loaded.
         /// </summary>
-        private MediaListView _selectedListView
+        private MediaListView SelectedListView
         {
             get
             {
                 MediaListView value = null;
-                if (!_modelToListView.TryGetValue(_selectedModel, out value))
+                if (!_modelToListView.TryGetValue(SelectedModel, out value))
                 {
                     return null;
                 }
