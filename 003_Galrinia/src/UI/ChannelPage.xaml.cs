@@ -281,8 +281,7 @@ namespace Galrinia.UI
                 _updateOnLoad = SelectedModel;
             }
 
-            var model = SelectedModel;
-            var sortOrder = model.SortOrder;
+            var sortOrder = SelectedModel.SortOrder;
             if (sortOrder != null && !_isFirstPivotChanged)
             {
                 App.Instance.Stat.ReportSortOrder(sortOrder);
