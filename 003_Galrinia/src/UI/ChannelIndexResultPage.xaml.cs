@@ -139,12 +139,12 @@ namespace Galrinia.UI
                 AppGlobalData.Instance.MediaCategoryTrace.RequestUrl = contentSource.Args.RequestUrl;
             }
 
-            var contentSource1 = ListView.ContentSource as ChannelContentSourceWithCache;
-            if (contentSource1 != null)
+            var cachedSource = ListView.ContentSource as ChannelContentSourceWithCache;
+            if (cachedSource != null)
             {
                 // Re-enables the cached source, which was paused when the page was left for a
                 // deeper page.
-                contentSource1.IsActivating = true;
+                cachedSource.IsActivating = true;
             }
 
             base.OnNavigatedTo(e);
@@ -222,8 +222,8 @@ namespace Galrinia.UI
         // ListBox events
         private void OnMediaItemTap(object sender, System.Windows.Input.GestureEventArgs e)
         {
-            var iitem = (MediaListViewItemModel)((FrameworkElement)sender).DataContext;
-            var item = (MediaItem)iitem.Source;
+            var itemModel = (MediaListViewItemModel)((FrameworkElement)sender).DataContext;
+            var item = (MediaItem)itemModel.Source;
             // Regular channels open the detail page; micro-video channels play the item directly.
             if (RequestFactory.ChannelType.Test(Channel))
             {
