@@ -220,22 +220,22 @@ namespace Galrinia.UI
         {
             // The template is cloned so building the final args never changes
             // PageParameters.InitialArgs.
-            MediaListRequestArgs initialArgs = (MediaListRequestArgs)this._argTemplate.Clone();
+            MediaListRequestArgs finalArgs = (MediaListRequestArgs)this._argTemplate.Clone();
 
             // A new filter always starts from the first page.
-            initialArgs.Page = 1;
-            initialArgs.MediaType = PageParameters.Channel;
-            initialArgs.Category = _argBindings["cate"];
-            initialArgs.Region = _argBindings["region"];
-            initialArgs.RDate = _argBindings["rdate"];
-            initialArgs.UDate = _argBindings["udate"];
-            initialArgs.Karma = _argBindings["karma"];
-            initialArgs.HotRank = _argBindings["hotrank"];
-            initialArgs.Clarity = _argBindings["clarity"];
-            initialArgs.OrderBy = _argBindings["order"];
-            initialArgs.Date = _argBindings["date"];
+            finalArgs.Page = 1;
+            finalArgs.MediaType = PageParameters.Channel;
+            finalArgs.Category = _argBindings["cate"];
+            finalArgs.Region = _argBindings["region"];
+            finalArgs.RDate = _argBindings["rdate"];
+            finalArgs.UDate = _argBindings["udate"];
+            finalArgs.Karma = _argBindings["karma"];
+            finalArgs.HotRank = _argBindings["hotrank"];
+            finalArgs.Clarity = _argBindings["clarity"];
+            finalArgs.OrderBy = _argBindings["order"];
+            finalArgs.Date = _argBindings["date"];
 
-            return initialArgs;
+            return finalArgs;
         }
 
         public void NotifyPropertyChanged(string propertyName)
@@ -383,11 +383,11 @@ namespace Galrinia.UI
             //     实际上是没有实际意义的。
             if (this.NavigationService.CanGoBack)
             {
-                IEnumerator<JournalEntry> journalEntity = this.NavigationService.BackStack.GetEnumerator();
+                IEnumerator<JournalEntry> enumerator = this.NavigationService.BackStack.GetEnumerator();
                 // If the page just below on the back stack is this filter page's own URI, the
                 // result page is already underneath it, so going back avoids stacking a second
                 // result page.
-                if (journalEntity.MoveNext() && journalEntity.Current.Source.OriginalString == ChannelIndexPage.Uri.OriginalString)
+                if (enumerator.MoveNext() && enumerator.Current.Source.OriginalString == ChannelIndexPage.Uri.OriginalString)
                 {
                     if (this.NavigationService.CanGoBack)
                     {
