@@ -351,8 +351,7 @@ namespace Galrinia.UI
             if (_result == null || PageParameters.Refresh)
             {
                 this.ApplicationBar.IsVisible = false;
-                MediaTagRequestArgs request = RequestFactory.CreateMediaTagRequest(PageParameters.Channel);
-                _client.FetchMediaTag(request);
+                _client.FetchMediaTag(RequestFactory.CreateMediaTagRequest(PageParameters.Channel));
             }
 
             base.OnNavigatedTo(e);
