@@ -105,19 +105,19 @@ namespace Galrinia.UI
             {
                 if (ky != this.Key)
                 {
-                    TagList t = _allTags.data.Content[ky];
+                    TagList otherList = _allTags.data.Content[ky];
                     // Another directory is taken as the one this list depends on only when its
                     // keys exactly match the tag map keys; the first match in sort order wins.
-                    if (t.list.Count == this._list.TagMaps.Count)
+                    if (otherList.list.Count == this._list.TagMaps.Count)
                     {
-                        bool docontinue = true;
-                        foreach (KeyTitle item in t.list)
+                        bool keysMatch = true;
+                        foreach (KeyTitle item in otherList.list)
                             if (!this._list.TagMaps.ContainsKey(item.key))
                             {
-                                docontinue = false;
+                                keysMatch = false;
                                 break;
                             }
-                        if (docontinue)
+                        if (keysMatch)
                             return this._list.TagMaps[_binding[ky]].Tags;
                     }
                 }
