@@ -82,26 +82,26 @@ namespace Galrinia.UI
 			}
 		}
 
-        private static void GoToMKT(string _appId)
+        private static void GoToMKT(string appId)
         {
             MarketplaceDetailTask marketplaceDetailTask = new MarketplaceDetailTask();
             marketplaceDetailTask.ContentType = MarketplaceContentType.Applications;
-            marketplaceDetailTask.ContentIdentifier = _appId;
+            marketplaceDetailTask.ContentIdentifier = appId;
             marketplaceDetailTask.Show();
         }
 
 		private void OnButtonUpdateClicked(object sender, RoutedEventArgs e)
 		{
-            object x = null;
+            object idValue = null;
             string devId = null;
             try
             {
                 // The device id bytes are joined as decimal numbers with no separator; for example
                 // bytes {1, 23} give "123". If reading fails, the stored id is used.
-                if (Microsoft.Phone.Info.DeviceExtendedProperties.TryGetValue("DeviceUniqueId", out x))
+                if (Microsoft.Phone.Info.DeviceExtendedProperties.TryGetValue("DeviceUniqueId", out idValue))
                 {
                     byte[] id = new byte[20];
-                    id = (byte[])x;
+                    id = (byte[])idValue;
                     for (int i = 0; i < id.Length; i++)
                     {
                         devId = devId + String.Format("{0}", id[i]);
