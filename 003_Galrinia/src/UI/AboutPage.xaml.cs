@@ -46,9 +46,8 @@ namespace Galrinia.UI
                 return;
 			}
 
-			string address = update.UpdateAddress.ToString();
             // The update address is used as the Marketplace content identifier.
-            string appId = address;
+            string appId = update.UpdateAddress.ToString();
 
 			switch (update.UpdateType)
 			{
