@@ -75,8 +75,7 @@ namespace Galrinia.UI
         {
             if (PropertyChanged != null)
             {
-                var e = new PropertyChangedEventArgs(propertyName);
-                PropertyChanged(this, e);
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 
