@@ -107,8 +107,7 @@ namespace Galrinia.UI
             {
                 if (e.Error == null)
                 {
-                    var str = e.Result;
-                    if (str.Contains("ok"))
+                    if (e.Result.Contains("ok"))
                     {
                         App.Instance.ToastNotification(message);
 
