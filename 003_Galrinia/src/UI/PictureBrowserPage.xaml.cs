@@ -53,26 +53,26 @@ namespace Galrinia.UI
         /// The handler is kept in a private delegate so NotifyPropertyChanged can invoke it
         /// directly.
         /// </summary>
-        private PropertyChangedEventHandler dh;
+        private PropertyChangedEventHandler propertyChangedHandler;
 
         public event PropertyChangedEventHandler PropertyChanged
         {
             add
             {
-                dh += value;
+                propertyChangedHandler += value;
             }
             remove
             {
-                dh -= value;
+                propertyChangedHandler -= value;
             }
         }
 
         private void NotifyPropertyChanged(string propertyName)
         {
-            if (dh != null)
+            if (propertyChangedHandler != null)
             {
                 PropertyChangedEventArgs e = new PropertyChangedEventArgs(propertyName);
-                dh(this, e);
+                propertyChangedHandler(this, e);
             }
         }
 
@@ -225,7 +225,7 @@ namespace Galrinia.UI
         #endregion
         #region update 页面内容
 
-        int pageCopy = 0;
+        int nextRequestPage = 0;
 
         /// <summary>
         /// Requests a further page of 24 pictures. Page numbers start at 1.
@@ -249,7 +249,7 @@ namespace Galrinia.UI
         }
 
         /// <summary>
-        /// A bad result is dropped silently. pageCopy has already moved one ahead, so the same page
+        /// A bad result is dropped silently. nextRequestPage has already moved one ahead, so the same page
         /// is not asked for again by MoveToNext.
         /// </summary>
         private void OnMediaPictureFetchCompleted(GalriniaClient client, MediaPictureRequestResult result)
@@ -358,23 +358,23 @@ namespace Galrinia.UI
                 // page = 48 / 24 + 1 = 3.
                 int page = Pictures.Count / 24 + 1;  //图片个数是完全按请求页的图片数新增的
 
-                // pageCopy records the next page allowed to be requested. After a request it runs
+                // nextRequestPage records the next page allowed to be requested. After a request it runs
                 // one ahead of the computed page until the results arrive. Extra flicks meanwhile
                 // only hide the loading prompt instead of sending duplicate requests.
-                if (pageCopy == 0)
+                if (nextRequestPage == 0)
                 {
-                    pageCopy = page;
+                    nextRequestPage = page;
 
                     UpdateModel(page);
 
-                    pageCopy++;
+                    nextRequestPage++;
                 }
                 else
                 {
-                    if (pageCopy == page)
+                    if (nextRequestPage == page)
                     {
                         UpdateModel(page);
-                        pageCopy++;
+                        nextRequestPage++;
                     }
                     else
                     {
@@ -488,13 +488,13 @@ namespace Galrinia.UI
             {
                 if (storage.DirectoryExists("ImageCache"))
                 {
-                    string[] ss = storage.GetFileNames("ImageCache/*");
+                    string[] fileNames = storage.GetFileNames("ImageCache/*");
 
-                    if (ss.Length > 0)
+                    if (fileNames.Length > 0)
                     {
-                        for (int i = 0; i < ss.Length; i++)
+                        for (int i = 0; i < fileNames.Length; i++)
                         {
-                            storage.DeleteFile("ImageCache/" + ss[i]);
+                            storage.DeleteFile("ImageCache/" + fileNames[i]);
                         }
                     }
                 }
