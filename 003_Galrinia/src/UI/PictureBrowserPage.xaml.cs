@@ -71,8 +71,7 @@ namespace Galrinia.UI
         {
             if (propertyChangedHandler != null)
             {
-                PropertyChangedEventArgs e = new PropertyChangedEventArgs(propertyName);
-                propertyChangedHandler(this, e);
+                propertyChangedHandler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 
@@ -96,9 +95,7 @@ namespace Galrinia.UI
 
                 foreach (var temp in AppGlobalData.Instance.PictureBrowserPageParameters.CurrentCollection)
                 {
-                    MediaPictureViewModel item = temp as MediaPictureViewModel;
-
-                    collection.Add(item);
+                    collection.Add(temp as MediaPictureViewModel);
                 }
 
                 return collection;
@@ -243,9 +240,7 @@ namespace Galrinia.UI
 
             _client.MediaPictureFetchCompleted += OnMediaPictureFetchCompleted;
 
-            MediaPictureRequestArgs args = new MediaPictureRequestArgs(AppGlobalData.Instance.PictureBrowserPageParameters.Id, page, 24);
-
-            _client.FetchMediaPicture(args);
+            _client.FetchMediaPicture(new MediaPictureRequestArgs(AppGlobalData.Instance.PictureBrowserPageParameters.Id, page, 24));
         }
 
         /// <summary>
@@ -754,14 +749,10 @@ namespace Galrinia.UI
 
                 IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication();
 
-                PictureCollection pictures = library.Pictures;
-
                 // A picture already in the library under that name is not downloaded again.
-                foreach (var item in pictures)
+                foreach (var item in library.Pictures)
                 {
-                    string name = item.Name;
-
-                    if (name == fileName)
+                    if (item.Name == fileName)
                     {
                         PromptLoading.Visibility = System.Windows.Visibility.Collapsed;
 
