@@ -203,7 +203,7 @@ namespace Galrinia.UI
                 // The query string is cleared after the redirect. Without this, coming back to
                 // MainPage would reopen the detail page again.
                 MediaDetailPage.Navigate(this, id);
-                (NavigationContext.QueryString as ICollection<KeyValuePair<string, string>>).Clear();
+                NavigationContext.QueryString.Clear();
             }
             
             TileMsg tileMsg = App.Instance.OpenTileMsg();
