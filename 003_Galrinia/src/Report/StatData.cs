@@ -293,8 +293,8 @@ namespace Galrinia.Report
             string condition = MediaFilterHelper.GetFilterCondition(url);
             if (!string.IsNullOrEmpty(condition))
             {
-                UserFilterReport vodReport = new UserFilterReport(channel, condition);
-                SaveReportLog("ubfilterstr", "", vodReport);
+                UserFilterReport filterReport = new UserFilterReport(channel, condition);
+                SaveReportLog("ubfilterstr", "", filterReport);
             }
         }
 
@@ -303,8 +303,8 @@ namespace Galrinia.Report
         /// </summary>
         public void ReportSortOrder(string order)
         {
-            UserListOrderReport vodReport = new UserListOrderReport(order);
-            SaveReportLog("uborderinfo", "", vodReport);
+            UserListOrderReport orderReport = new UserListOrderReport(order);
+            SaveReportLog("uborderinfo", "", orderReport);
         }
 
         /// <summary>
@@ -312,8 +312,8 @@ namespace Galrinia.Report
         /// </summary>
         public void ReportSearch(string keywords, int page = 1, int hasResult = 1)
         {
-            UserSearchReport vodReport = new UserSearchReport(keywords, page.ToString(), hasResult.ToString());
-            SaveReportLog("ubsearch", "", vodReport);
+            UserSearchReport searchReport = new UserSearchReport(keywords, page.ToString(), hasResult.ToString());
+            SaveReportLog("ubsearch", "", searchReport);
         }
 
         /// <summary>
@@ -321,8 +321,8 @@ namespace Galrinia.Report
         /// </summary>
         public void ReportRecommendationBrowsed(int pages)
         {
-            RecommendationBrowsedReport vodReport = new RecommendationBrowsedReport(pages.ToString());
-            SaveReportLog("ubfeaturebrowse", "", vodReport);
+            RecommendationBrowsedReport browsedReport = new RecommendationBrowsedReport(pages.ToString());
+            SaveReportLog("ubfeaturebrowse", "", browsedReport);
         }
 
         /// <summary>
@@ -330,8 +330,8 @@ namespace Galrinia.Report
         /// </summary>
         public void ReportButtonClick(int channel)
         {
-            ButtonClickReport vodReport = new ButtonClickReport(channel.ToString());
-            SaveReportLog("ubhomebtn", "", vodReport);
+            ButtonClickReport buttonReport = new ButtonClickReport(channel.ToString());
+            SaveReportLog("ubhomebtn", "", buttonReport);
         }
 
         /// <summary>
@@ -343,8 +343,8 @@ namespace Galrinia.Report
             // time of the call, not of the media click.
             string channel = AppGlobalData.Instance.MediaCategoryTrace.Channel;
             string condition = AppGlobalData.Instance.MediaCategoryTrace.GetCondition();
-            MediaCategoryReport vodReport = new MediaCategoryReport(mid, hid, channel, condition, type, sid);
-            SaveReportLog("ubmediacategory", "", vodReport);
+            MediaCategoryReport categoryReport = new MediaCategoryReport(mid, hid, channel, condition, type, sid);
+            SaveReportLog("ubmediacategory", "", categoryReport);
         }
 
         /// <summary>
@@ -352,8 +352,8 @@ namespace Galrinia.Report
         /// </summary>
         public void ReportLocalPlay(int perInt = -1, int okInt = -1)
         {
-            LocalPlayReport vodReport = new LocalPlayReport(perInt.ToString(), okInt.ToString());
-            SaveReportLog("ublocalplay", "", vodReport);
+            LocalPlayReport localPlayReport = new LocalPlayReport(perInt.ToString(), okInt.ToString());
+            SaveReportLog("ublocalplay", "", localPlayReport);
         }
 
         /// <summary>
@@ -361,8 +361,8 @@ namespace Galrinia.Report
         /// </summary>
         public void ReportContentClick(string type, string mid)
         {
-            ContentClickReport vodReport = new ContentClickReport(type, mid);
-            SaveReportLog("ubmediacontentclick", "", vodReport);
+            ContentClickReport contentClickReport = new ContentClickReport(type, mid);
+            SaveReportLog("ubmediacontentclick", "", contentClickReport);
         }
 
         /// <summary>
@@ -371,8 +371,8 @@ namespace Galrinia.Report
         public void ReportFeaturePages(string pages)
         {
             // The pages argument is ignored; every call logs "1".
-            FeaturePagesReport vodReport = new FeaturePagesReport("1");
-            SaveReportLog("ubfeaturepages", "", vodReport);
+            FeaturePagesReport pagesReport = new FeaturePagesReport("1");
+            SaveReportLog("ubfeaturepages", "", pagesReport);
         }
 
         /// <summary>
@@ -380,8 +380,8 @@ namespace Galrinia.Report
         /// </summary>
         public void ReportFeatureClick(string mid)
         {
-            FeatureClickReport vodReport = new FeatureClickReport(mid);
-            SaveReportLog("ubfeatureclick", "", vodReport);
+            FeatureClickReport featureClickReport = new FeatureClickReport(mid);
+            SaveReportLog("ubfeatureclick", "", featureClickReport);
         }
 
         public string DeviceName
@@ -577,8 +577,8 @@ namespace Galrinia.Report
         {
             // The log timestamp is the current time as Unix time, taken when saved, not when the
             // event happened.
-            string playTime = DateHelper.DateTimeToUnixTime(DateTime.Now).ToString();
-            ServiceLogReport.Savelog(actionid, playTime, ip, statReport.Parameters, ServiceLogReport.CreateFileName(LogType.ub));
+            string logTime = DateHelper.DateTimeToUnixTime(DateTime.Now).ToString();
+            ServiceLogReport.Savelog(actionid, logTime, ip, statReport.Parameters, ServiceLogReport.CreateFileName(LogType.ub));
         }
     }
 }
