@@ -40,7 +40,7 @@ namespace Galrinia.Contents
         #region Fields
 
         private ChannelContentCache _cache = null;
-        private bool _isRequestPrePage = false;
+        private bool _isRequestPreviousPage = false;
         private bool _isWaitingCache = false;
         private bool _isActivating = false;
         private bool _isDisposed = false;
@@ -201,7 +201,7 @@ namespace Galrinia.Contents
             base.OnListFetchCompleted(client, result);
             // Backward page requests skip the reset and prefetch, so the cached next-page data for
             // the forward direction is kept.
-            if (!_isRequestPrePage && !RequestResult.IsBadRequestResult(result))
+            if (!_isRequestPreviousPage && !RequestResult.IsBadRequestResult(result))
             {
                 // After a direct fetch the old cache no longer matches the new position; reset
                 // before syncing the page and prefetching.
@@ -226,7 +226,7 @@ namespace Galrinia.Contents
             // served from the cache.
             if (_cache.RequestArgs.Page == args.Page)
             {
-                _isRequestPrePage = false;
+                _isRequestPreviousPage = false;
 
                 if (_cache.HaveCacheData)
                 {
@@ -264,7 +264,7 @@ namespace Galrinia.Contents
                 // Any page other than the cached one goes straight to the network; moving to an
                 // earlier page is flagged so its completion leaves the cache alone, and moving to
                 // a later one clears the flag.
-                _isRequestPrePage = args.Page < Args.Page;
+                _isRequestPreviousPage = args.Page < Args.Page;
 
                 base.RequestContent(args);
             }            
