@@ -31,7 +31,7 @@ namespace Galrinia.Caches
         /// Handler attached to the client's completion event. It stops the connect timer first so a
         /// late timer tick cannot cancel the next request that reuses _client.
         /// </summary>
-        private void OnWebMediaListFetchCompleted(GalriniaClient client, TResult result)
+        private void OnClientFetchCompleted(GalriniaClient client, TResult result)
         {
             if(_timer != null) 
             {
@@ -83,13 +83,13 @@ namespace Galrinia.Caches
         {
             if(args == null) return false;
             _currentArgs = args;
-            bool b = InvokeFetchMethod(args);
-            if(b)
+            bool started = InvokeFetchMethod(args);
+            if(started)
             {
                 _timer = new Timer(OnTimerCallback);
                 _timer.Change((int)SlidingExpirationDefinition.MediaListConnectSlidingExpiration.TotalMilliseconds, Timeout.Infinite);
             }
-            return b;
+            return started;
         }
 
         private bool InvokeFetchMethod(TArgs args)
@@ -220,7 +220,7 @@ namespace Galrinia.Caches
                 throw new ArgumentException("fetchType event");
             }
             eventInfo.AddEventHandler(_client,
-                new AsyncIoCompletedHandler<TResult>(OnWebMediaListFetchCompleted));
+                new AsyncIoCompletedHandler<TResult>(OnClientFetchCompleted));
         }
 
         private bool TryReadCache(TArgs args, out CacheItem cache)
