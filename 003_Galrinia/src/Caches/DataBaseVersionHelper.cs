@@ -45,9 +45,9 @@ namespace Galrinia.Caches
                 file.DeleteFile(versionFilePath);
             }
             // Opened with CreateNew, so the existing file is deleted first.
-            using (IsolatedStorageFileStream steam = file.OpenFile(versionFilePath, FileMode.CreateNew))
+            using (IsolatedStorageFileStream stream = file.OpenFile(versionFilePath, FileMode.CreateNew))
             {
-                using (StreamWriter writer = new StreamWriter(steam))
+                using (StreamWriter writer = new StreamWriter(stream))
                 {
                     writer.Write(AppSettings.ApplicationVersion);
                 }
@@ -57,11 +57,11 @@ namespace Galrinia.Caches
         private static bool CheckVersion(string versionFilePath, System.IO.IsolatedStorage.IsolatedStorageFile file)
         {
             bool isVersionMatch = false;
-            using (IsolatedStorageFileStream steam = file.OpenFile(versionFilePath, FileMode.Open))
+            using (IsolatedStorageFileStream stream = file.OpenFile(versionFilePath, FileMode.Open))
             {
-                using (StreamReader writer = new StreamReader(steam))
+                using (StreamReader reader = new StreamReader(stream))
                 {
-                    string version = writer.ReadToEnd();
+                    string version = reader.ReadToEnd();
                     // Exact, case-sensitive text compare of the whole file with the current
                     // version.
                     isVersionMatch = (version == AppSettings.ApplicationVersion);
