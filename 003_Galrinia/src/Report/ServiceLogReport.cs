@@ -209,8 +209,8 @@ namespace Galrinia.Report
             {
                 var filename = files[i];
                 string filePath = dir + "/" + filename;
-                string[] ss = filename.Split('_');
-                int dateSpan = DateHelper.GetDateSpan(ss[4], DateTime.Now.Date.ToString("yyyyMMdd"), "yyyyMMdd");
+                string[] nameParts = filename.Split('_');
+                int dateSpan = DateHelper.GetDateSpan(nameParts[4], DateTime.Now.Date.ToString("yyyyMMdd"), "yyyyMMdd");
 
                 // Files older than six days are deleted without being uploaded.
                 if (dateSpan > 6)
