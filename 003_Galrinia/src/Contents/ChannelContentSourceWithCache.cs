@@ -117,7 +117,7 @@ namespace Galrinia.Contents
         {
             // Like CanCacheNextPage, but without the page bound and cache-state checks; used only
             // as a cheap gate before dispatching to the UI thread.
-            return _isNetworkAllowCacheNextPage && !((IHttpRequestClient)_client).IsBusy && _isActivating;
+            return _isNetworkAllowCacheNextPage && !_client.IsBusy && _isActivating;
         }
 
         /// <summary>
@@ -181,7 +181,7 @@ namespace Galrinia.Contents
                 && !_cache.IsWaitingCacheData
                 && !_cache.IsNetError
                 && _isActivating
-                && !((IHttpRequestClient)_client).IsBusy;
+                && !_client.IsBusy;
         }
 
         private void FillListFromCache()
