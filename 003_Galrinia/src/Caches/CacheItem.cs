@@ -205,8 +205,7 @@ namespace Galrinia.Caches
             // type.
             try
             {
-                object value = GetValueFromFile();
-                return value;
+                return GetValueFromFile();
             }
             catch (Exception)
             {
@@ -313,8 +312,7 @@ namespace Galrinia.Caches
                     }
                     else
                     {
-                        string output = JsonConvert.SerializeObject(value);
-                        writer.Write(output);
+                        writer.Write(JsonConvert.SerializeObject(value));
                     }
                 }
             }

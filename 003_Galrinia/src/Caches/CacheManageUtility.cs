@@ -97,8 +97,7 @@ namespace Galrinia.Caches
             if(_fetchMethod == null) return false;
             // The attributed interface method is expected to take a single TArgs and return bool;
             // any other signature fails here at run time.
-            object ret = _fetchMethod.Invoke(_client, new object[]{ args });
-            return (bool)ret;
+            return (bool)_fetchMethod.Invoke(_client, new object[]{ args });
         }
 
         /// <summary>

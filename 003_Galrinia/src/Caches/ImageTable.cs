@@ -32,8 +32,7 @@ namespace Galrinia.Caches
             table.PicureUrl = url;
             // A new GUID file name keeps two entries from sharing one file, even for the same URL.
             table.ImagePath = _directory + "/" + Guid.NewGuid().ToString() + ".jpg";
-            bool success = table.SaveImage(stream);
-            if (!success)
+            if (!table.SaveImage(stream))
             {
                 return null;
             }

@@ -137,9 +137,7 @@ namespace Galrinia.Report
         {
             // Writes only the values, in the dictionary's enumeration order, with a trailing
             // comma. For {a:1,b:2} the result is "1,2,".
-            string result = string.Join(",", dic.Select(d => string.Format("{0}", d.Value)).ToArray()) + ",";
-
-            return result;
+            return string.Join(",", dic.Select(d => string.Format("{0}", d.Value)).ToArray()) + ",";
         }
 
         //将字典转换成字符串
@@ -147,9 +145,7 @@ namespace Galrinia.Report
         {
             // Prefixes the action id, time and ip before the values. For action 5, time 100, ip x
             // and {a:1}, the result is "5,100,x,1,".
-            string result = string.Format("{0},{1},{2},{3},",actionid,unixtime,ip,string.Join(",", dic.Select(d => string.Format("{0}", d.Value)).ToArray()));
-
-            return result;
+            return string.Format("{0},{1},{2},{3},",actionid,unixtime,ip,string.Join(",", dic.Select(d => string.Format("{0}", d.Value)).ToArray()));
         }
 
         public static void Savelog(Dictionary<string, string> dic,string logFileName)
