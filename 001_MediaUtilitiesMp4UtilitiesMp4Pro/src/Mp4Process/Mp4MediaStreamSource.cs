@@ -631,16 +631,16 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                 long currentSampleOffset = 0;
                 long currentTicks = 0;
 
-                //预先分析出各个采样的时间和大小
+                //预先分析出各个采样的时间和时长
                 var timeEntries = new List<long>(sampleCount);
-                var sizeEntries = new List<long>(sampleCount);
+                var durationEntries = new List<long>(sampleCount);
                 //stts 采样间隔统计表
                 for (int i = 0; i < stts.Entries.Count && timeEntries.Count < sampleCount; i++)
                 {
                     for (int j = 0; j < stts.Entries[i].SampleCount && timeEntries.Count < sampleCount; j++)
                     {
                         timeEntries.Add(TimeSpan.FromSeconds((double) currentTicks / trackInfo.mdhdBox.TimeScale).Ticks);
-                        sizeEntries.Add(TimeSpan.FromSeconds((double)(stts.Entries[i].SampleDelta) / trackInfo.mdhdBox.TimeScale).Ticks);
+                        durationEntries.Add(TimeSpan.FromSeconds((double)(stts.Entries[i].SampleDelta) / trackInfo.mdhdBox.TimeScale).Ticks);
                         currentTicks += stts.Entries[i].SampleDelta;
                     }
                 }
@@ -662,7 +662,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                                              Count = stsz.Entries[countsum],
                                              Offset = currentSampleOffset,
                                              Timestamp = timeEntries[countsum],
-                                             Duration = sizeEntries[countsum]
+                                             Duration = durationEntries[countsum]
                                          };
 
                         mp4Samples.Add(sample);
@@ -692,22 +692,22 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
 
 
             // 查找下载结束点位置对应的视频样本
-            int audioPosition = 0;
-            foreach (var audioSample in this.videoSamples)
+            int videoIndex = 0;
+            foreach (var videoSample in this.videoSamples)
             {
-                if (audioSample.Offset >= currentDownloadPosition)
+                if (videoSample.Offset >= currentDownloadPosition)
                 {
                     break;
                 }
-                audioPosition++;
+                videoIndex++;
             }
 
-            if (audioPosition >= this.videoSamples.Count)
+            if (videoIndex >= this.videoSamples.Count)
             {
-                audioPosition = this.videoSamples.Count - 1;
+                videoIndex = this.videoSamples.Count - 1;
             }
 
-            return TimeSpan.FromTicks(this.videoSamples[audioPosition].Timestamp);
+            return TimeSpan.FromTicks(this.videoSamples[videoIndex].Timestamp);
         }
 
 
