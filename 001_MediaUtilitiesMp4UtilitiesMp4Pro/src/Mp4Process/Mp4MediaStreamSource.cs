@@ -193,7 +193,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
             PlayRangeList.NextRequestRange.VitualSize = _nextRequestSize;
         }
 
-        private Dictionary<MediaSampleAttributeKeys, string> emptyDict = new Dictionary<MediaSampleAttributeKeys, string>();
+        private Dictionary<MediaSampleAttributeKeys, string> sampleAttributes = new Dictionary<MediaSampleAttributeKeys, string>();
         #endregion
 
         #region "ctor MSS"
@@ -437,8 +437,8 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                 videoHeigth = (int)_videoTrack.tkhdBox.Height >> 16;
             }
 
-            emptyDict[MediaSampleAttributeKeys.FrameWidth] = videoWidth.ToString();
-            emptyDict[MediaSampleAttributeKeys.FrameHeight] = videoHeigth.ToString();
+            sampleAttributes[MediaSampleAttributeKeys.FrameWidth] = videoWidth.ToString();
+            sampleAttributes[MediaSampleAttributeKeys.FrameHeight] = videoHeigth.ToString();
 
             var audioDict = new Dictionary<MediaStreamAttributeKeys, string>();
             audioDict[MediaStreamAttributeKeys.CodecPrivateData] = audioCodecPrivateData;
@@ -857,7 +857,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
         {
             if (index >= audioSamples.Count || MediaStoped)
             {
-                return new MediaStreamSample(audioStreamDescription, null, 0, 0, 0, emptyDict);
+                return new MediaStreamSample(audioStreamDescription, null, 0, 0, 0, sampleAttributes);
             }
             try
             {
@@ -869,7 +869,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
 
                 WaitToCanReadSample(sampleInfo);
                 if(MediaStoped)
-                    return new MediaStreamSample(audioStreamDescription, null, 0, 0, 0, emptyDict);
+                    return new MediaStreamSample(audioStreamDescription, null, 0, 0, 0, sampleAttributes);
 
                 MemoryStream ms;
 
@@ -883,12 +883,12 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                 }
 
                 var sampleAudio = new MediaStreamSample(audioStreamDescription, ms, 0, ms.Length,
-                                                        sampleInfo.Timestamp, sampleInfo.Duration, emptyDict);
+                                                        sampleInfo.Timestamp, sampleInfo.Duration, sampleAttributes);
                 return sampleAudio;
             }
             catch(MediaStreamExcepction)
             {
-                return new MediaStreamSample(audioStreamDescription, null, 0, 0, 0, emptyDict);
+                return new MediaStreamSample(audioStreamDescription, null, 0, 0, 0, sampleAttributes);
             }
         }
 
@@ -897,7 +897,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
         {
             if (index >= videoSamples.Count || MediaStoped)
             {
-                return new MediaStreamSample(videoStreamDescription, null, 0, 0, 0, emptyDict);
+                return new MediaStreamSample(videoStreamDescription, null, 0, 0, 0, sampleAttributes);
             }
             try
             {
@@ -923,7 +923,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
 
                 WaitToCanReadSample(sampleInfo);
                 if (MediaStoped)
-                    return new MediaStreamSample(videoStreamDescription, null, 0, 0, 0, emptyDict);
+                    return new MediaStreamSample(videoStreamDescription, null, 0, 0, 0, sampleAttributes);
                 lock (_streamLock)
                 {
                     long position1 = sampleInfo.Offset - PlayRangeList.Spaces[PlayRangeList.CurrentPlaySpaceIndex].MidOffset;
@@ -948,12 +948,12 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                         frameLength -= 4 + (long)NALlength;
                     }
                 }
-                var sampleVideo = new MediaStreamSample(videoStreamDescription, ms, 0, ms.Length,sampleInfo.Timestamp, sampleInfo.Duration, emptyDict);
+                var sampleVideo = new MediaStreamSample(videoStreamDescription, ms, 0, ms.Length,sampleInfo.Timestamp, sampleInfo.Duration, sampleAttributes);
                 return sampleVideo;
             }
             catch (MediaStreamExcepction)
             {
-                return new MediaStreamSample(videoStreamDescription, null, 0, 0, 0, emptyDict);
+                return new MediaStreamSample(videoStreamDescription, null, 0, 0, 0, sampleAttributes);
             }
         }
 
