@@ -803,15 +803,15 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
             double bufferAudioProcess = 1;
             _isBufferingVideo = videoIndex > videoBufferIndex;
             _isBufferingAudio = audioIndex > audioBufferIndex;
-            bool isHaveReported = true;
+            bool needStartReport = true;
             while (_isBufferingVideo || _isBufferingAudio)
             {
-                if (isHaveReported)
+                if (needStartReport)
                 {
                     ReportGetSampleProgress(0);
                     OnBufferingReport(0);
                     Thread.Sleep(0);
-                    isHaveReported = false;
+                    needStartReport = false;
                 }
                 #region "buffering video Sample"
                 if (_isBufferingVideo)
