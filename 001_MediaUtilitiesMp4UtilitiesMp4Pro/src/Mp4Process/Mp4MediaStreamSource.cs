@@ -244,10 +244,10 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
         {
             if (_needRequestMoreData)
             {
-                var p = RequestMoreData;
-                if (p != null)
+                var handler = RequestMoreData;
+                if (handler != null)
                 {
-                    p(this, new RequestMoreDataEventArgs(PlayRangeList.NextRequestRange));
+                    handler(this, new RequestMoreDataEventArgs(PlayRangeList.NextRequestRange));
                 }
             }
         }
@@ -787,11 +787,11 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
         {
             _isInBuffering = true;
 
-            var endTimeRange1 = TimeSpan.FromTicks(videoSamples[currentVideoIndex].Timestamp) + _bufferTimeLength;
-            var endTimeRange2 = TimeSpan.FromTicks(audioSamples[currentAudioIndex].Timestamp) + _bufferTimeLength;
-            int videoIndex = GetPositionSampleIndex(endTimeRange1, this._videoSamplesTimeSpanEntry, _videoTrack.stssBox, false);
+            var videoEndTime = TimeSpan.FromTicks(videoSamples[currentVideoIndex].Timestamp) + _bufferTimeLength;
+            var audioEndTime = TimeSpan.FromTicks(audioSamples[currentAudioIndex].Timestamp) + _bufferTimeLength;
+            int videoIndex = GetPositionSampleIndex(videoEndTime, this._videoSamplesTimeSpanEntry, _videoTrack.stssBox, false);
             videoIndex = Math.Min(videoIndex, videoSamples.Count - 1);
-            int audioIndex = GetPositionSampleIndex(endTimeRange2, this._audioSamplesTimeSpanEntry, _audioTrack.stssBox, false);
+            int audioIndex = GetPositionSampleIndex(audioEndTime, this._audioSamplesTimeSpanEntry, _audioTrack.stssBox, false);
             audioIndex = Math.Min(audioIndex, audioSamples.Count - 1);
             //缓冲区开始为空
             _videoBuffer.Clear();
@@ -875,11 +875,11 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
 
                 lock (_streamLock)
                 {
-                    long position1 = sampleInfo.Offset - PlayRangeList.Spaces[PlayRangeList.CurrentPlaySpaceIndex].MidOffset;
-                    mediaStream.Seek(position1, SeekOrigin.Begin);
+                    long position = sampleInfo.Offset - PlayRangeList.Spaces[PlayRangeList.CurrentPlaySpaceIndex].MidOffset;
+                    mediaStream.Seek(position, SeekOrigin.Begin);
 
-                    BinaryReader br1 = new BinaryReader(mediaStream);
-                    ms = new MemoryStream(br1.ReadBytes((int)(sampleInfo.Count)));
+                    BinaryReader reader = new BinaryReader(mediaStream);
+                    ms = new MemoryStream(reader.ReadBytes((int)(sampleInfo.Count)));
                 }
 
                 var sampleAudio = new MediaStreamSample(audioStreamDescription, ms, 0, ms.Length,
@@ -926,8 +926,8 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                     return new MediaStreamSample(videoStreamDescription, null, 0, 0, 0, sampleAttributes);
                 lock (_streamLock)
                 {
-                    long position1 = sampleInfo.Offset - PlayRangeList.Spaces[PlayRangeList.CurrentPlaySpaceIndex].MidOffset;
-                    mediaStream.Seek(position1, SeekOrigin.Begin);
+                    long position = sampleInfo.Offset - PlayRangeList.Spaces[PlayRangeList.CurrentPlaySpaceIndex].MidOffset;
+                    mediaStream.Seek(position, SeekOrigin.Begin);
                     //视频数据流 根标识是 1.内嵌了视频的头信息 2.H264规定的数据头0x 00 00 00 01
                     long frameLength = sampleInfo.Count;
                     BinaryReader reader =
@@ -972,7 +972,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
         /// <param name="sample">需要查找的样本</param>
         private void WaitToCanReadSample(Mp4Sample sample)
         {
-            bool flag = false;
+            bool sampleInRanges = false;
             var offset = sample.Offset;
             var count = sample.Count;
             do
@@ -980,7 +980,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                 Monitor.Enter(_streamLock);
                 {
                     //加锁为了防止在查询的过程中，流数据发生变动
-                    flag = PlayRangeList.CheckSampleInRanges(offset, count);
+                    sampleInRanges = PlayRangeList.CheckSampleInRanges(offset, count);
                 }
                 Monitor.Exit(_streamLock);
 
@@ -990,7 +990,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                 }
 
                 // 数据不足的情况
-                if (flag == false)
+                if (sampleInRanges == false)
                 {
                     if (!_isInBuffering && !MediaStoped)
                     {
@@ -1009,7 +1009,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                     }
                     Thread.Sleep(1000);
                 }
-            } while (!flag && (IsError() == false && !MediaStoped));
+            } while (!sampleInRanges && (IsError() == false && !MediaStoped));
         }
         #endregion
 
