@@ -202,8 +202,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
             TotalFileSize = fileSize;
             PlayRangeList.NextRequestRange = new RangeInfo(0, FirstRequestSize);
             PlayRangeList.Filesize = TotalFileSize;
-            var rag = new RangeInfo();
-            PlayRangeList.AddList(rag);
+            PlayRangeList.AddList(new RangeInfo());
             PlayRangeList.CurrentDownloadSpaceIndex = 0;
             using (IsolatedStorageFile storeForApplication = IsolatedStorageFile.GetUserStoreForApplication())
             {
@@ -882,9 +881,8 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                     ms = new MemoryStream(reader.ReadBytes((int)(sampleInfo.Count)));
                 }
 
-                var sampleAudio = new MediaStreamSample(audioStreamDescription, ms, 0, ms.Length,
+                return new MediaStreamSample(audioStreamDescription, ms, 0, ms.Length,
                                                         sampleInfo.Timestamp, sampleInfo.Duration, sampleAttributes);
-                return sampleAudio;
             }
             catch(MediaStreamExcepction)
             {
@@ -948,8 +946,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                         frameLength -= 4 + (long)NALlength;
                     }
                 }
-                var sampleVideo = new MediaStreamSample(videoStreamDescription, ms, 0, ms.Length,sampleInfo.Timestamp, sampleInfo.Duration, sampleAttributes);
-                return sampleVideo;
+                return new MediaStreamSample(videoStreamDescription, ms, 0, ms.Length,sampleInfo.Timestamp, sampleInfo.Duration, sampleAttributes);
             }
             catch (MediaStreamExcepction)
             {
@@ -1036,8 +1033,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                             firstSeeked = true;
                         }
                     }
-                    TimeSpan represent = CurrentPosition;
-                    seekToTime = represent.Ticks;
+                    seekToTime = CurrentPosition.Ticks;
                 }
                 else if (this.CurrentPosition >= TotalTime)
                 {
@@ -1061,8 +1057,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
             this.videoSampleIndex = GetPositionSampleIndex(position, this._videoSamplesTimeSpanEntry, _videoTrack.stssBox, true);
             CurrentPosition = TimeSpan.FromTicks(videoSamples[this.videoSampleIndex].Timestamp);
             this.audioSampleIndex = GetPositionSampleIndex(CurrentPosition, this._audioSamplesTimeSpanEntry, _audioTrack.stssBox, true);
-            long offset = Math.Min(videoSamples[this.videoSampleIndex].Offset, audioSamples[this.audioSampleIndex].Offset);
-            return offset;
+            return Math.Min(videoSamples[this.videoSampleIndex].Offset, audioSamples[this.audioSampleIndex].Offset);
         }
         /// <summary>根据播放时间位置计算出当前sample的偏移量</summary>
         private int GetPositionSampleIndex(TimeSpan position, List<Mp4SampleTimeSpanEntry> entrys, Mp4StssBox stss, bool needSearchKeySample = true)
