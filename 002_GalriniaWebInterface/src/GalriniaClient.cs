@@ -457,7 +457,7 @@ namespace Galrinia.WebInterface {
         /// Returns false if the request was refused (during a completion callback) or could not be
         /// started. The outcome arrives later through the typed event.
         /// </summary>
-        public bool Fetch(RequestArgs args, OpenReadCompletedEventHandler h) {
+        public bool Fetch(RequestArgs args, OpenReadCompletedEventHandler handler) {
             // Raised before the overlap check, so listeners are notified even for a fetch that is
             // refused.
             if (_fetchBegined != null) {
@@ -482,7 +482,7 @@ namespace Galrinia.WebInterface {
             }
 
             // Must be set before OpenReadAsync so the completion finds the right handler.
-            _registeredHandler = h;
+            _registeredHandler = handler;
 
             try {
                 _requestUrl = args.RequestUrl;
