@@ -606,11 +606,11 @@ namespace Galrinia.WebInterface {
                     foreach (Match m in mc) {
                         string mStr = m.Value;
                         if (mStr.StartsWith("\\u")) {
-                            string t = mStr.Substring(2);
-                            byte[] bb = new byte[2];
-                            bb[0] = Convert.ToByte(t.Substring(2), 16);
-                            bb[1] = Convert.ToByte(t.Substring(0, 2), 16);
-                            mStr = Encoding.Unicode.GetString(bb, 0, bb.Length);
+                            string hex = mStr.Substring(2);
+                            byte[] bytes = new byte[2];
+                            bytes[0] = Convert.ToByte(hex.Substring(2), 16);
+                            bytes[1] = Convert.ToByte(hex.Substring(0, 2), 16);
+                            mStr = Encoding.Unicode.GetString(bytes, 0, bytes.Length);
                             // Copies the unescaped text between the previous match and this one,
                             // then the decoded character.
                             sb.Append(data.Substring(prevIndex, m.Index - prevIndex));
