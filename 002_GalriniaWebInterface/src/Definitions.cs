@@ -24,8 +24,7 @@ namespace Galrinia.WebInterface
                 // it open.
                 using (var reader = new StreamReader(stream))
                 {
-                    string jstr = reader.ReadToEnd();
-                    return JsonConvert.DeserializeObject<T>(jstr);
+                    return JsonConvert.DeserializeObject<T>(reader.ReadToEnd());
                 }
             }
             else
@@ -460,8 +459,7 @@ namespace Galrinia.WebInterface
                 {
                     if (Locales > 0)
                     {
-                        string firstLocale = sort[0];
-                        switch (firstLocale)
+                        switch (sort[0])
                         {
                             case "gylang":
                                 return content.gylang;

@@ -649,8 +649,7 @@ namespace Galrinia.WebInterface {
         /// </summary>
         [Conditional("DEBUG")]
         private void HandleOverlapError() {
-            Exception ex = new Exception("GalriniaClient: Logic fault, overlapped request detected");
-            throw ex;
+            throw new Exception("GalriniaClient: Logic fault, overlapped request detected");
         }
 
         private void OpenReadCompletedHandlerStub(object o, OpenReadCompletedEventArgs e) {
