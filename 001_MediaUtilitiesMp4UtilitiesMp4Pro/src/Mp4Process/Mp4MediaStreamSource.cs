@@ -798,8 +798,8 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
             int videoBufferIndex = currentVideoIndex;
             int audioBufferIndex = currentAudioIndex;
 
-            double bufferVideoProcess = 1;
-            double bufferAudioProcess = 1;
+            double bufferVideoProgress = 1;
+            double bufferAudioProgress = 1;
             _isBufferingVideo = videoIndex > videoBufferIndex;
             _isBufferingAudio = audioIndex > audioBufferIndex;
             bool needStartReport = true;
@@ -819,7 +819,7 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                     _isBufferingVideo = videoIndex > videoBufferIndex;
 
                     //缓冲进度=已缓冲的长度/总共要缓冲的长度
-                    bufferVideoProcess = (double)_videoBuffer.Count / (videoIndex - currentVideoIndex);
+                    bufferVideoProgress = (double)_videoBuffer.Count / (videoIndex - currentVideoIndex);
                 }
                 #endregion
                 #region "buffering audio sample"
@@ -829,12 +829,12 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                     _isBufferingAudio = audioIndex > audioBufferIndex;
 
                     //缓冲进度=已缓冲的长度/总共要缓冲的长度
-                    bufferAudioProcess = (double)_audioBuffer.Count / (audioIndex - currentAudioIndex);
+                    bufferAudioProgress = (double)_audioBuffer.Count / (audioIndex - currentAudioIndex);
                 }
 
                 #endregion
 
-                double progress = Math.Min(bufferVideoProcess, bufferAudioProcess);
+                double progress = Math.Min(bufferVideoProgress, bufferAudioProgress);
 
                 ReportGetSampleProgress(progress);
                 OnBufferingReport(progress);
