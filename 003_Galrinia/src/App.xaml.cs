@@ -375,16 +375,16 @@ namespace Galrinia
             _appCrashSource = e.ExceptionObject;
             try
             {
-                var handled = true;
+                var unhandled = true;
                 // 当前页面是用户页面且实现了异常处理接口
                 if (this.RootFrame.Content is IExceptionHandlePage)
                 {
                     var xHandler = this.RootFrame.Content as IExceptionHandlePage;
-                    handled = !xHandler.HandleException(e.ExceptionObject);
+                    unhandled = !xHandler.HandleException(e.ExceptionObject);
                 }
 
                 // 错误未被用户成功处理, 尝试从根节点启动应用程序并保持原有状态
-                if (handled)
+                if (unhandled)
                 {
                     if (this.RootFrame.CanGoBack) // 如果有至少一个页面, 返回上一个页面
                     {
