@@ -259,31 +259,31 @@ namespace Galrinia.Utilities
              {
                  return false;
              }
-             Boolean flag = false;
+             Boolean removed = false;
 
              for (int i=0;i< this._record.RecordList.Count;i++)
              {
-                 bool isSameMid = false;
+                 bool isSameItem = false;
                  // The RecordType given to this instance's Initial decides whether entries match by
                  // hashid or by mid.
                  if (RecordType.Equals(RecordFileType.LOCAL))
                  {
-                     isSameMid = (this._record.RecordList[i].hashid == rElement.hashid);
+                     isSameItem = (this._record.RecordList[i].hashid == rElement.hashid);
                  }
                  else
                  {
-                     isSameMid = this._record.RecordList[i].mid == rElement.mid;
+                     isSameItem = this._record.RecordList[i].mid == rElement.mid;
 
                  }
-                 if(isSameMid)
+                 if(isSameItem)
                  {
                      // Only the first match is removed; duplicates after it stay in the list.
                      this._record.RecordList.RemoveAt(i);
-                     flag = true;
+                     removed = true;
                      break;
                  }
              }
-             return flag;
+             return removed;
          }
          /// <summary>
          /// Always matches by mid, whatever RecordType is set to.
@@ -294,18 +294,18 @@ namespace Galrinia.Utilities
              {
                  return false;
              }
-             Boolean flag = false;
+             Boolean removed = false;
 
              for (int i = 0; i < rec.RecordList.Count; i++)
              {
                  if (rec.RecordList[i].mid == rElement.mid)
                  {
                      rec.RecordList.RemoveAt(i);
-                     flag = true;
+                     removed = true;
                      break;
                  }
              }
-             return flag;
+             return removed;
          }
 
     }
