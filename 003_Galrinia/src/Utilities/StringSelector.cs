@@ -11,27 +11,27 @@ namespace Galrinia.Utilities
         public static string Select(object value, object parameter)
         {
             // Values other than bool or int select index 0.
-            int v = 0;
+            int index = 0;
 
             if (value is bool)
             {
-                v = ((bool)value) ? 1 : 0;
+                index = ((bool)value) ? 1 : 0;
             }
             else if (value is int)
             {
-                v = (int)value;
+                index = (int)value;
             }
 
             string[] selection = ((string)parameter).Split(';');
 
             // An index past the end yields an empty string; a negative int throws.
-            if (v >= selection.Length)
+            if (index >= selection.Length)
             {
                 return string.Empty;
             }
             else
             {
-                return selection[v];
+                return selection[index];
             }
         }
 
