@@ -29,7 +29,7 @@ namespace Galrinia.Utilities
                 parmaBuilder.Append(parm.Key + "=" + Uri.EscapeDataString(Convert.ToString(parm.Value)) + "&");
             }
             String strPostData = parmaBuilder.ToString();
-            request.Headers["Cookie"] = SetCookie();
+            request.Headers["Cookie"] = GetCookie();
             // The body string is carried in the state object so the stream callback can write it.
             request.BeginGetRequestStream(new AsyncCallback(PostCallBack), new HttpPostState(request, strPostData));
         }
@@ -81,7 +81,7 @@ namespace Galrinia.Utilities
             }
         }
 
-        private String SetCookie()
+        private String GetCookie()
         {
             String strCookie = "NULL";
 
