@@ -126,8 +126,7 @@ namespace Galrinia
         {
             try
             {
-                var control = RootVisual;
-                if (control != null)
+                if (RootVisual != null)
                 {
                     new ToastPrompt
                     {
@@ -147,8 +146,7 @@ namespace Galrinia
         {
             try
             {
-                var control = RootVisual;
-                if (control != null)
+                if (RootVisual != null)
                 {
                     new ToastPrompt
                     {

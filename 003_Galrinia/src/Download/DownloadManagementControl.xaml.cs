@@ -177,8 +177,7 @@ namespace Galrinia.Download
             if (frameworkElement != null)
             {
                 // The item's Tag is bound to HashId, which names the task to remove.
-                string HashId = frameworkElement.Tag.ToString();
-                DownloadManager.Instance.RemoveDownload(HashId);
+                DownloadManager.Instance.RemoveDownload(frameworkElement.Tag.ToString());
             }
         }
 

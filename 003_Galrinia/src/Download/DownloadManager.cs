@@ -229,8 +229,7 @@ namespace Galrinia.Download
             GalriniaClient client = GetGalriniaClientFromPool(task);
 
             task.IsDispatchInProgress = true;
-            FspDispatchRequestArgs requestArgs = new FspDispatchRequestArgs(task.DispatchUrl);
-            Boolean invoked = client.FspMp4DownloadDispatch(requestArgs);
+            Boolean invoked = client.FspMp4DownloadDispatch(new FspDispatchRequestArgs(task.DispatchUrl));
             // The call was not started, so the client is freed right away; no completion will
             // arrive to free it.
             if (!invoked)

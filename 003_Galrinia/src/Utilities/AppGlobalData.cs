@@ -115,8 +115,7 @@ namespace Galrinia.Utilities
                 {
                     // The whole AppPersistData graph is written as one JSON document, and Load
                     // reads it back with the same serializer.
-                    string content = JsonConvert.SerializeObject(_data);
-                    writer.Write(content);
+                    writer.Write(JsonConvert.SerializeObject(_data));
                 }
             }
             catch (Exception)
@@ -134,8 +133,7 @@ namespace Galrinia.Utilities
         public static PlayRecord GetPlayBackList()
         {
             App app = Application.Current as App;
-            PlayRecord playRecord = app.PlayBackList;
-            return playRecord;
+            return app.PlayBackList;
         }
 
         /// <summary>

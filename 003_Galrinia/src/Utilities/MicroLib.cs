@@ -120,8 +120,7 @@ namespace Galrinia.Utilities
                         {
                             using (StreamWriter writer = new StreamWriter(stream))
                             {
-                                string jsonData = Newtonsoft.Json.JsonConvert.SerializeObject(Data);
-                                writer.Write(jsonData);
+                                writer.Write(Newtonsoft.Json.JsonConvert.SerializeObject(Data));
                             }
                             stream.Close();
                         }

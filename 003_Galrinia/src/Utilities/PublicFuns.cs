@@ -11,14 +11,12 @@ namespace Galrinia.Utilities
         //定义和功能： 获取当前系统时间
         public static DateTime GetCurrentTime()
         {
-            DateTime currentTime = System.DateTime.Now;
-            return currentTime;
+            return System.DateTime.Now;
         }
         //定义和功能：获得当前的系统时间字符串
         public static string GetCurrentTimeEx()
         {
-            DateTime currentTime = System.DateTime.Now;
-            return currentTime.ToString();
+            return System.DateTime.Now.ToString();
         }
         //定义和功能： 把字符串的时间格式化为时间类，把类似的“10：45：30“（“小时：分钟：秒”）可以直接转换成TimeSpan类
         public static System.TimeSpan stringTime2Span(string stringTime)
@@ -33,8 +31,7 @@ namespace Galrinia.Utilities
             string minute = stringTime.Substring(3, 2);
             string second = stringTime.Substring(6, 2);
            
-            TimeSpan t2s = new TimeSpan(int.Parse(hour), int.Parse(minute), int.Parse(second));
-            return t2s;
+            return new TimeSpan(int.Parse(hour), int.Parse(minute), int.Parse(second));
         }
         /// <summary>
         /// Milliseconds since midnight, with the date ignored; 10:45:30.250 gives 38730250, and the
@@ -42,8 +39,7 @@ namespace Galrinia.Utilities
         /// </summary>
         public static int GetMilliSecond(DateTime time)
         {
-            int milliSecond = time.Hour * 3600000 + time.Minute * 60000 + time.Second * 1000 + time.Millisecond;
-            return milliSecond;
+            return time.Hour * 3600000 + time.Minute * 60000 + time.Second * 1000 + time.Millisecond;
         }
     }
 

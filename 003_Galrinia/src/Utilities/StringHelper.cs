@@ -30,8 +30,7 @@ namespace Galrinia.Utilities
             try
             {
                 // Relative or malformed URLs throw here and end up returning an empty string.
-                var uriObj = new Uri(url, UriKind.Absolute);
-                return uriObj.Host;
+                return new Uri(url, UriKind.Absolute).Host;
             }
             catch (Exception)
             {

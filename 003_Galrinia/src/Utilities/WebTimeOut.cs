@@ -77,8 +77,7 @@ namespace Galrinia.Utilities
         }
         public static double GetElapsedTime()
         {
-            double seconds = (DateTime.Now - _firstStartTime).TotalSeconds;
-            return seconds;
+            return (DateTime.Now - _firstStartTime).TotalSeconds;
         }
         public static void ResetProperties()
         {

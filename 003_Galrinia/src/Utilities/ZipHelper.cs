@@ -18,8 +18,7 @@ namespace Galrinia.Utilities
                 using (ZipOutputStream zipOut = new ZipOutputStream(fileStreamOut))
                 {
                     byte[] buffer = new byte[bufferSize];
-                    ZipEntry entry = new ZipEntry(Path.GetFileName(srcFile));
-                    zipOut.PutNextEntry(entry);
+                    zipOut.PutNextEntry(new ZipEntry(Path.GetFileName(srcFile)));
                     int sizeRead = 0;
                     // The loop also writes the final zero-length read, which adds no bytes, then
                     // stops.
