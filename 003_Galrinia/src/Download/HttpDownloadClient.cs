@@ -178,7 +178,7 @@ namespace Galrinia.Download
             {
                 // Floating-point division avoids long overflow and truncation before scaling; 250
                 // of 1000 gives 25. A transferred count above the total yields more than 100.
-                return _total <= 0 ? 0 : (int)((double)(_transferred) / ((double)_total) * 100);
+                return _total <= 0 ? 0 : (int)((double)(_transferred) / _total * 100);
             }
         }
 

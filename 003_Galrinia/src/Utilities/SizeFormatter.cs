@@ -125,7 +125,7 @@ namespace Galrinia.Utilities
                     default: multi = 1; break;
                 }
 
-                return (double)(double.Parse(szValue) * multi);
+                return double.Parse(szValue) * multi;
             }
 
             return (double)0;
