@@ -88,7 +88,7 @@ namespace Galrinia.Download
                 case TaskStatus.Completed:
                     // A completed task under 1048576 bytes (1 MB) is treated as a broken download,
                     // so the user is offered a retry instead of playback.
-                    if (download.Progress.Total < 1048576)
+                    if (download.Progress.Total < SizeFormatter.MB)
                     {
                         MessageBoxResult result = MessageBox.Show("文件下载错误。\r请验证当前网络后重新下载。\r是否重新下载？", "星映", MessageBoxButton.OKCancel);
                         if (result == MessageBoxResult.OK)
