@@ -361,13 +361,13 @@ namespace Galrinia.Utilities
                 }
             }
 
-            protected void SetValue<T>(string propertyName, ref T p, T value)
+            protected void SetValue<T>(string propertyName, ref T backingField, T value)
             {
                 // Compares by value: an int or a string set to what it already holds does not
                 // notify.
-                if (!object.Equals(p, value))
+                if (!object.Equals(backingField, value))
                 {
-                    p = value;
+                    backingField = value;
                     NotifyPropertyChanged(propertyName);
                 }
             }
