@@ -95,7 +95,7 @@ namespace Galrinia
 
         private void OnFetchBegined()
         {
-            App.IsShow3GPrompt();
+            App.Show3GPromptIfNeeded();
         }
 
         private void OnDownloadNotification(DownloadManager sender, DownloadNotificationArgs e)
@@ -222,7 +222,7 @@ namespace Galrinia
         }
 
         static object _sync=new object();
-        public static void IsShow3GPrompt()
+        public static void Show3GPromptIfNeeded()
         {
             lock (_sync)
             {

@@ -461,12 +461,12 @@ public class Jobs
         try
         {
             NetworkInterface.NetworkInterfaceType = NetworkInterfaceType.MobileBroadbandGsm;
-            App.IsShow3GPrompt();
+            App.Show3GPromptIfNeeded();
             Phone.Until(() => !FileHelper.Get3GPromptFlag());
         }
         finally { NetworkInterface.NetworkInterfaceType = NetworkInterfaceType.Wireless80211; }
         FileHelper.Set3gPromptFlag(true);
-        App.IsShow3GPrompt();
+        App.Show3GPromptIfNeeded();
         Phone.Until(NetworkUtility.CheckCurrentNetworkTypeIsWIFI);
         Assert.True(FileHelper.Get3GPromptFlag());
     }
