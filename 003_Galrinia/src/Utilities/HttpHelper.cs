@@ -161,9 +161,9 @@ namespace Galrinia.Utilities
                 }
                 else
                 {
-                    string formData = string.Format("--{0}\r\nContent-Disposition:form-data;name=\"{1}\"\r\n\r\n{2}\r\n", boundary, parameter.Key, parameter.Value);
-                    byte[] formDataBytes = encoding.GetBytes(formData);
-                    postDataStream.Write(formDataBytes, 0, formDataBytes.Length);
+                    string textPart = string.Format("--{0}\r\nContent-Disposition:form-data;name=\"{1}\"\r\n\r\n{2}\r\n", boundary, parameter.Key, parameter.Value);
+                    byte[] textPartBytes = encoding.GetBytes(textPart);
+                    postDataStream.Write(textPartBytes, 0, textPartBytes.Length);
                 }
             }
 
