@@ -258,16 +258,16 @@ namespace Galrinia.UI
             // it is called.
             var args = new MediaCommentsRequestArgs(id, 1, 10);
 
-            var header = new CommentModel();
-            header.Id = args.Id;
-            header.PageSize = args.PageSize;
-            header.ContentSource = new CommentContentSource(args);
+            var commentModel = new CommentModel();
+            commentModel.Id = args.Id;
+            commentModel.PageSize = args.PageSize;
+            commentModel.ContentSource = new CommentContentSource(args);
 
             // Detaching the source before scrolling to the top and attaching the new one keeps the
             // view from showing an old list at an old offset.
             this.commentContentView.ContentSource = null;
             this.commentContentView.ScrollViewer.ScrollToVerticalOffset(0);
-            this.commentContentView.ContentSource = header.ContentSource;
+            this.commentContentView.ContentSource = commentModel.ContentSource;
         }
 
         /// <summary>
@@ -280,16 +280,16 @@ namespace Galrinia.UI
             // is called; the two values are independent.
             var args = new MediaPictureRequestArgs(id, 1, 10);
 
-            var header = new PictureModel();
-            header.Id = id;
-            header.PageSize = args.PageSize;
-            header.ContentSource = new PictureContentSource(args);
+            var pictureModel = new PictureModel();
+            pictureModel.Id = id;
+            pictureModel.PageSize = args.PageSize;
+            pictureModel.ContentSource = new PictureContentSource(args);
 
             this.pictureContentView.ContentSource = null;
             // Stills scroll sideways, so the horizontal offset is reset, where comments reset the
             // vertical one.
             this.pictureContentView.ScrollViewer.ScrollToHorizontalOffset(0);
-            this.pictureContentView.ContentSource = header.ContentSource;
+            this.pictureContentView.ContentSource = pictureModel.ContentSource;
         }
 
         /// <summary>
