@@ -93,9 +93,9 @@ namespace Galrinia.UI
             {
                 List<MediaPictureViewModel> collection = new List<MediaPictureViewModel>();
 
-                foreach (var temp in AppGlobalData.Instance.PictureBrowserPageParameters.CurrentCollection)
+                foreach (var item in AppGlobalData.Instance.PictureBrowserPageParameters.CurrentCollection)
                 {
-                    collection.Add(temp as MediaPictureViewModel);
+                    collection.Add(item as MediaPictureViewModel);
                 }
 
                 return collection;
