@@ -1066,8 +1066,7 @@ namespace Galrinia.UI
                         currentSpan.Hours, currentSpan.Minutes, currentSpan.Seconds);
                     // The fraction of the duration played drives the slider. For example, 600 s of
                     // 2400 s gives 0.25.
-                    double ratioPosition = mediaPlayer.Position.TotalSeconds / _totalSpan.TotalSeconds;
-                    FsSlider.PlayValue = ratioPosition;
+                    FsSlider.PlayValue = mediaPlayer.Position.TotalSeconds / _totalSpan.TotalSeconds;
                 }
             }
             // The wait text is hidden at once for local files. For network media it is hidden only
@@ -1475,9 +1474,7 @@ namespace Galrinia.UI
             if (_mediaStreamSource == null)
             {
                 this._IsNewProgStart = false;
-                Stream stream = e.Result;
-                 
-                stream.CopyTo(_headerStream);
+                e.Result.CopyTo(_headerStream);
 
                 // The moov header length is learned from the first chunk only while headerLength
                 // is 0. If the chunk is too short to tell, a larger block is requested:
@@ -1488,9 +1485,7 @@ namespace Galrinia.UI
                 { 
                     headerLength = 0;
                     _headerStream.SetLength(0);
-                    long num = Math.Min(Mp4MediaStreamSource.FirstRequestSize * 300, _mediaRequest.FileLength);
-                   
-                    _mediaRequest.mediaStreamRequest(0, num, null);
+                    _mediaRequest.mediaStreamRequest(0, Math.Min(Mp4MediaStreamSource.FirstRequestSize * 300, _mediaRequest.FileLength), null);
 
                     return;
                 }
