@@ -443,10 +443,8 @@ namespace Galrinia.UI
 
         private void AddGrid(ref Grid grid, ref TextBlock tbFileName, ref TextBlock tbDate, String fileName,String playDate)
         {
-            RowDefinition rowDef1 = new RowDefinition();
-            grid.RowDefinitions.Add(rowDef1);
-            RowDefinition rowDef2 = new RowDefinition();
-            grid.RowDefinitions.Add(rowDef2);
+            grid.RowDefinitions.Add(new RowDefinition());
+            grid.RowDefinitions.Add(new RowDefinition());
 
             tbFileName.Text = fileName;
             tbFileName.FontSize = 28;
