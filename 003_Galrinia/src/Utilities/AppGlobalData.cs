@@ -67,10 +67,9 @@ namespace Galrinia.Utilities
                         IsolatedStorageFileStream fileStream = appStorage.OpenFile(AppSettings.AppPersistedDataFile, FileMode.Open);
                         using (StreamReader reader = new StreamReader(fileStream))
                         {
-                            string content = reader.ReadToEnd();
                             // Any read or parse failure leaves _data as it was, and the defaults
                             // below fill it if it is still null. The method then returns false.
-                            _data = JsonConvert.DeserializeObject<AppPersistData>(content);
+                            _data = JsonConvert.DeserializeObject<AppPersistData>(reader.ReadToEnd());
                         }
                     }
                 }

@@ -135,10 +135,9 @@ namespace Galrinia.Utilities
                         {
                             using (StreamReader reader = new StreamReader(stream))
                             {
-                                string jsonData = reader.ReadToEnd();
                                 // A file holding "null" gives a null Data here, which the check
                                 // after the catch replaces with an empty collection.
-                                Data = Newtonsoft.Json.JsonConvert.DeserializeObject<DataCollection>(jsonData);
+                                Data = Newtonsoft.Json.JsonConvert.DeserializeObject<DataCollection>(reader.ReadToEnd());
                             }
                             stream.Close();
                         }

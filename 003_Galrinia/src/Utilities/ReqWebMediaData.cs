@@ -105,10 +105,9 @@ namespace Galrinia.Utilities
             try
             {
                 // The HTTP range is inclusive, e.g. start 100 and length 50 gives "bytes=100-149".
-                string sRangePara = string.Format("bytes={0}-{1}", startPosition, length + startPosition - 1);
                
                
-                webClient.Headers["Range"] = sRangePara;
+                webClient.Headers["Range"] = string.Format("bytes={0}-{1}", startPosition, length + startPosition - 1);
              
                 webClient.OpenReadAsync(new Uri(PUrl));
 
@@ -243,8 +242,7 @@ namespace Galrinia.Utilities
             {
                 string contentRange = responseObj.ResponseHeaders["Content-Range"];
                 int index = contentRange.IndexOf("/");
-                string strLen = contentRange.Substring(index + 1);
-                return (long.Parse(strLen));
+                return (long.Parse(contentRange.Substring(index + 1)));
             }
             catch
             {
