@@ -548,14 +548,12 @@ namespace MediaUtilities.Mp4Utilities.Mp4Process
                                 var sampleTimeSpanEntrys = new List<Mp4SampleTimeSpanEntry>();
                                 for (int j = 0; j < trackInfo.sttsBox.Entries.Count; j++)
                                 {
-                                    var e = new Mp4SampleTimeSpanEntry
+                                    sampleTimeSpanEntrys.Add(new Mp4SampleTimeSpanEntry
                                     {
                                         SampleCount = trackInfo.sttsBox.Entries[j].SampleCount,
                                         TotalDelta = TimeSpan.FromSeconds((double)(trackInfo.sttsBox.Entries[j].SampleDelta * trackInfo.sttsBox.Entries[j].SampleCount)
                                         / trackInfo.mdhdBox.TimeScale)
-                                    };
-
-                                    sampleTimeSpanEntrys.Add(e);
+                                    });
                                 }
 
                                 // 如果是音频轨,初始化音频所需的数据
