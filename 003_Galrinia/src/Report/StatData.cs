@@ -507,7 +507,7 @@ namespace Galrinia.Report
             get
             {
                 // Bytes to whole megabytes, truncated: 536870912 bytes gives 512.
-                return (int)(DeviceStatus.DeviceTotalMemory / 1024 / 1024);
+                return (int)(DeviceStatus.DeviceTotalMemory / SizeFormatter.KB / SizeFormatter.KB);
             }
         }
 
@@ -517,7 +517,7 @@ namespace Galrinia.Report
             {
                 // Headroom left under the app's memory cap in whole megabytes, e.g. 90 MB limit
                 // minus 60.5 MB used gives 29.
-                return (int)((DeviceStatus.ApplicationMemoryUsageLimit - DeviceStatus.ApplicationCurrentMemoryUsage) / 1024 / 1024);
+                return (int)((DeviceStatus.ApplicationMemoryUsageLimit - DeviceStatus.ApplicationCurrentMemoryUsage) / SizeFormatter.KB / SizeFormatter.KB);
             }
         }
 

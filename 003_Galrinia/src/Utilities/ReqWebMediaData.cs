@@ -306,7 +306,7 @@ namespace Galrinia.Utilities
             {
                 if (_totalTimeSpan.TotalSeconds <= 0)
                     return -1;// unknow
-                return (int)(TotalDownloadSize / _totalTimeSpan.TotalSeconds / 1024);
+                return (int)(TotalDownloadSize / _totalTimeSpan.TotalSeconds / SizeFormatter.KB);
             }
         }
         
