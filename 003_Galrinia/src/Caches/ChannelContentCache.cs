@@ -28,7 +28,7 @@ namespace Galrinia.Caches
         /// <summary>
         /// web访问相关
         /// </summary>
-        private IMediaListFetch _availableClient
+        private IMediaListFetch AvailableClient
         {
             get { return _clients[_clientIndex]; }
         }
@@ -112,7 +112,7 @@ namespace Galrinia.Caches
         public void RequestCache()
         {
             //当前页不支持分页或者请求失败
-            if (_availableClient.IsBusy) return;
+            if (AvailableClient.IsBusy) return;
             // After a network error, further requests throw until ResetCache clears the flag.
             if (IsNetError)
             {
@@ -125,7 +125,7 @@ namespace Galrinia.Caches
             // Each call moves one page forward: starting from page 1, the first prefetch asks for
             // page 2.
             _requestArgs.Page += 1;
-            _availableClient.FetchMediaList(_requestArgs);
+            AvailableClient.FetchMediaList(_requestArgs);
         }
 
         public void ResetCache()
@@ -141,7 +141,7 @@ namespace Galrinia.Caches
 
         void UpdateAvailableClient()
         {
-            LastRequestClient = _availableClient;
+            LastRequestClient = AvailableClient;
             // Index alternates 0, 1, 0, 1 over the two clients.
             _clientIndex = (_clientIndex += 1) % _clients.Length;
         }
