@@ -85,8 +85,7 @@ namespace Galrinia.Download
                 // from being computed over no data.
                 if (TransferredLength > 0)
                 {
-                    TimeSpan duration = TransferTime;
-                    double span = duration.TotalMilliseconds;
+                    double span = TransferTime.TotalMilliseconds;
 
                     // A transfer timed at zero milliseconds would divide by zero; 0.1 ms stands in
                     // for it instead.
