@@ -60,18 +60,18 @@ namespace Galrinia.Contents
 
         public override Object Convert(Object dataSource)
         {
-            MediaCommentViewModel source = new MediaCommentViewModel();
+            MediaCommentViewModel viewModel = new MediaCommentViewModel();
             if (dataSource is MediaCommentsResultItem)
             {
                 MediaCommentsResultItem realSource = dataSource as MediaCommentsResultItem;
-                source.Source = realSource;
-                source.UHpic = realSource.uhpic;
-                source.UName = realSource.uname;
-                source.Content = realSource.content;
-                source.Stars = realSource.stars;
-                source.CTime = realSource.ctime;
+                viewModel.Source = realSource;
+                viewModel.UHpic = realSource.uhpic;
+                viewModel.UName = realSource.uname;
+                viewModel.Content = realSource.content;
+                viewModel.Stars = realSource.stars;
+                viewModel.CTime = realSource.ctime;
             }
-            return source;
+            return viewModel;
         }
 
         private void UpdateArgs(ContentRequestArgs args)
