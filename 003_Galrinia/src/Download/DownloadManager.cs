@@ -716,7 +716,7 @@ namespace Galrinia.Download
 
             // Tasks whose known size is under 1 MB, including unknown 0, may be retried from any
             // status. Otherwise only Failed tasks may be retried.
-            if (task.TotalBytesToTransfer < 1 * 1024 * 1024)
+            if (task.TotalBytesToTransfer < SizeFormatter.MB)
             {
                 task.Status = TaskStatus.Failed;
             }
