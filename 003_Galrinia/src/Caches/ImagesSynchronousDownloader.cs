@@ -35,9 +35,9 @@ namespace Galrinia.Caches
         public static ImagesSynchronousDownloader StartDownload(ICollection<string> collections, TimeSpan duration)
         {
             if (collections == null) throw new ArgumentNullException("collections");
-            var sd = new ImagesSynchronousDownloader(collections);
-            sd.StartDownload(duration);
-            return sd;
+            var downloader = new ImagesSynchronousDownloader(collections);
+            downloader.StartDownload(duration);
+            return downloader;
         }
 
         /// <summary>
