@@ -31,10 +31,10 @@ namespace Galrinia.Contents
             {
                 // The page and size are set on a clone, so preparing a request leaves the shared
                 // arguments unchanged until RequestContent runs.
-                var ra = (MediaSearchArgs)_requestArgs.Clone();
-                ra.Page = args.Page;
-                ra.PageSize = args.PageSize;
-                args.Request = ra;
+                var requestArgs = (MediaSearchArgs)_requestArgs.Clone();
+                requestArgs.Page = args.Page;
+                requestArgs.PageSize = args.PageSize;
+                args.Request = requestArgs;
             }
         }
 
